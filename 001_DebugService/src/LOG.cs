@@ -1,0 +1,8 @@
+namespace DebugService
+{
+    /// <summary>
+    /// 写日志的代理方法
+    /// </summary>
+    /// <param name="str"></param>
+    public delegate void LogDelete(string str);
+}

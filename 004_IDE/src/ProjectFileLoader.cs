@@ -1,0 +1,351 @@
+using IDE.Properties;
+using IDE.Src;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
+using System.Xml;
+namespace IDE
+{
+	/// <summary>
+	/// Reads and writes project files for one ProjectFile: the XML .hsprj2 format both ways, and
+	/// the older INI-style .hsprj format for reading only.
+	/// </summary>
+	public class ProjectFileLoader
+	{
+		private ProjectFile _projectFile;
+		public ProjectFileLoader(ProjectFile p)
+		{
+			this._projectFile = p;
+		}
+		/// <summary>
+		/// Required nodes (chip, ver, config-values and its count, type, output-dir, folder) are
+		/// dereferenced without null checks, so a file missing any of them throws
+		/// NullReferenceException partway through, leaving the ProjectFile partly filled.
+		/// </summary>
+		public void LoadHsprj2File(string path)
+		{
+			XmlNode xmlnode = null;
+			XmlDocument xmlDocument = new XmlDocument();
+			xmlDocument.Load(path);
+			this._projectFile.ChipName = xmlDocument.SelectSingleNode(string.Format("/project/chip", new object[0])).InnerText;
+			this._projectFile.FileVersion = xmlDocument.SelectSingleNode(string.Format("/project/ver", new object[0])).InnerText;
+			xmlnode = xmlDocument.SelectSingleNode(string.Format("/project/ide-ver", new object[0]));
+			if (xmlnode != null)
+			{
+				this._projectFile.IDEVersion = xmlnode.InnerText;
+			}
+			// A count that does not parse leaves num at 0, so every config value stays 0.
+			string innerText = xmlDocument.SelectSingleNode(string.Format("/project/config-values/@count", new object[0])).InnerText;
+			int num = 0;
+			int.TryParse(innerText, out num);
+			string innerText2 = xmlDocument.SelectSingleNode(string.Format("/project/config-values", new object[0])).InnerText;
+			// Always 20 slots: the count is clamped to 20 below, and unread slots stay 0. If count
+			// exceeds the number of space-separated tokens, array2[i] throws
+			// IndexOutOfRangeException.
+			uint[] array = new uint[20];
+			string[] array2 = innerText2.Split(new char[]
+			{
+				' '
+			});
+			num = Math.Min(20, num);
+			for (int i = 0; i < num; i++)
+			{
+				uint num2 = 0u;
+				// Tokens are hex without a prefix, matching the "{0:x4}" format UnLoad writes; a
+				// token that fails to parse becomes 0.
+				uint.TryParse(array2[i], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out num2);
+				array[i] = num2;
+			}
+			this._projectFile.ConfigValues = array;
+			// Any type text other than exactly "lib" loads as CCS.
+			this._projectFile.PrjOutputType = ProjectOutputType.CCS;
+			if (xmlDocument.SelectSingleNode(string.Format("/project/type", new object[0])).InnerText == "lib")
+			{
+				this._projectFile.PrjOutputType = ProjectOutputType.LIB;
+			}
+			XmlNode xmlNode = xmlDocument.SelectSingleNode(string.Format("/project/clean-ram", new object[0]));
+			if (xmlNode != null && xmlNode.InnerText == "true")
+			{
+				this._projectFile.Properties.IsCleanRam = true;
+			}
+			this._projectFile.OptLevel = "debug";
+			XmlNode xmlNode2 = xmlDocument.SelectSingleNode(string.Format("/project/OPT", new object[0]));
+			if (xmlNode2 != null)
+			{
+				this._projectFile.OptLevel = xmlNode2.InnerText;
+			}
+			// Relies on ProjectPath already being set; the path argument is only used to load the
+			// XML.
+			string directoryName = Path.GetDirectoryName(this._projectFile.ProjectPath);
+			// output-dir is stored relative to the project directory and appended by plain
+			// concatenation, so the stored text must begin with a separator. UnLoad strips exactly
+			// the directory length to keep this round trip.
+			this._projectFile.OutputDir = directoryName + xmlDocument.SelectSingleNode(string.Format("/project/output-dir", new object[0])).InnerText;
+			XmlNode folderNode = xmlDocument.SelectSingleNode(string.Format("/project/folder", new object[0]));
+			this.LoadFiles(folderNode, this._projectFile.HsprjFileFolder, directoryName);
+			xmlDocument.SelectSingleNode(string.Format("/project/properties", new object[0]));
+			XmlNode xmlNode3 = xmlDocument.SelectSingleNode(string.Format("/project/record", new object[0]));
+			if (xmlNode3 != null)
+			{
+				XmlNode xmlNode4 = null;
+				for (int j = 0; j < xmlNode3.ChildNodes.Count; j++)
+				{
+					xmlNode4 = xmlNode3.ChildNodes[j];
+					ProjectRecordItem projectRecordItem = new ProjectRecordItem();
+					// A record item without a name attribute throws NullReferenceException here.
+					projectRecordItem.Name = xmlNode4.Attributes["name"].Value;
+					projectRecordItem.Value = xmlNode4.InnerText;
+					XmlAttribute xmlAttribute = xmlNode4.Attributes["addr"];
+					if (xmlAttribute != null)
+					{
+						projectRecordItem.Address = xmlAttribute.Value;
+					}
+					else
+					{
+						projectRecordItem.Address = "";
+					}
+					XmlAttribute xmlAttribute2 = xmlNode4.Attributes["dest"];
+					if (xmlAttribute2 != null)
+					{
+						projectRecordItem.Destination = xmlAttribute2.Value;
+					}
+					else
+					{
+						projectRecordItem.Destination = "";
+					}
+					ProjectRecordItem.AddProjectRecordValue(this._projectFile.ProjectRecordMap, projectRecordItem);
+				}
+			}
+			XmlNode xmlNode5 = xmlDocument.SelectSingleNode(string.Format("/project/compile-config", new object[0]));
+			if (xmlNode5 != null)
+			{
+				this._projectFile.Configuration = xmlNode5.InnerText;
+			}
+		}
+		/// <summary>
+		/// Legacy format: always creates src and inc subfolders under the project directory, then
+		/// lists their files from the [Src] and [Inc] sections.
+		/// </summary>
+		public void LoadHsprjFile(string path)
+		{
+			string text = Path.GetDirectoryName(path);
+			ProjectFolder projectFolder = new ProjectFolder();
+			projectFolder.FolderPath = text + "\\src";
+			this._projectFile.HsprjFileFolder.SubFolderList.Add(projectFolder);
+			ProjectFolder projectFolder2 = new ProjectFolder();
+			projectFolder2.FolderPath = text + "\\inc";
+			this._projectFile.HsprjFileFolder.SubFolderList.Add(projectFolder2);
+			StringBuilder stringBuilder = new StringBuilder(256);
+			Win32API.GetPrivateProfileString("Name", "PrjName", "", stringBuilder, 256, path);
+			StringBuilder stringBuilder2 = new StringBuilder(256);
+			Win32API.GetPrivateProfileString("Name", "ChipType", "", stringBuilder2, 256, path);
+			this._projectFile.ChipName = stringBuilder2.ToString();
+			StringBuilder stringBuilder3 = new StringBuilder(256);
+			Win32API.GetPrivateProfileString("Name", "CompileType", "", stringBuilder3, 256, path);
+			StringBuilder stringBuilder4 = new StringBuilder(256);
+			Win32API.GetPrivateProfileString("Name", "KuFileType", "", stringBuilder4, 256, path);
+			// Only the exact value "False" gives CCS; a missing key reads as "" and gives LIB.
+			if (stringBuilder4.ToString() == "False")
+			{
+				this._projectFile.PrjOutputType = ProjectOutputType.CCS;
+			}
+			else
+			{
+				this._projectFile.PrjOutputType = ProjectOutputType.LIB;
+			}
+			StringBuilder stringBuilder5 = new StringBuilder(256);
+			string appName = null;
+			// Only keys Key0 to Key99 are probed, and gaps are skipped, so the 101st file or later
+			// is never seen. Values longer than 255 characters are cut by the 256-character
+			// buffer.
+			for (int i = 0; i < 100; i++)
+			{
+				appName = string.Format("Key{0}", i);
+				Win32API.GetPrivateProfileString("Src", appName, "", stringBuilder5, 256, path);
+				if (stringBuilder5.ToString() != "")
+				{
+					projectFolder.FileList.Add(text + "\\src\\" + stringBuilder5);
+				}
+			}
+			for (int j = 0; j < 100; j++)
+			{
+				appName = string.Format("Key{0}", j);
+				Win32API.GetPrivateProfileString("Inc", appName, "", stringBuilder5, 256, path);
+				if (stringBuilder5.ToString() != "")
+				{
+					projectFolder2.FileList.Add(text + "\\inc\\" + stringBuilder5);
+				}
+			}
+		}
+		/// <summary>
+		/// Writes the ProjectFile back to path as .hsprj2 XML, in the element order LoadHsprj2File
+		/// reads. Config values are written as hex without a prefix, for example 0x1A gives "001a
+		/// ".
+		/// </summary>
+		public void UnLoad(string path)
+		{
+			XmlDocument xmlDocument = new XmlDocument();
+			XmlDeclaration newChild = xmlDocument.CreateXmlDeclaration("1.0", "utf-8", null);
+			xmlDocument.AppendChild(newChild);
+			XmlNode xmlNode = xmlDocument.CreateElement("project");
+			xmlDocument.AppendChild(xmlNode);
+			XmlNode xmlNode2 = xmlDocument.CreateElement("chip");
+			xmlNode2.InnerText = string.Format("{0}", this._projectFile.ChipName);
+			xmlNode.AppendChild(xmlNode2);
+			XmlNode xmlNode3 = xmlDocument.CreateElement("ver");
+			xmlNode3.InnerText = this._projectFile.FileVersion;
+			xmlNode.AppendChild(xmlNode3);
+			XmlNode xmlNode4 = xmlDocument.CreateElement("ide-ver");
+			xmlNode4.InnerText = this._projectFile.IDEVersion;
+			xmlNode.AppendChild(xmlNode4);
+			string text = "";
+			for (int i = 0; i < this._projectFile.ConfigValues.Length; i++)
+			{
+				text += string.Format("{0:x4} ", this._projectFile.ConfigValues[i]);
+			}
+			XmlNode xmlNode5 = xmlDocument.CreateElement("config-values");
+			XmlAttribute xmlAttribute = xmlDocument.CreateAttribute("count");
+			xmlAttribute.Value = string.Format("{0}", this._projectFile.ConfigValues.Length);
+			xmlNode5.Attributes.Append(xmlAttribute);
+			xmlNode5.InnerText = text;
+			xmlNode.AppendChild(xmlNode5);
+			string text2 = "ccs";
+			if (this._projectFile.PrjOutputType == ProjectOutputType.LIB)
+			{
+				text2 = "lib";
+			}
+			XmlNode xmlNode6 = xmlDocument.CreateElement("type");
+			xmlNode6.InnerText = text2;
+			xmlNode.AppendChild(xmlNode6);
+			XmlNode xmlNode7 = xmlDocument.CreateElement("clean-ram");
+			xmlNode7.InnerText = (this._projectFile.Properties.IsCleanRam ? "true" : "false");
+			xmlNode.AppendChild(xmlNode7);
+			XmlNode xmlNode8 = xmlDocument.CreateElement("OPT");
+			xmlNode8.InnerText = this._projectFile.OptLevel;
+			xmlNode.AppendChild(xmlNode8);
+			// OutputDir must begin with the project directory, or this Substring cuts the wrong
+			// characters or throws when OutputDir is shorter.
+			int length = Path.GetDirectoryName(this._projectFile.ProjectPath).Length;
+			XmlNode xmlNode9 = xmlDocument.CreateElement("output-dir");
+			xmlNode9.InnerText = this._projectFile.OutputDir.Substring(length);
+			xmlNode.AppendChild(xmlNode9);
+			XmlNode xmlNode10 = xmlDocument.CreateElement("folder");
+			xmlNode.AppendChild(xmlNode10);
+			this.UnLoadFiles(xmlDocument, xmlNode10, this._projectFile.HsprjFileFolder);
+			XmlNode xmlNode11 = xmlDocument.CreateElement("properies");
+			xmlNode.AppendChild(xmlNode11);
+			XmlNode xmlNode12 = xmlDocument.CreateElement("record");
+			foreach (KeyValuePair<string, ProjectRecordItem> current in this._projectFile.ProjectRecordMap)
+			{
+				XmlNode xmlNode13 = xmlDocument.CreateElement("record-item");
+				XmlAttribute xmlAttribute2 = xmlDocument.CreateAttribute("name");
+				xmlAttribute2.Value = current.Key;
+				xmlNode13.Attributes.Append(xmlAttribute2);
+				XmlAttribute xmlAttribute3 = xmlDocument.CreateAttribute("addr");
+				xmlAttribute3.Value = current.Value.Address;
+				xmlNode13.Attributes.Append(xmlAttribute3);
+				XmlAttribute xmlAttribute4 = xmlDocument.CreateAttribute("dest");
+				xmlAttribute4.Value = current.Value.Destination;
+				xmlNode13.Attributes.Append(xmlAttribute4);
+				xmlNode13.InnerText = current.Value.Value;
+				xmlNode12.AppendChild(xmlNode13);
+			}
+			xmlNode.AppendChild(xmlNode12);
+			XmlNode xmlNode14 = xmlDocument.CreateElement("compile-config");
+			xmlNode14.InnerText = this._projectFile.Configuration;
+			xmlNode.AppendChild(xmlNode14);
+			xmlDocument.Save(path);
+		}
+		/// <summary>
+		/// Folder paths are built as dir + "\" + name, while file entries are appended to the
+		/// folder path with no separator, so each file entry must carry its own leading separator.
+		/// </summary>
+		private void LoadFiles(XmlNode folderNode, ProjectFolder folder, string dir)
+		{
+			folder.FolderPath = dir;
+			for (int i = 0; i < folderNode.ChildNodes.Count; i++)
+			{
+				if (folderNode.ChildNodes[i].Name == "folder")
+				{
+					string value = folderNode.ChildNodes[i].Attributes["name"].Value;
+					ProjectFolder projectFolder = new ProjectFolder();
+					folder.SubFolderList.Add(projectFolder);
+					this.LoadFiles(folderNode.ChildNodes[i], projectFolder, dir + "\\" + value);
+				}
+				else
+				{
+					folder.FileList.Add(dir + folderNode.ChildNodes[i].InnerText);
+				}
+			}
+		}
+		/// <summary>
+		/// File entries are written relative to FolderPath by stripping its length, so every file
+		/// path must begin with its folder's path. Files are written before subfolders.
+		/// </summary>
+		private void UnLoadFiles(XmlDocument dom, XmlNode folderNode, ProjectFolder folder)
+		{
+			int count = folder.FileList.Count;
+			int length = folder.FolderPath.Length;
+			for (int i = 0; i < count; i++)
+			{
+				XmlNode xmlNode = dom.CreateElement("file");
+				string innerText = folder.FileList[i].Substring(length);
+				xmlNode.InnerText = innerText;
+				folderNode.AppendChild(xmlNode);
+			}
+			for (int i = 0; i < folder.SubFolderList.Count; i++)
+			{
+				XmlNode xmlNode2 = dom.CreateElement("folder");
+				XmlAttribute xmlAttribute = dom.CreateAttribute("name");
+				// Only the last path segment is stored as the folder name; LoadFiles rebuilds the
+				// full path from the parent.
+				xmlAttribute.Value = Path.GetFileName(folder.SubFolderList[i].FolderPath);
+				xmlNode2.Attributes.Append(xmlAttribute);
+				folderNode.AppendChild(xmlNode2);
+				this.UnLoadFiles(dom, xmlNode2, folder.SubFolderList[i]);
+			}
+		}
+		/// <summary>
+		/// Returns the text of /project/{propertyName}, or "" when the node is absent, so a missing
+		/// node and an empty value look the same. propertyName is used as XPath, not escaped.
+		/// </summary>
+		public static string GetProperty(string path, string propertyName)
+		{
+			string text = path;
+			XmlDocument xmlDocument = new XmlDocument();
+			xmlDocument.Load(text);
+			XmlNode xmlNode = xmlDocument.SelectSingleNode(string.Format("/project/{0}", propertyName));
+			if (xmlNode != null)
+			{
+				IDEGlobal.DebugOutput(string.Format("{2} : Get Node [{0}] Value [{1}]", propertyName, xmlNode.InnerText, path));
+				return xmlNode.InnerText;
+			}
+			IDEGlobal.DebugOutput(string.Format("app_settings : Node [{0}] is null", propertyName));
+			return "";
+		}
+		/// <summary>
+		/// Creates /project/{propertyName} as the last child of project if it is missing, then
+		/// saves the whole file.
+		/// </summary>
+		public static void SetProperty(string path, string propertyName, string propertyValue)
+		{
+			string text = path;
+			XmlDocument xmlDocument = new XmlDocument();
+			xmlDocument.Load(text);
+			XmlNode xmlNode = xmlDocument.SelectSingleNode(string.Format("/project/{0}", propertyName));
+			if (xmlNode == null)
+			{
+				XmlNode newChild = xmlDocument.CreateElement(string.Format("{0}", propertyName));
+				XmlNode xmlNode2 = xmlDocument.SelectSingleNode("project");
+				xmlNode2.InsertAfter(newChild, xmlNode2.LastChild);
+				xmlNode = newChild;
+			}
+			xmlNode.InnerText = propertyValue;
+			xmlDocument.Save(text);
+			IDEGlobal.DebugOutput(string.Format("{2} : Set Node [{0}] Value [{1}]", propertyName, propertyValue, path));
+		}
+	}
+}
