@@ -199,6 +199,7 @@ namespace ZDockManager
 		//Caculate the location of drag handler and two buttons
 		protected override void OnSizeChanged(EventArgs e)
 		{
+			base.OnSizeChanged(e);
 			Rectangle rc = this.ClientRectangle;
 			// Example: a 200x150 client area leaves a 192x142 rect after the 4 pixel padding, so
 			// with a top header the body is 192x126 and the grip is 192-24-2 = 166 wide.

@@ -1,0 +1,10 @@
+namespace ZDockManager
+{
+    public enum DirectionType
+    {
+        Top,
+        Bottom,
+        Left,
+        Right
+    }
+}

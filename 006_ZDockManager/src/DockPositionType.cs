@@ -1,0 +1,10 @@
+namespace ZDockManager
+{
+    internal enum DockPositionType
+    {
+        Left,
+        Right,
+        Top,
+        Bottom
+    }
+}

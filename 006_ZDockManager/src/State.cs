@@ -1,0 +1,8 @@
+namespace ZDockManager
+{
+    internal enum State
+    {
+        Normal,
+        Down
+    }
+}
