@@ -2,9 +2,6 @@ using ZGuiDoc;
 using ZGuiDoc.Document;
 using System.Drawing;
 using System.Windows.Forms;
-using Settings;
-using Configuration;
-using Configuration.Schema;
 using DebugService;
 
 namespace IDE

@@ -4,7 +4,6 @@ using System.Text;
 using System.IO;
 using System.Xml;
 using System.Windows.Forms;
-using Config;
 using DebugService;
 namespace IDE.Src
 {

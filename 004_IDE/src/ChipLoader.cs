@@ -7,9 +7,7 @@ using System.Xml;
 using DebugService;
 
 using System.ComponentModel;
-using ZGUI;
 
-using ExtendFunc;
 
 namespace IDE.Src
 {

@@ -1,7 +1,6 @@
 using ZGuiDoc;
 
 using System.Windows.Forms;
-using ZGuiDoc.Document;
 using ZGuiDoc.Gui.CompletionWindow;
 
 namespace IDE

@@ -1,10 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using ZGuiLib;
-using IDE.Debuger;
-using IDE.Src.Parsers;
-using ZSpace.Tools.Generic.CustomedType;
 using System.Runtime.InteropServices;
 
 namespace IDE

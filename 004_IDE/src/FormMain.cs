@@ -582,7 +582,7 @@ namespace IDE
         /// configuration words are applied. Answering No throws away what was entered in the
         /// dialog.
         /// </summary>
-        void DoSetCodeOption(Project prj)
+        internal void DoSetCodeOption(Project prj)
         {
             try
             {
@@ -623,7 +623,7 @@ namespace IDE
         /// Opens the chip's include file for the project's language, C or asm. The language is
         /// compared without regard to case. For any other language the file name stays null.
         /// </summary>
-        void DoOpenHeaderFile(Project prj)
+        internal void DoOpenHeaderFile(Project prj)
         {
             try
             {
@@ -665,10 +665,12 @@ namespace IDE
             try
             {
                 FormAppSettings fm = new FormAppSettings();
+                fm.SelectedFont = EditorFont;
                 fm.Init(PrjManager.CurProject);
                 if (fm.ShowDialog() == DialogResult.OK)
                 {
                     Font font = fm.SelectedFont;
+                    ApplyEditorFont(font);
                     int val = AppSettingsLoader.GetProperty("eeprom-enable").ToLower() == "true" ? 1 : 0;
 
                     bool enableEepromWnd = false;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using ZGuiLib;
-using Settings;
 using System.Drawing;
 using DebugService;
 using DebugSymbols;
@@ -350,7 +349,7 @@ namespace IDE
         private string GetTypeString(SymbolType symType)
         {
             string str = "";
-            if(symType.Qualifter == QualifterType.@volatile)
+            if(symType.Qualifter == QualifterType.VOLATILE)
             {
                 str += "volatile ";
             }

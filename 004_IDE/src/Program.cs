@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Security.Principal;
 using System.Diagnostics;
-using DRATELOR_Tools;
 using IDE.Src;
 
 namespace IDE
@@ -52,6 +51,7 @@ namespace IDE
             DebugService.DebugServiceGlobal.WarningOutput = new DebugService.LogDelete(IDEGlobal.WarningOutput);
             DebugService.DebugServiceGlobal.InfoOutput = new DebugService.LogDelete(IDEGlobal.InfoOutput);
             DebugService.DebugServiceGlobal.MiscMessageOutput = new DebugService.LogDelete(IDEGlobal.MiscMessageOutput);
+            DebugSymbols.SMGlobal.ErrorOutput = IDEGlobal.ErrorOutput;
 
             mainForm = new FormMain();
             Application.Run(mainForm);

@@ -1,4 +1,3 @@
-using IDE.Properties;
 using IDE.Src;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
-using ZGuiDoc;
 namespace IDE
 {
 	public class SearchParam

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using Microsoft.Win32;
-using IDE.Debugging.MDbg;
 
 namespace IDE.Src
 {

@@ -1,0 +1,49 @@
+using System.Windows.Forms;
+using IDE.Src;
+
+namespace IDE
+{
+    /// <summary>
+    /// Chip chooser dialog hosting the chip tree; OK is enabled once a chip is picked.
+    /// </summary>
+    public class FormChooseChip : Form
+    {
+        private FormChipSelect _chipSelect;
+
+        public Chip Chip
+        {
+            get { return _chipSelect.Chip; }
+        }
+
+        public FormChooseChip()
+        {
+            Panel panelChip = new Panel { Location = new System.Drawing.Point(12, 32), Size = new System.Drawing.Size(300, 300), BorderStyle = BorderStyle.FixedSingle };
+            Label labelChip = new Label { Text = "芯片: (未选择)", Location = new System.Drawing.Point(12, 10), AutoSize = true };
+            Button buttonOK = new Button { Text = "确定", Location = new System.Drawing.Point(156, 342), Width = 75, DialogResult = DialogResult.OK, Enabled = false };
+            Button buttonCancel = new Button { Text = "取消", Location = new System.Drawing.Point(237, 342), Width = 75, DialogResult = DialogResult.Cancel };
+            this.Controls.AddRange(new Control[] { labelChip, panelChip, buttonOK, buttonCancel });
+            this.AcceptButton = buttonOK;
+            this.CancelButton = buttonCancel;
+            this.AutoScaleMode = AutoScaleMode.None;
+            this.ClientSize = new System.Drawing.Size(324, 377);
+            this.FormBorderStyle = FormBorderStyle.FixedDialog;
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.ShowInTaskbar = false;
+            this.StartPosition = FormStartPosition.CenterParent;
+            this.Name = "FormChooseChip";
+            this.Text = "选择芯片";
+
+            _chipSelect = new FormChipSelect();
+            _chipSelect.Parent = panelChip;
+            _chipSelect.Dock = DockStyle.Fill;
+            _chipSelect.OnChipChanged += delegate
+            {
+                labelChip.Text = "芯片: " + _chipSelect.Chip.Name;
+                buttonOK.Enabled = true;
+            };
+            _chipSelect.Show();
+            _chipSelect.InitView();
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Windows.Forms;
+using IDE.Src.GUIs;
+
+namespace IDE
+{
+    /// <summary>
+    /// Project settings dialog hosting the general project page.
+    /// </summary>
+    public class FormProjectSettings : Form
+    {
+        private TabPage tabPageGeneral;
+        private FormProjectSettingGeneral _general;
+
+        public FormProjectSettings(FormMain main)
+        {
+            InitializeComponent();
+            _general = new FormProjectSettingGeneral(tabPageGeneral);
+        }
+
+        public void Init(Project prj)
+        {
+            _general.CurProject = prj;
+            _general.Init();
+            _general.Show();
+        }
+
+        private void InitializeComponent()
+        {
+            TabControl tabControl = new TabControl { Location = new System.Drawing.Point(12, 12), Size = new System.Drawing.Size(460, 260) };
+            tabPageGeneral = new TabPage("常规");
+            tabControl.TabPages.Add(tabPageGeneral);
+            Button buttonOK = new Button { Text = "确定", Location = new System.Drawing.Point(316, 282), Width = 75 };
+            buttonOK.Click += delegate
+            {
+                if (_general.OnButtonOKClick())
+                {
+                    this.DialogResult = DialogResult.OK;
+                }
+            };
+            Button buttonCancel = new Button { Text = "取消", Location = new System.Drawing.Point(397, 282), Width = 75, DialogResult = DialogResult.Cancel };
+            this.Controls.AddRange(new Control[] { tabControl, buttonOK, buttonCancel });
+            this.AcceptButton = buttonOK;
+            this.CancelButton = buttonCancel;
+            this.AutoScaleMode = AutoScaleMode.None;
+            this.ClientSize = new System.Drawing.Size(484, 317);
+            this.FormBorderStyle = FormBorderStyle.FixedDialog;
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.ShowInTaskbar = false;
+            this.StartPosition = FormStartPosition.CenterParent;
+            this.Name = "FormProjectSettings";
+            this.Text = "项目设置";
+        }
+    }
+}
