@@ -308,9 +308,9 @@ namespace DebugService
                         this.CmdRunToAddr.Dat[1] = (byte)((exitAddr >> 8) & 0xff);
                         CmdRunToAddr.SendForAck();
                         WaitStop();
-                        // CurrentPC is not read again after this step, so UpdateValue works from
-                        // the PC that WaitStop read.
+                        // The step executes the function's return; the PC is read again after it.
                         CmdStep.SendForAck();    
+                        CurrentPC = GetPC();
                     }
                 }
                 else
@@ -467,6 +467,8 @@ namespace DebugService
                 }
             }
             ramReader.stopReadNext = false;
+            // Cleared before the reader wakes, so a command sent right after waits for this pass.
+            ramReader.stopReadData.Reset();
             ramReader.startReadData.Set();
         }
         public void UpdateValues(bool updatePC)
