@@ -530,6 +530,8 @@ namespace DebugService
 
          ramReader.stopReadNext = false;
          // Clearing stopReadNext before signalling lets the reader thread start a new read pass.
+         // Cleared before the reader wakes, so a command sent right after waits for this pass.
+         ramReader.stopReadData.Reset();
          ramReader.startReadData.Set();
       }
 

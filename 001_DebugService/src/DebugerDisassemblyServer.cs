@@ -482,6 +482,8 @@ namespace DebugService
                 }
             }
             this.ramReader.stopReadNext = false;
+            // Cleared before the reader wakes, so a command sent right after waits for this pass.
+            this.ramReader.stopReadData.Reset();
             this.ramReader.startReadData.Set();
         }
 
