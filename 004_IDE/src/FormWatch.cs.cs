@@ -525,15 +525,16 @@ namespace IDE
             }
         }
         /// <summary>
-        /// When called off the UI thread, it reruns itself through Invoke, which blocks until the
-        /// UI thread has finished.
+        /// When called off the UI thread (the RAM reader), it reruns through DoUpdateValue on the
+        /// UI thread without waiting: a UI thread that is stopping the reader would never serve a
+        /// blocking Invoke.
         /// </summary>
         private void UpdateUI()
         {
             if (this.InvokeRequired)
             {
-                delegateUpdateUI run = new delegateUpdateUI(UpdateUI);                
-                this.Invoke(run);
+                delegateUpdateUI run = new delegateUpdateUI(DoUpdateValue);                
+                this.BeginInvoke(run);
             }
             else
             {
