@@ -224,7 +224,7 @@ namespace IDE
 
         /// <summary>
         /// The debug windows are shown only while a session runs; the disassembly view comes up
-        /// by itself for the Sn8c family, whose run control always works on it.
+        /// by itself, with disassembly debugging on, for the Sn8c family, whose run control always works on it.
         /// </summary>
         private void ShowDebugWindows(bool show)
         {
@@ -235,6 +235,7 @@ namespace IDE
             if (!show || Debuger is DebugerSn8c)
             {
                 ShowDock(dockWndDisassembly, show);
+                Program.IsDisassemblyDebuger = show;
             }
         }
 
@@ -525,7 +526,8 @@ namespace IDE
 
         /// <summary>
         /// Puts the run arrow on the PC's source line (the debuggers count lines from 1, the
-        /// editor from 0). A PC without a source file is shown by the disassembly view.
+        /// editor from 0). A PC without a source file, or one the disassembly engine reports (its
+        /// lines are the listing's), is shown by the disassembly view.
         /// </summary>
         private void Debuger_OnUpdatePcValue(object sender, DebugUpdateValueEventArgs e)
         {
@@ -536,7 +538,7 @@ namespace IDE
             }
             statusLabelNotice.Text = string.Format("PC: {0:X4}", e.PCValue);
             ClearRunMarks();
-            if (e.FilePath == null || Debuger == null)
+            if (e.FilePath == null || Debuger == null || sender == Debuger.DisassemblyDebuger)
             {
                 return;
             }
