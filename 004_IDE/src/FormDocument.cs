@@ -239,9 +239,14 @@ namespace IDE
             return base.ProcessCmdKey(ref msg, keyData);
         }
 
+        /// <summary>
+        /// When the main window closes, a file of an open project is left to the main window's one
+        /// save prompt for all projects.
+        /// </summary>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            if (NeedSave)
+            if (NeedSave && !(e.CloseReason == CloseReason.MdiFormClosing && FormManager != null
+                && FormManager.MainWindow.PrjManager.GetProjectByFilePath(FilePath) != null))
             {
                 DialogResult res = MessageBox.Show(string.Format("{0} 已修改，是否保存？", _title), "保存",
                     MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);

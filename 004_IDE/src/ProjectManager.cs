@@ -238,6 +238,16 @@ namespace IDE
 				return;
 			}
 			this.CurProject = prj;
+			IDEFileActionEventArgs iDEFileActionEventArgs = new IDEFileActionEventArgs();
+			iDEFileActionEventArgs.ActionType = IDEFileActionType.ACTIVE_PROJECT_CHANGED;
+			iDEFileActionEventArgs.Success = true;
+			iDEFileActionEventArgs.Project = prj;
+			iDEFileActionEventArgs.ProjectPath = prj != null ? prj.ProjectPath : null;
+			iDEFileActionEventArgs.ActionCycle = IDEActionCycle.AFTER;
+			if (this.OnProjectManagerEvent != null)
+			{
+				this.OnProjectManagerEvent(this, iDEFileActionEventArgs);
+			}
 		}
 		public void ProjectChanged(Project prj, bool change)
 		{
