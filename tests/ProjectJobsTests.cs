@@ -70,25 +70,29 @@ namespace Tests
             });
         }
 
-        static void PickChip(Control dlg, string chip)
+        /// <summary>Clicks the chip in the dialog's chip tree; false when the tree takes no clicks.</summary>
+        static bool PickChip(Control dlg, string chip)
         {
             FormChipSelect sel = All(dlg).OfType<FormChipSelect>().Single();
             TreeNode node = Field<TreeView>(sel, "treeViewChip").Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()).Single(n => n.Text == chip);
             Call(sel, "TreeViewChip_NodeMouseClick", null, new TreeNodeMouseClickEventArgs(node, MouseButtons.Left, 1, 0, 0));
+            return sel.Enabled;
         }
 
         /// <summary>File > New Project: name, folder and chip; OK.</summary>
         static Project NewProject(IdeSession ide, string dir, string name, string chip)
         {
+            bool usable = false;
             ide.Answer<FormNewProject>(f =>
             {
                 TextBox[] boxes = All(f).OfType<TextBox>().ToArray();
                 boxes[0].Text = name;
                 boxes[1].Text = dir;
-                PickChip(f, chip);
+                usable = PickChip(f, chip);
                 Press(f, "确定");
             });
             Click(ide, "menuFileNewProject");
+            Assert.True(usable, "the chip tree takes no clicks");
             return ide.Get(() => ide.Main.PrjManager.CurProject);
         }
 
@@ -98,7 +102,7 @@ namespace Tests
                 .SelectMany(n => new[] { n }.Concat(n.Nodes.Cast<TreeNode>())).Select(n => n.Text).ToArray());
         }
 
-        /// <summary>Runs an item of the project tree's context menu on the node with that text.</summary>
+        /// <summary>Right-presses the node with that text in the project tree and runs an item of its context menu.</summary>
         static void TreeAction(IdeSession ide, string node, string action)
         {
             ide.Run(() =>
@@ -106,7 +110,8 @@ namespace Tests
                 FormProject form = ide.Main._projectFrom;
                 TreeView tree = Field<TreeView>(form, "treeProject");
                 Call(form, "RebuildTree");
-                tree.SelectedNode = tree.Nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(n.Nodes.Cast<TreeNode>())).First(n => n.Text == node);
+                TreeNode target = tree.Nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(n.Nodes.Cast<TreeNode>())).First(n => n.Text == node);
+                Call(tree, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, target.Bounds.X + 2, target.Bounds.Y + 2, 0));
                 ContextMenuStrip menu = Field<ContextMenuStrip>(form, "menuContext");
                 Call(form, "MenuContext_Opening", menu, new System.ComponentModel.CancelEventArgs());
                 menu.Items.Cast<ToolStripItem>().Single(i => i.Text == action).PerformClick();
@@ -410,6 +415,8 @@ namespace Tests
                 TreeAction(ide, "a [DEMOA8]", "设为当前项目");
                 Assert.Same(first, ide.Get(() => ide.Main.PrjManager.CurProject));
                 Assert.EndsWith(first.ProjectPath, ide.Get(() => ide.Main.Text));
+                Click(ide, "menuFileSaveAll");
+                Assert.EndsWith(first.ProjectPath, ide.Get(() => ide.Main.Text));
             }
         }
 
@@ -432,8 +439,16 @@ namespace Tests
             using (IdeSession ide = new IdeSession())
             {
                 Project prj = NewProject(ide, IdeSession.NewFolder(), "p", "DEMOP8");
-                ide.Answer<FormProjectSettings>(f => { All(f).OfType<CheckBox>().Single().Checked = true; Press(f, "确定"); });
+                bool usable = false;
+                ide.Answer<FormProjectSettings>(f =>
+                {
+                    CheckBox lib = All(f).OfType<CheckBox>().Single();
+                    usable = lib.Enabled;
+                    lib.Checked = true;
+                    Press(f, "确定");
+                });
                 Click(ide, "menuFileProjectSettings");
+                Assert.True(usable);
                 Assert.Equal(ProjectOutputType.LIB, prj.PrjOutputType);
                 Assert.False(prj.Saved);
             }
@@ -459,13 +474,14 @@ namespace Tests
             using (IdeSession ide = new IdeSession())
             {
                 Project prj = NewProject(ide, IdeSession.NewFolder(), "p", "DEMOP8");
-                ide.Answer<FormChooseChip>(f => { PickChip(f, "DEMOS8"); Press(f, "确定"); });
+                bool usable = false;
+                ide.Answer<FormChooseChip>(f => { usable = PickChip(f, "DEMOS8"); Press(f, "确定"); });
                 bool asked = false;
                 ide.Answer<FormSetCodeOption>(f => { asked = true; Press(f, "确定"); });
                 ide.AnswerMessageBox(DialogResult.OK);
                 Click(ide, "toolStripButtonChangeChip");
                 Assert.Equal("DEMOS8", prj.ChipName);
-                Assert.True(asked);
+                Assert.True(usable && asked);
                 Assert.Equal(prj.CurChip.DefautlConfigWord, prj.ConfigValues);
                 Assert.True(ide.WaitFor(() => TreeTexts(ide).Contains("p [DEMOS8]")));
 

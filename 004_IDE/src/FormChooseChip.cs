@@ -44,6 +44,9 @@ namespace IDE
             };
             _chipSelect.Show();
             _chipSelect.InitView();
+            // Mono's ShowDialog disables every open form, this nested one too; it is enabled again
+            // once the dialog shows, so the chip can be clicked.
+            this.Shown += delegate { _chipSelect.Enabled = true; };
         }
     }
 }

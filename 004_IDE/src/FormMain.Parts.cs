@@ -1136,6 +1136,8 @@ namespace IDE
             {
                 DoSaveProject(prj);
             }
+            // DoSaveProject titles the window with the project it saved; the title names the current one.
+            UpdateUIState();
         }
 
         private void saveAsToolStripMenuItem_Click(object sender, EventArgs e)

@@ -31,11 +31,13 @@ namespace IDE
             treeProject.Dock = DockStyle.Fill;
             treeProject.LabelEdit = true;
             treeProject.ContextMenuStrip = menuContext;
-            treeProject.NodeMouseClick += delegate (object s, TreeNodeMouseClickEventArgs e)
+            // The context menu opens on the button press, before NodeMouseClick, so the node is
+            // picked on the press.
+            treeProject.MouseDown += delegate (object s, MouseEventArgs e)
             {
-                if (e.Button == MouseButtons.Right)
+                if (e.Button == MouseButtons.Right && treeProject.GetNodeAt(e.Location) != null)
                 {
-                    treeProject.SelectedNode = e.Node;
+                    treeProject.SelectedNode = treeProject.GetNodeAt(e.Location);
                 }
             };
             treeProject.NodeMouseDoubleClick += delegate (object s, TreeNodeMouseClickEventArgs e)

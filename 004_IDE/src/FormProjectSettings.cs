@@ -16,6 +16,9 @@ namespace IDE
         {
             InitializeComponent();
             _general = new FormProjectSettingGeneral(tabPageGeneral);
+            // Mono's ShowDialog disables every open form, this nested page too; it is enabled
+            // again once the dialog shows.
+            this.Shown += delegate { _general.Enabled = true; };
         }
 
         public void Init(Project prj)
