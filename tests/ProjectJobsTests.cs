@@ -79,8 +79,8 @@ namespace Tests
             return sel.Enabled;
         }
 
-        /// <summary>File > New Project: name, folder and chip; OK.</summary>
-        static Project NewProject(IdeSession ide, string dir, string name, string chip)
+        /// <summary>New Project (File menu, or the given item): name, folder and chip; OK.</summary>
+        static Project NewProject(IdeSession ide, string dir, string name, string chip, string item = "menuFileNewProject")
         {
             bool usable = false;
             ide.Answer<FormNewProject>(f =>
@@ -91,7 +91,7 @@ namespace Tests
                 usable = PickChip(f, chip);
                 Press(f, "确定");
             });
-            Click(ide, "menuFileNewProject");
+            Click(ide, item);
             Assert.True(usable, "the chip tree takes no clicks");
             return ide.Get(() => ide.Main.PrjManager.CurProject);
         }
@@ -118,7 +118,7 @@ namespace Tests
             });
         }
 
-        /// <summary>Opens a project's file from the tree and types a line into it.</summary>
+        /// <summary>Opens a project's file from the tree and puts text at its start.</summary>
         static FormDocument Edit(IdeSession ide, string file, string text)
         {
             TreeAction(ide, file, "打开");
@@ -150,10 +150,10 @@ namespace Tests
             return prj;
         }
 
-        static void Open(IdeSession ide, string path)
+        static void Open(IdeSession ide, string path, string item = "menuFileOpenProject")
         {
             AnswerPath(ide, path);
-            Click(ide, "menuFileOpenProject");
+            Click(ide, item);
         }
 
         [Fact]
@@ -170,7 +170,8 @@ namespace Tests
                 Assert.Equal(new string[0], ide.Messages);
             }
         }
-            [Fact]
+
+        [Fact]
         public void NewProjectRefusesAPathAlreadyOpen()
         {
             using (IdeSession ide = new IdeSession())
@@ -215,7 +216,7 @@ namespace Tests
                 string old = Path.Combine(dir, "old.hsprj");
                 File.WriteAllText(old, "[Name]\r\nPrjName=old\r\nChipType=DEMOS8\r\nKuFileType=False\r\n[Src]\r\nKey0=main.c\r\n");
                 ide.AnswerMessageBox(DialogResult.OK);
-                Open(ide, old);
+                Open(ide, old, "toolStripButtonOpen");
                 Project prj = ide.Get(() => ide.Main.PrjManager.CurProject);
                 Assert.Equal(Path.Combine(dir, "old.hsprj2"), prj.ProjectPath);
                 Assert.Equal("DEMOS8", prj.CurChip.Name);
@@ -357,6 +358,13 @@ namespace Tests
                 Assert.Equal(Path.Combine(dir, "main.hsprj2"), prj.ProjectPath);
                 Assert.Equal(2, prj.GetFiles(".c").Count);
                 Assert.True(ide.WaitFor(() => TreeTexts(ide).Contains("util.c")));
+                // the new project has no chip yet: the user chooses one
+                ide.Answer<FormChooseChip>(f => { PickChip(f, "DEMOP8"); Press(f, "确定"); });
+                ide.Answer<FormSetCodeOption>(f => Press(f, "确定"));
+                ide.AnswerMessageBox(DialogResult.OK);
+                Click(ide, "toolStripButtonChangeChip");
+                Assert.Equal("DEMOP8", prj.ChipName);
+                Assert.Equal(new[] { "配置已保存" }, ide.Messages);
             }
         }
 
@@ -411,7 +419,7 @@ namespace Tests
             {
                 string dir = IdeSession.NewFolder();
                 Project first = NewProject(ide, dir, "a", "DEMOA8");
-                NewProject(ide, dir, "b", "DEMOP8");
+                NewProject(ide, dir, "b", "DEMOP8", "menuProjectNewProject");
                 TreeAction(ide, "a [DEMOA8]", "设为当前项目");
                 Assert.Same(first, ide.Get(() => ide.Main.PrjManager.CurProject));
                 Assert.EndsWith(first.ProjectPath, ide.Get(() => ide.Main.Text));
@@ -515,7 +523,7 @@ namespace Tests
                 Assert.Equal(0u, prj.ConfigValues[0] & 1);
                 Click(ide, "menuFileSaveAll");
                 Click(ide, "menuFileCloseProject");
-                Open(ide, prj.ProjectPath);
+                Open(ide, prj.ProjectPath, "menuProjectOpenProject");
                 string wdt = null;
                 ide.Answer<FormSetCodeOption>(f =>
                 {

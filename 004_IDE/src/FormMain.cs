@@ -546,8 +546,9 @@ namespace IDE
 
                 if (dlg.ShowDialog() == DialogResult.OK)
                 {
-                    // Choosing the same chip again, or no chip, changes nothing.
-                    if (dlg.Chip != null && prj.CurChip.Name != dlg.Chip.Name)
+                    // Choosing the same chip again, or no chip, changes nothing. A project made by
+                    // adding files has no chip yet.
+                    if (dlg.Chip != null && (prj.CurChip == null || prj.CurChip.Name != dlg.Chip.Name))
                     {
                         if (Debuger != null && Debuger.Debugging == true)
                         {
