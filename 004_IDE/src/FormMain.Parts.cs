@@ -131,6 +131,8 @@ namespace IDE
             // The Test item has no job; Stop Build and Clean have none either.
             testToolStripMenuItem.Visible = false;
             menuBuildStop.Enabled = menuBuildClean.Enabled = false;
+            // Mono lays a tool strip text box out at its text box's preferred width, which is 0.
+            toolStripTextBoxFind.Control.MinimumSize = new Size(150, 0);
             toolStripTextBoxFind.Width = 150;
             menuViewBuildToolbar.Checked = menuViewEditToolbar.Checked = true;
             menuViewDebugToolbar.Checked = menuViewStardandToolbar.Checked = true;

@@ -203,6 +203,14 @@ namespace ZGuiDoc
                 || (k == Keys.Escape && Completion != null) || base.IsInputKey(keyData);
         }
 
+        /// <summary>
+        /// Every character is typed into the text; none reaches the form's mnemonics (a plain letter would open a menu).
+        /// </summary>
+        protected override bool IsInputChar(char charCode)
+        {
+            return true;
+        }
+
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
