@@ -5,8 +5,8 @@ using System.Runtime.CompilerServices;
 namespace IDE.Properties
 {
     /// <summary>
-    /// The images the code names. The art is missing, so each one is a blank 16x16 placeholder
-    /// (the editor's error and warning marks a filled circle), made on first use and then shared.
+    /// The images the code names. The art is missing, so each one is a blank 16x16 placeholder,
+    /// made on first use and then shared.
     /// </summary>
     internal static class Resources
     {
@@ -21,24 +21,6 @@ namespace IDE.Properties
                 {
                     bmp = new Bitmap(16, 16);
                     images[name] = bmp;
-                }
-                return bmp;
-            }
-        }
-
-        private static Bitmap Mark(Color color, [CallerMemberName] string name = null)
-        {
-            lock (images)
-            {
-                bool made = images.ContainsKey(name);
-                Bitmap bmp = Get(name);
-                if (!made)
-                {
-                    using (Graphics g = Graphics.FromImage(bmp))
-                    using (Brush brush = new SolidBrush(color))
-                    {
-                        g.FillEllipse(brush, 2, 2, 12, 12);
-                    }
                 }
                 return bmp;
             }
@@ -59,8 +41,8 @@ namespace IDE.Properties
         internal static Bitmap kill_annotation => Get();
         internal static Bitmap forword => Get();
         internal static Bitmap backward => Get();
-        internal static Bitmap EditError => Mark(Color.Red);
-        internal static Bitmap EditWarning => Mark(Color.Gold);
+        internal static Bitmap EditError => Get();
+        internal static Bitmap EditWarning => Get();
         internal static Bitmap DeleteHS => Get();
         internal static Bitmap first_en => Get();
         internal static Bitmap first_dis => Get();
