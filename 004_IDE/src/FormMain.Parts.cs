@@ -493,8 +493,6 @@ namespace IDE
                 EepromForm.OnNewDebuger(debuger);
                 ShowOutputView();
                 debuger.StartDebug();
-                // The target stands after its reset; breakpoints must be there before it runs.
-                DoDownloadBreakpoints();
             }
             catch (Exception ex)
             {
@@ -511,6 +509,9 @@ namespace IDE
         {
             statusLabelNotice.Text = "Debugging";
             ShowDebugWindows(true);
+            // Sent before the reset that ends the start-up: sending pauses the value reader, which
+            // only the reset's update starts again.
+            DoDownloadBreakpoints();
             UpdateUIState();
         }
 
@@ -525,7 +526,8 @@ namespace IDE
 
         /// <summary>
         /// Puts the run arrow on the PC's source line (the debuggers count lines from 1, the
-        /// editor from 0). A PC without a source file is shown by the disassembly view.
+        /// editor from 0). A PC without a source file is shown by the disassembly view, and so is
+        /// every PC of the Sn8c family, whose engines give listing positions, not source lines.
         /// </summary>
         private void Debuger_OnUpdatePcValue(object sender, DebugUpdateValueEventArgs e)
         {
@@ -536,7 +538,7 @@ namespace IDE
             }
             statusLabelNotice.Text = string.Format("PC: {0:X4}", e.PCValue);
             ClearRunMarks();
-            if (e.FilePath == null || Debuger == null)
+            if (e.FilePath == null || Debuger == null || Debuger is DebugerSn8c)
             {
                 return;
             }

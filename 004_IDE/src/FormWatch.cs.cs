@@ -525,15 +525,15 @@ namespace IDE
             }
         }
         /// <summary>
-        /// When called off the UI thread, it reruns itself through Invoke, which blocks until the
-        /// UI thread has finished.
+        /// When called off the UI thread (the value reader's), it reruns DoUpdateValue there through
+        /// BeginInvoke: the reader must not wait for a UI thread that may be waiting for it to end.
         /// </summary>
         private void UpdateUI()
         {
             if (this.InvokeRequired)
             {
-                delegateUpdateUI run = new delegateUpdateUI(UpdateUI);                
-                this.Invoke(run);
+                delegateUpdateUI run = new delegateUpdateUI(DoUpdateValue);                
+                this.BeginInvoke(run);
             }
             else
             {
