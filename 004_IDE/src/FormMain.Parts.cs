@@ -131,6 +131,8 @@ namespace IDE
             // The Test item has no job; Stop Build and Clean have none either.
             testToolStripMenuItem.Visible = false;
             menuBuildStop.Enabled = menuBuildClean.Enabled = false;
+            // Mono lays a tool strip text box out at its text box's preferred width, which is 0.
+            toolStripTextBoxFind.Control.MinimumSize = new Size(150, 0);
             toolStripTextBoxFind.Width = 150;
             menuViewBuildToolbar.Checked = menuViewEditToolbar.Checked = true;
             menuViewDebugToolbar.Checked = menuViewStardandToolbar.Checked = true;
@@ -493,8 +495,6 @@ namespace IDE
                 EepromForm.OnNewDebuger(debuger);
                 ShowOutputView();
                 debuger.StartDebug();
-                // The target stands after its reset; breakpoints must be there before it runs.
-                DoDownloadBreakpoints();
             }
             catch (Exception ex)
             {
@@ -511,6 +511,9 @@ namespace IDE
         {
             statusLabelNotice.Text = "Debugging";
             ShowDebugWindows(true);
+            // Sent before the reset that ends the start-up: sending pauses the value reader, which
+            // only the reset's update starts again.
+            DoDownloadBreakpoints();
             UpdateUIState();
         }
 
@@ -525,7 +528,8 @@ namespace IDE
 
         /// <summary>
         /// Puts the run arrow on the PC's source line (the debuggers count lines from 1, the
-        /// editor from 0). A PC without a source file is shown by the disassembly view.
+        /// editor from 0). A PC without a source file is shown by the disassembly view, and so is
+        /// every PC of the Sn8c family, whose engines give listing positions, not source lines.
         /// </summary>
         private void Debuger_OnUpdatePcValue(object sender, DebugUpdateValueEventArgs e)
         {
@@ -536,7 +540,7 @@ namespace IDE
             }
             statusLabelNotice.Text = string.Format("PC: {0:X4}", e.PCValue);
             ClearRunMarks();
-            if (e.FilePath == null || Debuger == null)
+            if (e.FilePath == null || Debuger == null || Debuger is DebugerSn8c)
             {
                 return;
             }
