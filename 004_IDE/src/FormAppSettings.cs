@@ -27,7 +27,8 @@ namespace IDE
 
         /// <summary>
         /// Each options page is a form docked inside its tab page. It must be shown explicitly,
-        /// since a form stays hidden until Show is called.
+        /// since a form stays hidden until Show is called; they are shown when the dialog loads, as
+        /// Mono disables every form already shown when ShowDialog starts.
         /// </summary>
         public FormAppSettings()
         {
@@ -57,12 +58,15 @@ namespace IDE
             _frmDebug.Parent = tabPageDebugOptions;
             _frmDebug.Dock = DockStyle.Fill;
 
-            _frmGeneralOptions.Show();
-            _frmFontAndColorOptions.Show();
-            _frmPiccOptions.Show();
-            _frmSonixCOptions.Show();
-            _frmAc0Options.Show();
-            _frmDebug.Show();
+            this.Load += delegate
+            {
+                _frmGeneralOptions.Show();
+                _frmFontAndColorOptions.Show();
+                _frmPiccOptions.Show();
+                _frmSonixCOptions.Show();
+                _frmAc0Options.Show();
+                _frmDebug.Show();
+            };
 
         }
 

@@ -838,25 +838,26 @@ namespace IDE
         }
 
         /// <summary>
-        /// Writes bytes from the EEPROM's start with Commands.CmdWriteEEPROM: Dat[0..1] address,
-        /// Dat[2..3] count, the bytes from Dat[4].
+        /// Writes bytes from the EEPROM's start as a download is sent: Commands.CmdWriteEEPROM with
+        /// Dat[0..1] address and Dat[2..3] count, then the bytes in EEPROM data packets of 58.
         /// </summary>
         private void WriteEeprom(byte[] data)
         {
             EEPROMInfo ee = Debuger.DebugProject.CurChip.EEPROM;
             UsbCommand cmd = Commands.CmdWriteEEPROM;
-            int chunk = cmd.Dat.Length - 4;
-            for (int off = 0; off < data.Length; off += chunk)
+            Array.Clear(cmd.Dat, 0, cmd.Dat.Length);
+            cmd.Dat[0] = (byte)ee.StartAddr;
+            cmd.Dat[1] = (byte)(ee.StartAddr >> 8);
+            cmd.Dat[2] = (byte)data.Length;
+            cmd.Dat[3] = (byte)(data.Length >> 8);
+            cmd.SendForAck();
+            UsbDataCommand dat = Commands.DatCmdEEPROMData;
+            for (int off = 0; off < data.Length; off += Commands.USB_DATA_LEN)
             {
-                int len = Math.Min(chunk, data.Length - off);
-                int dest = ee.StartAddr + off;
-                Array.Clear(cmd.Dat, 0, cmd.Dat.Length);
-                cmd.Dat[0] = (byte)dest;
-                cmd.Dat[1] = (byte)(dest >> 8);
-                cmd.Dat[2] = (byte)len;
-                cmd.Dat[3] = (byte)(len >> 8);
-                Array.Copy(data, off, cmd.Dat, 4, len);
-                cmd.SendForAck();
+                dat.DatLen = (byte)Math.Min(Commands.USB_DATA_LEN, data.Length - off);
+                Array.Clear(dat.Dat, 0, dat.Dat.Length);
+                Array.Copy(data, off, dat.Dat, 0, dat.DatLen);
+                dat.SendForAck();
             }
         }
 

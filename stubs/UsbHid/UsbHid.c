@@ -9,7 +9,7 @@
 #define MAX_BP 29
 
 static uint8_t rom[ROM_BYTES], ram[RAM_SIZE], ee[EE_SIZE], pending[65], rx[65];
-static uint32_t pc, running, code_len, code_ptr, read_state, last_error, has_pending, nbp;
+static uint32_t pc, running, code_len, code_ptr, ee_ptr, read_state, last_error, has_pending, nbp;
 static uint16_t crc, bps[MAX_BP];
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
@@ -54,6 +54,12 @@ static void handle(const uint8_t *q)
     const uint8_t *d = q + 5;
     uint32_t a = d[0] | d[1] << 8, n = d[2] | d[3] << 8, i;
     if (q[3] == 2) return; /* host ack: no reply */
+    if (q[3] == 0 && q[4] == 0x1D) /* EEPROM data: the bytes of the last C3, from its address on */
+    {
+        for (i = 0; i < q[5] && i < 58; i++) ee[ee_ptr++ % EE_SIZE] = q[6 + i];
+        reply(2, 1);
+        return;
+    }
     if (q[3] == 0)
     {
         for (i = 0; q[4] == 1 && i < q[5] && i < 58 && code_ptr < ROM_BYTES; i++, code_ptr++)
@@ -94,7 +100,7 @@ static void handle(const uint8_t *q)
         for (i = 0; i < n; i++) pending[6 + i] = q[4] == 0xA6 ? ram[(a + i) % RAM_SIZE] : ee[(a + i) % EE_SIZE];
         break;
     case 0xAB: for (i = 0; i < n; i++) ram[(a + i) % RAM_SIZE] = d[4]; reply(2, 1); break;
-    case 0xC3: for (i = 0; i < n && i < 55; i++) ee[(a + i) % EE_SIZE] = d[4 + i]; reply(2, 1); break;
+    case 0xC3: ee_ptr = a; reply(2, 1); break;
     case 0xC5: memset(ee, 0xFF, EE_SIZE); reply(2, 1); break;
     case 0xB1:
         reply(0, 0xB1); a = get32(d) * 2;
