@@ -131,6 +131,8 @@ namespace IDE
             // The Test item has no job; Stop Build and Clean have none either.
             testToolStripMenuItem.Visible = false;
             menuBuildStop.Enabled = menuBuildClean.Enabled = false;
+            // Mono lays a tool strip text box out at its text box's preferred width, which is 0.
+            toolStripTextBoxFind.Control.MinimumSize = new Size(150, 0);
             toolStripTextBoxFind.Width = 150;
             menuViewBuildToolbar.Checked = menuViewEditToolbar.Checked = true;
             menuViewDebugToolbar.Checked = menuViewStardandToolbar.Checked = true;
@@ -494,8 +496,6 @@ namespace IDE
                 EepromForm.OnNewDebuger(debuger);
                 ShowOutputView();
                 debuger.StartDebug();
-                // The target stands after its reset; breakpoints must be there before it runs.
-                DoDownloadBreakpoints();
             }
             catch (Exception ex)
             {
@@ -512,6 +512,9 @@ namespace IDE
         {
             statusLabelNotice.Text = "Debugging";
             ShowDebugWindows(true);
+            // Sent before the reset that ends the start-up: sending pauses the value reader, which
+            // only the reset's update starts again.
+            DoDownloadBreakpoints();
             UpdateUIState();
         }
 
@@ -526,8 +529,8 @@ namespace IDE
 
         /// <summary>
         /// Puts the run arrow on the PC's source line (the debuggers count lines from 1, the
-        /// editor from 0). A PC without a source file, or one the disassembly engine reports (its
-        /// lines are the listing's), is shown by the disassembly view.
+        /// editor from 0). A PC without a source file is shown by the disassembly view, and so is
+        /// every PC of the Sn8c family, whose engines give listing positions, not source lines.
         /// </summary>
         private void Debuger_OnUpdatePcValue(object sender, DebugUpdateValueEventArgs e)
         {
@@ -538,7 +541,7 @@ namespace IDE
             }
             statusLabelNotice.Text = string.Format("PC: {0:X4}", e.PCValue);
             ClearRunMarks();
-            if (e.FilePath == null || Debuger == null || sender == Debuger.DisassemblyDebuger)
+            if (e.FilePath == null || Debuger == null || Debuger is DebugerSn8c)
             {
                 return;
             }
@@ -836,25 +839,26 @@ namespace IDE
         }
 
         /// <summary>
-        /// Writes bytes from the EEPROM's start with Commands.CmdWriteEEPROM: Dat[0..1] address,
-        /// Dat[2..3] count, the bytes from Dat[4].
+        /// Writes bytes from the EEPROM's start as a download is sent: Commands.CmdWriteEEPROM with
+        /// Dat[0..1] address and Dat[2..3] count, then the bytes in EEPROM data packets of 58.
         /// </summary>
         private void WriteEeprom(byte[] data)
         {
             EEPROMInfo ee = Debuger.DebugProject.CurChip.EEPROM;
             UsbCommand cmd = Commands.CmdWriteEEPROM;
-            int chunk = cmd.Dat.Length - 4;
-            for (int off = 0; off < data.Length; off += chunk)
+            Array.Clear(cmd.Dat, 0, cmd.Dat.Length);
+            cmd.Dat[0] = (byte)ee.StartAddr;
+            cmd.Dat[1] = (byte)(ee.StartAddr >> 8);
+            cmd.Dat[2] = (byte)data.Length;
+            cmd.Dat[3] = (byte)(data.Length >> 8);
+            cmd.SendForAck();
+            UsbDataCommand dat = Commands.DatCmdEEPROMData;
+            for (int off = 0; off < data.Length; off += Commands.USB_DATA_LEN)
             {
-                int len = Math.Min(chunk, data.Length - off);
-                int dest = ee.StartAddr + off;
-                Array.Clear(cmd.Dat, 0, cmd.Dat.Length);
-                cmd.Dat[0] = (byte)dest;
-                cmd.Dat[1] = (byte)(dest >> 8);
-                cmd.Dat[2] = (byte)len;
-                cmd.Dat[3] = (byte)(len >> 8);
-                Array.Copy(data, off, cmd.Dat, 4, len);
-                cmd.SendForAck();
+                dat.DatLen = (byte)Math.Min(Commands.USB_DATA_LEN, data.Length - off);
+                Array.Clear(dat.Dat, 0, dat.Dat.Length);
+                Array.Copy(data, off, dat.Dat, 0, dat.DatLen);
+                dat.SendForAck();
             }
         }
 
@@ -1138,6 +1142,8 @@ namespace IDE
             {
                 DoSaveProject(prj);
             }
+            // DoSaveProject titles the window with the project it saved; the title names the current one.
+            UpdateUIState();
         }
 
         private void saveAsToolStripMenuItem_Click(object sender, EventArgs e)

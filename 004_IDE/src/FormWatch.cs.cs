@@ -525,9 +525,8 @@ namespace IDE
             }
         }
         /// <summary>
-        /// When called off the UI thread (the RAM reader), it reruns through DoUpdateValue on the
-        /// UI thread without waiting: a UI thread that is stopping the reader would never serve a
-        /// blocking Invoke.
+        /// When called off the UI thread (the value reader's), it reruns DoUpdateValue there through
+        /// BeginInvoke: the reader must not wait for a UI thread that may be waiting for it to end.
         /// </summary>
         private void UpdateUI()
         {
