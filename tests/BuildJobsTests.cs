@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using IDE;
 using Xunit;
+using static Tests.Reflect;
 
 namespace Tests
 {
@@ -154,11 +155,10 @@ namespace Tests
             File.WriteAllText(path, "<project><chip>" + chip + "</chip><ver>2</ver><config-values count=\"1\">0001</config-values>"
                 + "<type>ccs</type><OPT>9</OPT><output-dir>/bin</output-dir><folder>" + files + "</folder>"
                 + "<record><record-item name=\"R\" addr=\"40\" dest=\"ccs\">90</record-item></record></project>");
-            MethodInfo show = typeof(FormMain).GetMethod("ShowProject", BindingFlags.NonPublic | BindingFlags.Instance);
             return ide.Get(() =>
             {
                 Project prj = ide.Main.PrjManager.OpenProject(path);
-                show.Invoke(ide.Main, new object[] { prj });
+                Call(ide.Main, "ShowProject", prj);
                 return prj;
             });
         }

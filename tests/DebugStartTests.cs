@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using DebugService;
 using IDE;
 using IDE.Src.GUIs;
 using Xunit;
+using static Tests.Reflect;
 
 namespace Tests
 {
@@ -32,20 +32,10 @@ namespace Tests
             Project prj = ide.Get(() => ide.Main.PrjManager.OpenProject(path));
             if (build)
             {
-                ide.Run(() => Click(ide, "compileToolStripMenuItem_Click"));
-                Assert.True(ide.WaitFor(() => File.Exists(Path.ChangeExtension(path, ".ccs")) && Item(ide, "menuBuildBuild").Enabled));
+                ide.Run(() => Call(ide.Main, "compileToolStripMenuItem_Click"));
+                Assert.True(ide.WaitFor(() => File.Exists(Path.ChangeExtension(path, ".ccs")) && ide.Item("menuBuildBuild").Enabled));
             }
             return prj;
-        }
-
-        static ToolStripItem Item(IdeSession ide, string name)
-        {
-            return (ToolStripItem)typeof(FormMain).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ide.Main);
-        }
-
-        static void Click(IdeSession ide, string handler)
-        {
-            typeof(FormMain).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ide.Main, new object[] { ide.Main, EventArgs.Empty });
         }
 
         // the text the handler shows in its message form
@@ -53,7 +43,7 @@ namespace Tests
         {
             string text = null;
             ide.Answer<FormMsg>(f => { text = f.MessageString; f.DialogResult = DialogResult.OK; });
-            ide.Run(() => Click(ide, handler));
+            ide.Run(() => Call(ide.Main, handler));
             Assert.Empty(ide.Messages);
             return text;
         }
@@ -102,16 +92,16 @@ namespace Tests
                 UsbHID.UsbInit(DebugDevice.PID, DebugDevice.VID);
                 Reply(0xab, 0, 0, 0, 1, 0x5A); // the target's RAM 0000-00FF holds 5A
 
-                ide.Run(() => Click(ide, "startDebugToolStripMenuItem_Click"));
+                ide.Run(() => Call(ide.Main, "startDebugToolStripMenuItem_Click"));
                 Assert.Empty(ide.Messages);
-                Assert.True(ide.Get(() => ide.Main.Debuger.Debugging && Item(ide, "menuDebugExitDebug").Enabled));
+                Assert.True(ide.Get(() => ide.Main.Debuger.Debugging && ide.Item("menuDebugExitDebug").Enabled));
                 Assert.Equal(arrows, Arrows(ide));
                 ide.Run(() => ide.Main._watchForm.AddToWatch(Path.Combine(Path.GetDirectoryName(prj.ProjectPath), file), 4, "count"));
                 Assert.True(ide.WaitFor(() => FirstValue(ide.Main._sfrForm, 2) == "5A" && FirstValue(ide.Main._ramForm, 1) == "5A"
                     && FirstValue(ide.Main._watchForm, 2) == watch, 5));
 
-                ide.Run(() => Click(ide, "exitDebugToolStripMenuItem_Click"));
-                Assert.False(ide.Get(() => ide.Main.Debuger.Debugging || Item(ide, "menuDebugExitDebug").Enabled));
+                ide.Run(() => Call(ide.Main, "exitDebugToolStripMenuItem_Click"));
+                Assert.False(ide.Get(() => ide.Main.Debuger.Debugging || ide.Item("menuDebugExitDebug").Enabled));
                 Assert.Equal("", Arrows(ide));
             }
         }
@@ -124,9 +114,9 @@ namespace Tests
                 Project prj = Open(ide, "DEMOA8", "main.asm", Asm, false);
                 prj.CurChip.DebugerInfoList[0].DebugDeviceList[0].Type = 2;
                 ide.AnswerMessageBox(DialogResult.OK);
-                ide.Run(() => Click(ide, "startDebugToolStripMenuItem_Click"));
+                ide.Run(() => Call(ide.Main, "startDebugToolStripMenuItem_Click"));
                 Assert.Contains("DEMOA8", ide.Messages.Single());
-                Assert.True(ide.Get(() => (ide.Main.Debuger == null || !ide.Main.Debuger.Debugging) && Item(ide, "menuDebugStartDebug").Enabled));
+                Assert.True(ide.Get(() => (ide.Main.Debuger == null || !ide.Main.Debuger.Debugging) && ide.Item("menuDebugStartDebug").Enabled));
             }
         }
 
@@ -140,7 +130,7 @@ namespace Tests
                 AppSettingsLoader.SetProperty("download-checkdata", "true"); // the device's CRCs of code and config are checked too
                 try
                 {
-                    ide.Run(() => Click(ide, "toolStripButtonDownload_Click"));
+                    ide.Run(() => Call(ide.Main, "toolStripButtonDownload_Click"));
                 }
                 finally
                 {
@@ -173,7 +163,7 @@ namespace Tests
             using (IdeSession ide = new IdeSession())
             {
                 Project prj = Open(ide, "DEMOA8", "main.asm", Asm, true);
-                ide.Run(() => Click(ide, "toolStripButtonDownload_Click"));
+                ide.Run(() => Call(ide.Main, "toolStripButtonDownload_Click"));
                 uint[] code = CcsFile.GetCode(Path.ChangeExtension(prj.ProjectPath, ".ccs"), 1024).Item2;
                 string text = Shown(ide, "readCodeMenuItem_Click");
                 Assert.Contains("0000:" + string.Concat(Enumerable.Range(0, 16).Select(j => string.Format(" [{0:X1}]{1:x4}", j, code[j]))), text);

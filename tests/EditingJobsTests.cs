@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using IDE;
 using Xunit;
+using static Tests.Reflect;
 using ZGuiDoc;
 using ZGuiDoc.Gui.CompletionWindow;
 
@@ -20,7 +21,6 @@ namespace Tests
     {
         const string CText = "#include <stdio.h>\nint counter;\nvoid tick(void)\n{\n    counter++;\n    if (counter > 10)\n    {\n        counter = 0;\n    }\n}\n";
         const string AsmText = "; sample\n    org 0\nstart:\n    mov a, #1\n    jmp start\n";
-        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
         static string Write(string dir, string name, string text)
         {
@@ -35,21 +35,9 @@ namespace Tests
             return ide.Get(() => ide.Main.DocFormManager.ShowDocument(path));
         }
 
-        static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, Any).GetValue(o);
-        }
-
-        /// <summary>Runs a private handler (given null and EventArgs.Empty) or method of o.</summary>
-        static object Call(object o, string name, params object[] args)
-        {
-            MethodInfo m = o.GetType().GetMethods(Any).First(x => x.Name == name && (args.Length == 0 || x.GetParameters().Length == args.Length));
-            return m.Invoke(o, m.GetParameters().Length == 2 && args.Length == 0 ? new object[] { null, EventArgs.Empty } : args);
-        }
-
         static void Click(FormFind find, string button)
         {
-            ((Button)Field(find, button)).PerformClick();
+            Field<Button>(find, button).PerformClick();
         }
 
         static string Line(FormDocument doc, int line)
@@ -64,7 +52,7 @@ namespace Tests
 
         static List<string> Output(IdeSession ide)
         {
-            return ((ListBox)Field(ide.Main._messageInfoFrom.FrmOutput, "listBoxOutput")).Items.Cast<string>().ToList();
+            return Field<ListBox>(ide.Main._messageInfoFrom.FrmOutput, "listBoxOutput").Items.Cast<string>().ToList();
         }
 
         /// <summary>Each character goes its way through the message loop: pre-processing (menu mnemonics), then the control.</summary>
@@ -164,7 +152,7 @@ namespace Tests
                 FormDocument doc = Open(ide, CText);
                 ide.Run(() =>
                 {
-                    ToolStripTextBox box = (ToolStripTextBox)Field(ide.Main, "toolStripTextBoxFind");
+                    ToolStripTextBox box = Field<ToolStripTextBox>(ide.Main, "toolStripTextBoxFind");
                     Assert.True(box.Width >= 100, "the find box is laid out " + box.Width + " wide");
                     Clipboard.SetText("tick");
                     box.Focus();
@@ -233,7 +221,7 @@ namespace Tests
                     doc.Editor.SetSelection(1, 4, 1, 11);
                     ide.Main.DoFind();
                     Assert.True(ide.Main.FindWindow.Visible);
-                    Assert.Equal("counter", ((TextBox)Field(ide.Main.FindWindow, "textFind")).Text);
+                    Assert.Equal("counter", Field<TextBox>(ide.Main.FindWindow, "textFind").Text);
                     Click(ide.Main.FindWindow, "buttonFindNext");
                     Assert.Equal(4, doc.Editor.GetCurLineNum());
                     Assert.Equal("counter", doc.Editor.GetSelectionText());
@@ -249,7 +237,7 @@ namespace Tests
                 FormDocument doc = Open(ide, CText);
                 ide.Run(() =>
                 {
-                    ((ToolStripTextBox)Field(ide.Main, "toolStripTextBoxFind")).Text = "counter";
+                    Field<ToolStripTextBox>(ide.Main, "toolStripTextBoxFind").Text = "counter";
                     Call(ide.Main, "toolStripButtonNext_Click");
                     Call(ide.Main, "toolStripButtonNext_Click");
                     Assert.Equal(4, doc.Editor.GetCurLineNum());
@@ -258,7 +246,7 @@ namespace Tests
                     Assert.Equal("counter", doc.Editor.GetSelectionText());
                     Call(ide.Main, "toolStripButtonFind_Click");
                     Assert.True(ide.Main.FindWindow.Visible);
-                    Assert.Equal("counter", ((TextBox)Field(ide.Main.FindWindow, "textFind")).Text);
+                    Assert.Equal("counter", Field<TextBox>(ide.Main.FindWindow, "textFind").Text);
                 });
             }
         }
@@ -277,7 +265,7 @@ namespace Tests
                     List<string> lines = Output(ide);
                     Assert.Equal(6, lines.Count);
                     Assert.Equal(doc.FilePath + "(8): counter = 0;", lines[4]);
-                    ListBox list = (ListBox)Field(ide.Main._messageInfoFrom.FrmOutput, "listBoxOutput");
+                    ListBox list = Field<ListBox>(ide.Main._messageInfoFrom.FrmOutput, "listBoxOutput");
                     list.SelectedIndex = 4;
                     Call(ide.Main._messageInfoFrom.FrmOutput, "ListBoxOutput_DoubleClick");
                     Assert.Equal(7, doc.Editor.GetCurLineNum());
@@ -296,8 +284,8 @@ namespace Tests
                 {
                     doc.Editor.SetSelection(1, 4, 1, 11);
                     ide.Main.DoReplace();
-                    ((TextBox)Field(find, "textFind")).Text = "counter";
-                    ((TextBox)Field(find, "textReplace")).Text = "cnt";
+                    Field<TextBox>(find, "textFind").Text = "counter";
+                    Field<TextBox>(find, "textReplace").Text = "cnt";
                     Click(find, "buttonReplace");
                     Assert.Equal("int cnt;", Line(doc, 1));
                     Assert.Equal(4, doc.Editor.GetCurLineNum());
@@ -332,8 +320,8 @@ namespace Tests
                     }
                     ide.Main.DocFormManager.ShowDocument(a).Editor.GotoLine(7, 0);
                     ide.Main.DoFind();
-                    ((TextBox)Field(find, "textFind")).Text = "counter";
-                    ((ComboBox)Field(find, "comboLookIn")).SelectedIndex = 1;
+                    Field<TextBox>(find, "textFind").Text = "counter";
+                    Field<ComboBox>(find, "comboLookIn").SelectedIndex = 1;
                     Click(find, "buttonFindNext");
                     Click(find, "buttonFindNext");
                     Assert.Equal(c, ide.Main.ActivateDocumentForm.FilePath);
@@ -341,7 +329,7 @@ namespace Tests
                     Click(find, "buttonFindAll");
                     Assert.Equal(c + "(1): extern int counter;", Output(ide)[5]);
                     ide.Main.DoReplace();
-                    ((TextBox)Field(find, "textReplace")).Text = "cnt";
+                    Field<TextBox>(find, "textReplace").Text = "cnt";
                 });
                 ide.AnswerMessageBox(DialogResult.OK);
                 ide.Main.BeginInvoke(new MethodInvoker(() => Click(find, "buttonReplaceAll")));
@@ -369,7 +357,7 @@ namespace Tests
                 ide.Run(() =>
                 {
                     ide.Main.DoReplace();
-                    ((TextBox)Field(ide.Main.FindWindow, "textFind")).Text = "";
+                    Field<TextBox>(ide.Main.FindWindow, "textFind").Text = "";
                     foreach (string b in new[] { "buttonFindNext", "buttonFindAll", "buttonReplace", "buttonReplaceAll" })
                     {
                         Click(ide.Main.FindWindow, b);

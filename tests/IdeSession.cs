@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -145,6 +146,24 @@ namespace Tests
             return false;
         }
 
+        /// <summary>A menu item or tool button of the main window, by its field name.</summary>
+        public ToolStripItem Item(string name)
+        {
+            return Reflect.Field<ToolStripItem>(Main, name);
+        }
+
+        /// <summary>Clicks the item on the UI thread and waits for its handler's end.</summary>
+        public void Click(string item)
+        {
+            Run(() => Item(item).PerformClick());
+        }
+
+        /// <summary>Clicks the item without waiting, for a handler that opens a modal dialog.</summary>
+        public void ClickLater(string item)
+        {
+            Main.BeginInvoke(new MethodInvoker(() => Item(item).PerformClick()));
+        }
+
         /// <summary>A new empty folder for a test's project.</summary>
         public static string NewFolder()
         {
@@ -169,6 +188,32 @@ namespace Tests
             }
             catch (InvalidOperationException)
             {
+            }
+        }
+    }
+
+    /// <summary>Private members of the program's objects, reached by reflection.</summary>
+    public static class Reflect
+    {
+        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+        /// <summary>A field of o, declared by its type or a base type.</summary>
+        public static T Field<T>(object o, string name)
+        {
+            for (Type t = o.GetType(); ; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, Any);
+                if (f != null) return (T)f.GetValue(o);
+            }
+        }
+
+        /// <summary>Runs a method of o (its type's or a base type's) with as many parameters as args; a handler given no args gets null and EventArgs.Empty.</summary>
+        public static object Call(object o, string name, params object[] args)
+        {
+            for (Type t = o.GetType(); ; t = t.BaseType)
+            {
+                MethodInfo m = t.GetMethods(Any).FirstOrDefault(x => x.Name == name && (args.Length == 0 || x.GetParameters().Length == args.Length));
+                if (m != null) return m.Invoke(o, m.GetParameters().Length == 2 && args.Length == 0 ? new object[] { null, EventArgs.Empty } : args);
             }
         }
     }

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using IDE;
 using Xunit;
+using static Tests.Reflect;
 
 namespace Tests
 {
@@ -15,24 +15,6 @@ namespace Tests
     /// </summary>
     public class ProjectJobsTests
     {
-        static T Field<T>(object o, string name)
-        {
-            for (Type t = o.GetType(); ; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-                if (f != null) return (T)f.GetValue(o);
-            }
-        }
-
-        static void Call(object o, string method, params object[] args)
-        {
-            for (Type t = o.GetType(); ; t = t.BaseType)
-            {
-                MethodInfo m = t.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance);
-                if (m != null) { m.Invoke(o, args); return; }
-            }
-        }
-
         static IEnumerable<Control> All(Control c)
         {
             foreach (Control child in c.Controls)
@@ -40,12 +22,6 @@ namespace Tests
                 yield return child;
                 foreach (Control d in All(child)) yield return d;
             }
-        }
-
-        /// <summary>Clicks a menu item or tool button of the main window (runs its handler to the end).</summary>
-        static void Click(IdeSession ide, string item)
-        {
-            ide.Run(() => Field<ToolStripItem>(ide.Main, item).PerformClick());
         }
 
         static void Press(Form f, string text)
@@ -91,7 +67,7 @@ namespace Tests
                 usable = PickChip(f, chip);
                 Press(f, "确定");
             });
-            Click(ide, item);
+            ide.Click(item);
             Assert.True(usable, "the chip tree takes no clicks");
             return ide.Get(() => ide.Main.PrjManager.CurProject);
         }
@@ -145,15 +121,15 @@ namespace Tests
             Project prj = NewProject(ide, dir, "p", chip);
             string src = NewSource(Path.GetDirectoryName(prj.ProjectPath), file);
             AnswerPath(ide, src);
-            Click(ide, "menuProjectAddFile");
-            Click(ide, "menuFileSaveAll");
+            ide.Click("menuProjectAddFile");
+            ide.Click("menuFileSaveAll");
             return prj;
         }
 
         static void Open(IdeSession ide, string path, string item = "menuFileOpenProject")
         {
             AnswerPath(ide, path);
-            Click(ide, item);
+            ide.Click(item);
         }
 
         [Fact]
@@ -178,7 +154,7 @@ namespace Tests
             {
                 string dir = IdeSession.NewFolder();
                 AnswerPath(ide, NewSource(Path.Combine(dir, "main"), "main.c"));
-                Click(ide, "menuProjectAddFile");
+                ide.Click("menuProjectAddFile");
                 ide.AnswerMessageBox(DialogResult.OK);
                 NewProject(ide, dir, "main", "DEMOP8");
                 Assert.Equal(1, ide.Get(() => ide.Main.PrjManager.ProjectList.Count));
@@ -194,8 +170,8 @@ namespace Tests
                 Project prj = ProjectWithFile(ide, "DEMOP8", "main.c");
                 ToolStripComboBox combo = Field<ToolStripComboBox>(ide.Main, "toolStripComboBoxProjectCompileVersion");
                 ide.Run(() => combo.SelectedIndex = 1);
-                Click(ide, "menuFileSaveAll");
-                Click(ide, "menuFileCloseProject");
+                ide.Click("menuFileSaveAll");
+                ide.Click("menuFileCloseProject");
                 ide.Run(() => combo.SelectedIndex = 0);
                 Open(ide, prj.ProjectPath);
                 Project opened = ide.Get(() => ide.Main.PrjManager.CurProject);
@@ -246,7 +222,7 @@ namespace Tests
                 Project prj = ProjectWithFile(ide, "DEMOA8", "main.asm");
                 FormDocument doc = Edit(ide, "main.asm", "; edited\n");
                 ide.Run(() => prj.Changed(true));
-                Click(ide, "toolStripButtonSaveAll");
+                ide.Click("toolStripButtonSaveAll");
                 Assert.StartsWith("; edited", File.ReadAllText(doc.FilePath));
                 Assert.True(prj.Saved);
                 Assert.False(doc.NeedSave);
@@ -261,7 +237,7 @@ namespace Tests
                 Project prj = ProjectWithFile(ide, "DEMOS8", "main.c");
                 string path = Path.Combine(IdeSession.NewFolder(), "copy.hsprj2");
                 AnswerPath(ide, path);
-                Click(ide, "menuFileSaveAs");
+                ide.Click("menuFileSaveAs");
                 Assert.Equal(path, prj.ProjectPath);
                 Assert.True(File.Exists(path));
                 Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(path), "main.c")));
@@ -278,12 +254,12 @@ namespace Tests
                 FormDocument doc = Edit(ide, "main.c", "// edited\n");
                 string prompt = null;
                 ide.Answer<FormFileSavePrompt>(f => { prompt = f.Message; f.DialogResult = DialogResult.Cancel; });
-                Click(ide, "menuFileCloseProject");
+                ide.Click("menuFileCloseProject");
                 Assert.Contains("main.c", prompt);
                 Assert.Same(prj, ide.Get(() => ide.Main.PrjManager.CurProject));
                 Assert.False(doc.IsDisposed);
                 ide.Answer<FormFileSavePrompt>(f => f.DialogResult = DialogResult.Yes);
-                Click(ide, "menuProjectCloseProject");
+                ide.Click("menuProjectCloseProject");
                 Assert.Null(ide.Get(() => ide.Main.PrjManager.CurProject));
                 Assert.True(doc.IsDisposed);
                 Assert.StartsWith("// edited", File.ReadAllText(doc.FilePath));
@@ -299,11 +275,11 @@ namespace Tests
                 ProjectWithFile(ide, "DEMOA8", "main.asm");
                 FormDocument doc = Edit(ide, "main.asm", "; edited\n");
                 ide.Answer<FormFileSavePrompt>(f => f.DialogResult = DialogResult.Cancel);
-                Click(ide, "menuFileExit");
+                ide.Click("menuFileExit");
                 Assert.True(ide.Get(() => ide.Main.Visible && !doc.IsDisposed));
                 Assert.Empty(ide.Messages);
                 ide.Answer<FormFileSavePrompt>(f => f.DialogResult = DialogResult.No);
-                Click(ide, "menuFileExit");
+                ide.Click("menuFileExit");
                 Assert.True(ide.Main.IsDisposed);
                 Assert.DoesNotContain("edited", File.ReadAllText(doc.FilePath));
                 Assert.Empty(ide.Messages);
@@ -317,7 +293,7 @@ namespace Tests
             {
                 Project prj = NewProject(ide, IdeSession.NewFolder(), "p", "DEMOP8");
                 ide.Answer<FormNewFile>(f => { All(f).OfType<TextBox>().First().Text = "extra"; Press(f, "确定"); });
-                Click(ide, "menuFileNewFile");
+                ide.Click("menuFileNewFile");
                 string path = Path.Combine(Path.GetDirectoryName(prj.ProjectPath), "extra.c");
                 Assert.True(File.Exists(path));
                 Assert.Equal(path, ide.Get(() => ide.Main.ActivateDocumentForm.FilePath));
@@ -332,15 +308,15 @@ namespace Tests
                 string dir = IdeSession.NewFolder();
                 string src = NewSource(dir, "a.c");
                 AnswerPath(ide, src);
-                Click(ide, "menuFileOpenFile");
+                ide.Click("menuFileOpenFile");
                 ide.Run(() => ide.Main.ActivateDocumentForm.Editor.Document.Insert(0, "// more\n"));
-                Click(ide, "menuFileSave");
+                ide.Click("menuFileSave");
                 Assert.StartsWith("// more", File.ReadAllText(src));
-                Click(ide, "menuWindowNewWindow");
+                ide.Click("menuWindowNewWindow");
                 ide.Run(() => ide.Main.ActivateDocumentForm.Editor.Document.Insert(0, "int y;"));
                 string other = Path.Combine(dir, "b.c");
                 AnswerPath(ide, other);
-                Click(ide, "toolStripButtonSaveFile");
+                ide.Click("toolStripButtonSaveFile");
                 Assert.Equal("int y;", File.ReadAllText(other));
                 Assert.Equal(other, ide.Get(() => ide.Main.ActivateDocumentForm.FilePath));
             }
@@ -353,7 +329,7 @@ namespace Tests
             {
                 string dir = IdeSession.NewFolder();
                 AnswerPath(ide, NewSource(dir, "main.c"), NewSource(dir, "util.c"));
-                Click(ide, "toolStripButtonAddFile");
+                ide.Click("toolStripButtonAddFile");
                 Project prj = ide.Get(() => ide.Main.PrjManager.CurProject);
                 Assert.Equal(Path.Combine(dir, "main.hsprj2"), prj.ProjectPath);
                 Assert.Equal(2, prj.GetFiles(".c").Count);
@@ -362,7 +338,7 @@ namespace Tests
                 ide.Answer<FormChooseChip>(f => { PickChip(f, "DEMOP8"); Press(f, "确定"); });
                 ide.Answer<FormSetCodeOption>(f => Press(f, "确定"));
                 ide.AnswerMessageBox(DialogResult.OK);
-                Click(ide, "toolStripButtonChangeChip");
+                ide.Click("toolStripButtonChangeChip");
                 Assert.Equal("DEMOP8", prj.ChipName);
                 Assert.Equal(new[] { "配置已保存" }, ide.Messages);
             }
@@ -376,7 +352,7 @@ namespace Tests
                 Project prj = NewProject(ide, IdeSession.NewFolder(), "p", "DEMOS8");
                 string lib = Path.Combine(Path.GetDirectoryName(prj.ProjectPath), "lib");
                 AnswerPath(ide, lib);
-                Click(ide, "menuProjectAddFolder");
+                ide.Click("menuProjectAddFolder");
                 Assert.True(Directory.Exists(lib));
                 Assert.Contains(lib, prj.GetDirectories(null, null));
                 Assert.True(ide.WaitFor(() => TreeTexts(ide).Contains("lib")));
@@ -423,7 +399,7 @@ namespace Tests
                 TreeAction(ide, "a [DEMOA8]", "设为当前项目");
                 Assert.Same(first, ide.Get(() => ide.Main.PrjManager.CurProject));
                 Assert.EndsWith(first.ProjectPath, ide.Get(() => ide.Main.Text));
-                Click(ide, "menuFileSaveAll");
+                ide.Click("menuFileSaveAll");
                 Assert.EndsWith(first.ProjectPath, ide.Get(() => ide.Main.Text));
             }
         }
@@ -455,7 +431,7 @@ namespace Tests
                     lib.Checked = true;
                     Press(f, "确定");
                 });
-                Click(ide, "menuFileProjectSettings");
+                ide.Click("menuFileProjectSettings");
                 Assert.True(usable);
                 Assert.Equal(ProjectOutputType.LIB, prj.PrjOutputType);
                 Assert.False(prj.Saved);
@@ -487,7 +463,7 @@ namespace Tests
                 bool asked = false;
                 ide.Answer<FormSetCodeOption>(f => { asked = true; Press(f, "确定"); });
                 ide.AnswerMessageBox(DialogResult.OK);
-                Click(ide, "toolStripButtonChangeChip");
+                ide.Click("toolStripButtonChangeChip");
                 Assert.Equal("DEMOS8", prj.ChipName);
                 Assert.True(usable && asked);
                 Assert.Equal(prj.CurChip.DefautlConfigWord, prj.ConfigValues);
@@ -499,7 +475,7 @@ namespace Tests
                 ide.Main.Debuger = debuger;
                 ide.Answer<FormChooseChip>(f => { PickChip(f, "DEMOA8"); Press(f, "确定"); });
                 ide.AnswerMessageBox(DialogResult.OK);
-                Click(ide, "menuProjectChangeChip");
+                ide.Click("menuProjectChangeChip");
                 typeof(AbstractDebuger).GetProperty("Debugging").SetValue(debuger, false);
                 Assert.Equal("DEMOS8", prj.ChipName);
                 Assert.Contains("芯片无法修改", ide.Messages.Last());
@@ -519,10 +495,10 @@ namespace Tests
                     Press(f, "确定");
                 });
                 ide.AnswerMessageBox(DialogResult.OK);
-                Click(ide, "menuProjectSetCodeOption");
+                ide.Click("menuProjectSetCodeOption");
                 Assert.Equal(0u, prj.ConfigValues[0] & 1);
-                Click(ide, "menuFileSaveAll");
-                Click(ide, "menuFileCloseProject");
+                ide.Click("menuFileSaveAll");
+                ide.Click("menuFileCloseProject");
                 Open(ide, prj.ProjectPath, "menuProjectOpenProject");
                 string wdt = null;
                 ide.Answer<FormSetCodeOption>(f =>
@@ -530,7 +506,7 @@ namespace Tests
                     wdt = All(f).OfType<ListView>().Single().Items.Cast<ListViewItem>().Single(i => i.Text == "WDT").SubItems[1].Text;
                     Press(f, "取消");
                 });
-                Click(ide, "toolStripButtonCodeOption");
+                ide.Click("toolStripButtonCodeOption");
                 Assert.Equal("Disable", wdt);
             }
         }
@@ -543,7 +519,7 @@ namespace Tests
                 ProjectWithFile(ide, "DEMOS8", "main.c");
                 TreeAction(ide, "p [DEMOS8]", "打开芯片头文件");
                 Assert.EndsWith("DEMOS8.h", ide.Get(() => ide.Main.ActivateDocumentForm.FilePath));
-                Click(ide, "menuFileCloseProject");
+                ide.Click("menuFileCloseProject");
                 ProjectWithFile(ide, "DEMOA8", "main.asm");
                 TreeAction(ide, "p [DEMOA8]", "打开芯片头文件");
                 Assert.EndsWith("DEMOA8.inc", ide.Get(() => ide.Main.ActivateDocumentForm.FilePath));
@@ -557,7 +533,7 @@ namespace Tests
             {
                 string src = NewSource(IdeSession.NewFolder(), "a.c");
                 AnswerPath(ide, src);
-                Click(ide, "menuFileOpenFile");
+                ide.Click("menuFileOpenFile");
                 File.WriteAllText(src, "int changed;");
                 File.SetLastWriteTime(src, DateTime.Now.AddMinutes(1));
                 ide.AnswerMessageBox(DialogResult.Yes);

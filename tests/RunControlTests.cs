@@ -2,11 +2,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using DebugService;
 using IDE;
 using Xunit;
+using static Tests.Reflect;
 using ZGuiDoc;
 using ZGuiLib;
 
@@ -58,7 +58,7 @@ namespace Tests
             doc = ide.Get(() => { ide.Main.PrjManager.OpenProject(prj); return ide.Main.DocFormManager.ShowDocument(src); });
             if (debug)
             {
-                Click("menuDebugStartDebug");
+                ide.Click("menuDebugStartDebug");
                 Assert.True(ide.Get(() => ide.Main.Debuger.Debugging), string.Join("\n", ide.Messages));
             }
         }
@@ -68,20 +68,15 @@ namespace Tests
         {
             if (ide != null)
             {
-                Click("menuDebugExitDebug");
+                ide.Click("menuDebugExitDebug");
                 ide.Dispose();
             }
-        }
-
-        void Click(string item)
-        {
-            ide.Run(() => ((ToolStripItem)typeof(FormMain).GetField(item, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ide.Main)).PerformClick());
         }
 
         /// <summary>Clicks an item whose wait dialog goes on (the target runs) until its Stop button is pressed.</summary>
         void ClickAndStop(string item)
         {
-            ide.Main.BeginInvoke(new MethodInvoker(() => Click(item)));
+            ide.ClickLater(item);
             Form dlg = null;
             Assert.True(ide.WaitFor(() => (dlg = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == "FormQueryMachineState" && f.Visible)) != null));
             ide.Run(() => ((Button)dlg.Controls["buttonStop"]).PerformClick());
@@ -99,8 +94,7 @@ namespace Tests
             {
                 TextArea area = ed.ActiveTextAreaControl.TextArea;
                 int y = area.TextView.DrawingPosition.Top + (line - area.TextView.FirstVisibleLine) * area.TextView.FontHeight + 2;
-                typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(area,
-                    new object[] { new MouseEventArgs(MouseButtons.Left, 1, area.IconBarMargin.DrawingPosition.X + 2, y, 0) });
+                Call(area, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, area.IconBarMargin.DrawingPosition.X + 2, y, 0));
             });
         }
 
@@ -136,21 +130,21 @@ namespace Tests
             Start(chipName);
             int entry = chip == "DEMOP8" ? 3 : 0; // cc1's reset runs on to main
             AssertArrowAt(entry);
-            Click("toolStripButtonStepIn");
+            ide.Click("toolStripButtonStepIn");
             AssertArrowAt(entry + 1);
-            Click("menuDebugReset");
+            ide.Click("menuDebugReset");
             AssertArrowAt(entry);
             Caret(Ed, Line(4));
-            Click("menuDebugRunToCursor");
+            ide.Click("menuDebugRunToCursor");
             AssertArrowAt(4);
-            Click("menuDebugStepOver"); // the call at 4 is run over
+            ide.Click("menuDebugStepOver"); // the call at 4 is run over
             AssertArrowAt(5);
             Caret(Ed, Line(1));
-            Click("toolStripButtonRunToCursor");
+            ide.Click("toolStripButtonRunToCursor");
             AssertArrowAt(1);
-            Click("menuDebugStepOut"); // through sub's return
+            ide.Click("menuDebugStepOut"); // through sub's return
             AssertArrowAt(3);
-            Click("menuDebugStepIn");
+            ide.Click("menuDebugStepIn");
             AssertArrowAt(4);
             Assert.Equal(new Form[] { doc }, ide.Get(() => ide.Main.MdiChildren)); // no other file was opened for the arrow
             Assert.Empty(ide.Messages);
@@ -164,13 +158,13 @@ namespace Tests
         {
             Start(chipName);
             Caret(Ed, Line(5));
-            Click("menuDebugToggleBreakpoint");
+            ide.Click("menuDebugToggleBreakpoint");
             Assert.Equal(new[] { Line(5) }, ide.Get(() => Ed.GetAllBreakpoints()));
-            Click("toolStripButtonRun");
+            ide.Click("toolStripButtonRun");
             AssertArrowAt(5);
-            Click("menuDebugKillAllBreakpoint");
+            ide.Click("menuDebugKillAllBreakpoint");
             Assert.Empty(ide.Get(() => Ed.GetAllBreakpoints()));
-            Click("menuDebugReset");
+            ide.Click("menuDebugReset");
             ClickAndStop("menuDebugRun");
             byte[] pc = Ask(0xba);
             Assert.Equal(Line(pc[5]), ide.Get(() => Arrow(Ed)));
@@ -183,19 +177,19 @@ namespace Tests
             Start("DEMOP8");
             TextEditor dis = ide.Main._disassemblyForm.Editor;
             Caret(doc.Editor, Line(4));
-            Click("toolStripButtonToggleBreakpoint");
+            ide.Click("toolStripButtonToggleBreakpoint");
             IconBarClick(doc.Editor, Line(7));
             ide.Run(() => dis.AddBreakpointAtLine(1));
             Caret(doc.Editor, 1); // a line without code
-            Click("menuDebugToggleBreakpoint");
+            ide.Click("menuDebugToggleBreakpoint");
             IconBarClick(doc.Editor, Line(6)); // a fifth, over the chip's max-breakpoint of 4
             Assert.Equal(3, ide.Get(() => doc.Editor.GetAllBreakpoints().Count));
             Assert.Equal(new byte[] { 3, 4, 0, 7, 0, 1, 0, 0 }, Commands.CmdSetBreakpoint.Dat.Take(8));
             Caret(doc.Editor, Line(4));
-            Click("menuDebugToggleBreakpoint");
+            ide.Click("menuDebugToggleBreakpoint");
             IconBarClick(doc.Editor, Line(7));
             Assert.Equal(new byte[] { 1, 1, 0, 0 }, Commands.CmdSetBreakpoint.Dat.Take(4));
-            Click("menuDebugRun"); // from main's first line the run wraps round to the breakpoint at 1
+            ide.Click("menuDebugRun"); // from main's first line the run wraps round to the breakpoint at 1
             AssertArrowAt(1);
         }
 
@@ -203,17 +197,17 @@ namespace Tests
         public void TheDisassemblyWindowShowsTheArrowAndStepsWhileDisassemblyDebugging()
         {
             Start("DEMOP8");
-            Click("menuViewDisassemblyWindow");
+            ide.Click("menuViewDisassemblyWindow");
             disassembly = true;
             Assert.True(ide.Get(() => Ed.Visible));
-            Click("menuDebugStepIn");
+            ide.Click("menuDebugStepIn");
             AssertArrowAt(4);
             Assert.StartsWith("0004    1001    call 0001h", ide.Get(() => Ed.Document.GetText(Ed.Document.GetLineSegment(4))));
             Assert.Equal(-1, ide.Get(() => Arrow(doc.Editor)));
-            Click("menuDebugStepOver");
+            ide.Click("menuDebugStepOver");
             AssertArrowAt(5);
             Caret(Ed, 7);
-            Click("menuDebugRunToCursor");
+            ide.Click("menuDebugRunToCursor");
             AssertArrowAt(7);
         }
 
@@ -221,9 +215,9 @@ namespace Tests
         public void ThePauseItemStopsATargetRunningAfterADownload()
         {
             Start("DEMOA8", false);
-            Click("toolStripButtonDownload");
+            ide.Click("toolStripButtonDownload");
             Assert.Equal(0, Ask(0xa7)[5]);
-            Click("menuDebugPause");
+            ide.Click("menuDebugPause");
             Assert.Equal(1, Ask(0xa7)[5]);
         }
 
@@ -236,18 +230,17 @@ namespace Tests
             Start(chipName);
             ide.Run(() => doc.Editor.GotoLine(0, chip == "DEMOA8" ? 1 : 6)); // in "count"
             ide.Run(() => doc.Editor.ActiveTextAreaControl.TextArea.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "添加到监视").PerformClick());
-            TreeListView watch = ((ZListTreeViewEx)typeof(FormWatch).GetField("treeListView1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ide.Main._watchForm)).TreeListView;
+            TreeListView watch = Field<ZListTreeViewEx>(ide.Main._watchForm, "treeListView1").TreeListView;
             Func<string, ToolStripItem> watchItem = text => watch.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == text);
             ListViewItem row = ide.Get(() => watch.Items.Cast<ListViewItem>().Single());
             Assert.Equal(new[] { "count", "00H" }, ide.Get(() => new[] { row.Text, row.SubItems[2].Text }));
             ide.Run(() => watchItem("十进制显示").PerformClick());
             int addr = Convert.ToInt32(ide.Get(() => row.SubItems[1].Text).TrimEnd('H'), 16);
-            ide.Run(() => ((EventHandler<EventArgsValueChanged>)typeof(TreeListView).GetField("OnValueChanged", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(watch))(watch, new EventArgsValueChanged(addr, 90, 1)));
+            ide.Run(() => Field<EventHandler<EventArgsValueChanged>>(watch, "OnValueChanged")(watch, new EventArgsValueChanged(addr, 90, 1)));
             // the chip's register (PORTA, P0 for cc2) changes too
             int sfr = chip == "DEMOS8" ? 0xd0 : 5;
             ide.Run(() => new UsbCommand(1, 0xab, "test") { Dat = { [0] = (byte)sfr, [2] = 1, [4] = 3 } }.SendForAck());
-            Click("menuDebugStepIn");
+            ide.Click("menuDebugStepIn");
             Assert.True(ide.WaitFor(() => row.SubItems[2].Text == "90"));
             ListView ram = (ListView)ide.Main._ramForm.Controls[0], sfrs = (ListView)ide.Main._sfrForm.Controls[0];
             Assert.True(ide.WaitFor(() => ram.Items.Cast<ListViewItem>().Single(r => r.Text == (addr & ~0xf).ToString("X4")).SubItems[1 + (addr & 0xf)].Text == "5A"));

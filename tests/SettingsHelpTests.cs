@@ -2,27 +2,17 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Drawing;
-using System.Reflection;
 using System.Windows.Forms;
 using IDE;
 using IDE.Src;
 using IDE.Src.GUIs;
 using Xunit;
+using static Tests.Reflect;
 
 namespace Tests
 {
     public class SettingsHelpTests
     {
-        static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
-        }
-
-        static ToolStripItem Item(IdeSession ide, string name)
-        {
-            return Field<ToolStripItem>(ide.Main, name);
-        }
-
         /// <summary>A new DEMOA8 project (File, New Project) with one source, built and in a debug session.</summary>
         static Project StartDebugOnDemoA8(IdeSession ide)
         {
@@ -32,16 +22,16 @@ namespace Tests
                 Field<TextBox>(f, "textName").Text = "ee";
                 Field<TextBox>(f, "textDir").Text = dir;
                 Field<FormChipSelect>(f, "_chipSelect").Chip = Chip.CreateChip("DEMOA8");
-                f.GetType().GetMethod("ButtonOK_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { null, EventArgs.Empty });
+                Call(f, "ButtonOK_Click");
             });
-            ide.Main.BeginInvoke(new MethodInvoker(() => Item(ide, "menuFileNewProject").PerformClick()));
+            ide.ClickLater("menuFileNewProject");
             Assert.True(ide.WaitFor(() => ide.Main.PrjManager.CurProject != null));
             Project prj = ide.Get(() => ide.Main.PrjManager.CurProject);
             string src = Path.Combine(Path.GetDirectoryName(prj.ProjectPath), "main.asm");
             File.WriteAllText(src, "main:\r\n    nop\r\n    goto main\r\n");
             ide.Run(() => { ide.Main.PrjManager.AddFile(prj, src); ide.Main.DoCompile(prj); });
-            Assert.True(ide.WaitFor(() => Item(ide, "menuDebugStartDebug").Enabled && ide.Main.CompilerManager.Success), string.Join("|", ide.Messages));
-            ide.Run(() => Item(ide, "menuDebugStartDebug").PerformClick());
+            Assert.True(ide.WaitFor(() => ide.Item("menuDebugStartDebug").Enabled && ide.Main.CompilerManager.Success), string.Join("|", ide.Messages));
+            ide.Click("menuDebugStartDebug");
             Assert.True(ide.WaitFor(() => ide.Main.Debuger != null && ide.Main.Debuger.Debugging), string.Join("|", ide.Messages));
             return prj;
         }
@@ -54,11 +44,6 @@ namespace Tests
                 f.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
                 f.Controls.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
             });
-        }
-
-        static void Click(IdeSession ide, string item)
-        {
-            ide.Main.BeginInvoke(new MethodInvoker(() => Item(ide, item).PerformClick()));
         }
 
         /// <summary>J63, J64: the EEPROM window and Read, Load, Export and Erase EEPROM on DEMOA8 (64 bytes at Data 0x100).</summary>
@@ -74,17 +59,17 @@ namespace Tests
                 string dir = IdeSession.NewFolder(), load = Path.Combine(dir, "in.txt"), export = Path.Combine(dir, "out.txt");
                 File.WriteAllLines(load, Enumerable.Range(0, 64).Select(i => (i * 3).ToString("X2")));
                 AnswerFile(ide, load);
-                Click(ide, "loadEEPROMFileToolStripMenuItem");
+                ide.ClickLater("loadEEPROMFileToolStripMenuItem");
                 Assert.True(ide.WaitFor(() => cell() == "00BD"), cell());
                 ide.Run(() => ide.Main.Debuger.Data[0x101] = 0);
-                ide.Run(() => Item(ide, "readEEPROMToolStripMenuItem").PerformClick());
+                ide.Click("readEEPROMToolStripMenuItem");
                 Assert.Equal(3u, ide.Get(() => ide.Main.Debuger.Data[0x101]));
                 AnswerFile(ide, export);
-                Click(ide, "exportEEPORMDataToolStripMenuItem");
+                ide.ClickLater("exportEEPORMDataToolStripMenuItem");
                 Assert.True(ide.WaitFor(() => File.Exists(export)));
                 Assert.Equal(File.ReadAllLines(load), File.ReadAllLines(export));
                 ide.AnswerMessageBox(DialogResult.OK);
-                Click(ide, "eepromEraseToolStripMenuItem");
+                ide.ClickLater("eepromEraseToolStripMenuItem");
                 Assert.True(ide.WaitFor(() => cell() == "FFFF"), cell());
                 Assert.Single(ide.Messages);
             }
@@ -125,13 +110,13 @@ namespace Tests
                         Field<Button>(f, "buttonOK").PerformClick();
                     });
                     Assert.True(ide.Get(() => ide.Main.EepromForm.Visible));
-                    Click(ide, "menuOptionSettings");
-                    Assert.True(ide.WaitFor(() => !Item(ide, "readEEPROMToolStripMenuItem").Enabled), string.Join("|", ide.Messages));
+                    ide.ClickLater("menuOptionSettings");
+                    Assert.True(ide.WaitFor(() => !ide.Item("readEEPROMToolStripMenuItem").Enabled), string.Join("|", ide.Messages));
                     Assert.Equal("True,tools/writer.exe,True,True,debug,(自动选择)+" + src + ",True", shown);
                     Assert.Equal(new[] { "true", "5.0v", "false" }, new[] { "device-update", "device-vdd", "eeprom-enable" }.Select(AppSettingsLoader.GetProperty));
                     Assert.Equal(new object[] { "speed", true, src }, new object[] { prj.OptLevel, prj.Properties.IsCleanRam, prj.EntryFile });
                     Assert.False(ide.Get(() => ide.Main.EepromForm.Visible || ide.Main.Debuger.DebugerActuator.ReadDataCommandList.Any(c => c.CmdID == 0xC2)));
-                    ide.Run(() => Item(ide, "menuWindowNewWindow").PerformClick());
+                    ide.Click("menuWindowNewWindow");
                     Assert.True(ide.WaitFor(() => ide.Main.MdiChildren.OfType<FormDocument>().Count() == 2));
                     Assert.All(ide.Get(() => ide.Main.MdiChildren.OfType<FormDocument>().Select(d => d.Editor.Font).ToList()), f => Assert.Equal(font, f));
                 }
@@ -181,11 +166,11 @@ namespace Tests
                 {
                     AppSettingsLoader.SetProperty("writer-path", Path.Combine(dir, "none.exe"));
                     ide.AnswerMessageBox(DialogResult.OK);
-                    Click(ide, "toolStripButtonOpenWriter");
+                    ide.ClickLater("toolStripButtonOpenWriter");
                     Assert.True(ide.WaitFor(() => ide.Messages.Count == 1));
                     Assert.Contains("none.exe", ide.Messages[0]);
                     AppSettingsLoader.SetProperty("writer-path", writer);
-                    ide.Run(() => Item(ide, "toolStripButtonOpenWriter").PerformClick());
+                    ide.Click("toolStripButtonOpenWriter");
                     Assert.True(ide.WaitFor(() => File.Exists(Path.Combine(dir, "started.txt"))));
                     Assert.Equal(dir, File.ReadAllText(Path.Combine(dir, "started.txt")).Trim());
                 }
@@ -208,7 +193,7 @@ namespace Tests
                     shown = new[] { Field<GroupBox>(f, "groupBoxLogo").Text, Field<Label>(f, "labelVersion").Text, Field<RichTextBox>(f, "richTextBox1").Text };
                     Field<Button>(f, "buttonOK").PerformClick();
                 });
-                Click(ide, "menuHelpAbout");
+                ide.ClickLater("menuHelpAbout");
                 Assert.True(ide.WaitFor(() => shown != null && ide.Main.CanFocus));
                 Assert.Equal(IDEGlobal.GetAppNameString(), shown[0]);
                 Assert.StartsWith("Ver : " + IDEGlobal.GetVersionString() + " ", shown[1]);
@@ -228,7 +213,7 @@ namespace Tests
                     listed = Field<ListBox>(f, "listBox1").Items.Cast<string>().ToArray();
                     f.DialogResult = DialogResult.OK;
                 });
-                Click(ide, "helpToolStripMenuItem");
+                ide.ClickLater("helpToolStripMenuItem");
                 Assert.True(ide.WaitFor(() => listed != null));
                 Assert.Equal(Directory.GetFiles(Path.Combine(IdeSession.Dir, "help")).Select(Path.GetFileName).OrderBy(n => n), listed.OrderBy(n => n));
                 Assert.NotEmpty(listed);
@@ -242,8 +227,8 @@ namespace Tests
             using (IdeSession ide = new IdeSession())
             {
                 Project prj = StartDebugOnDemoA8(ide);
-                ide.Run(() => Item(ide, "menuDebugExitDebug").PerformClick());
-                ide.Run(() => Item(ide, "showDebugWindowToolStripMenuItem").PerformClick());
+                ide.Click("menuDebugExitDebug");
+                ide.Click("showDebugWindowToolStripMenuItem");
                 FormDeveloperDebug dev = ide.Get(() => Application.OpenForms.OfType<FormDeveloperDebug>().Single());
                 string hex = Path.Combine(IdeSession.NewFolder(), "code.hex");
                 AnswerFile(ide, Path.ChangeExtension(prj.ProjectPath, ".ccs"));
@@ -273,7 +258,7 @@ namespace Tests
                     foreach (string[] pair in new[] { new[] { "menuViewBuildToolbar", "toolStripBuild" }, new[] { "menuViewEditToolbar", "toolStripCodeEdit" },
                         new[] { "menuViewDebugToolbar", "toolStripDebug" }, new[] { "menuViewStardandToolbar", "toolStripStardand" } })
                     {
-                        ToolStripMenuItem item = (ToolStripMenuItem)Item(ide, pair[0]);
+                        ToolStripMenuItem item = (ToolStripMenuItem)ide.Item(pair[0]);
                         item.PerformClick();
                         Assert.False(item.Checked || Field<ToolStrip>(ide.Main, pair[1]).Visible);
                         item.PerformClick();
@@ -283,8 +268,8 @@ namespace Tests
                     docks.HideWindow(Field<ZDockManager.DockableWindow>(ide.Main, "dockWndProject"));
                     docks.HideWindow(Field<ZDockManager.DockableWindow>(ide.Main, "dockWndOutput"));
                     Assert.False(ide.Main._projectFrom.Visible || ide.Main._messageInfoFrom.Visible);
-                    Item(ide, "menuViewProjectWindow").PerformClick();
-                    Item(ide, "menuViewOutputWindow").PerformClick();
+                    ide.Item("menuViewProjectWindow").PerformClick();
+                    ide.Item("menuViewOutputWindow").PerformClick();
                     Assert.True(ide.Main._projectFrom.Visible && ide.Main._messageInfoFrom.Visible);
                 });
             }
@@ -296,7 +281,7 @@ namespace Tests
         {
             using (IdeSession ide = new IdeSession())
             {
-                Click(ide, "menuFileExit");
+                ide.ClickLater("menuFileExit");
                 DateTime end = DateTime.Now.AddSeconds(30);
                 while (!ide.Main.IsDisposed && DateTime.Now < end)
                 {
