@@ -31,26 +31,14 @@ namespace IDE
             _debuger = d;
             d.OnDebugStart += Debuger_OnDebugStart;
             d.OnUpdatePcValue += Debuger_OnUpdatePcValue;
-            d.OnDebugExit += delegate { RunOnUi(Editor.ClearRunMark); };
-        }
-
-        private void RunOnUi(MethodInvoker action)
-        {
-            if (InvokeRequired)
-            {
-                BeginInvoke(action);
-            }
-            else
-            {
-                action();
-            }
+            d.OnDebugExit += delegate { this.RunOnUi(Editor.ClearRunMark); };
         }
 
         private void Debuger_OnDebugStart(object sender, DebugEventArgs e)
         {
             // Chips without a disassembler (asm) give null: the view stays empty.
             StringBuilder code = _debuger.DebugProject.CurChip.GetDisassemblyCode();
-            RunOnUi(delegate { Editor.Text = code != null ? code.ToString() : ""; });
+            this.RunOnUi(delegate { Editor.Text = code != null ? code.ToString() : ""; });
         }
 
         /// <summary>
@@ -68,7 +56,7 @@ namespace IDE
             {
                 line = _debuger.DisassemblyDebuger.GetPCLineNum(e.PCValue);
             }
-            RunOnUi(delegate
+            this.RunOnUi(delegate
             {
                 if (line > 0 && line <= Editor.Document.TotalNumberOfLines)
                 {

@@ -256,8 +256,7 @@ namespace IDE
                 }
                 catch (Exception ex)
                 {
-                    IDEGlobal.ErrorOutput(ex.Message + ex.StackTrace);
-                    MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    FormMain.ShowError(ex);
                     e.Cancel = true;
                 }
             }
@@ -449,8 +448,7 @@ namespace IDE
             }
             catch (Exception ex)
             {
-                IDEGlobal.ErrorOutput(ex.Message + ex.StackTrace);
-                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                FormMain.ShowError(ex);
             }
         }
     }

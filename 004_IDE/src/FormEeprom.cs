@@ -44,14 +44,7 @@ namespace IDE
                 gridEeprom.Build(cells);
                 gridEeprom.ShowValues(_debuger.Data, _debuger.OldData);
             };
-            if (InvokeRequired)
-            {
-                BeginInvoke(build);
-            }
-            else
-            {
-                build();
-            }
+            this.RunOnUi(build);
         }
     }
 }

@@ -348,19 +348,6 @@ namespace IDE
             MessageBox.Show(string.Format("找不到 \"{0}\"", textFind.Text), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
-        private void Run(Action action)
-        {
-            try
-            {
-                action();
-            }
-            catch (Exception ex)
-            {
-                IDEGlobal.ErrorOutput(ex.Message + ex.StackTrace);
-                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
-        }
-
         private void InitializeComponent()
         {
             labelFind = new Label { Text = "查找内容:", Location = new System.Drawing.Point(12, 15), AutoSize = true };
@@ -379,10 +366,10 @@ namespace IDE
             buttonReplace = new Button { Text = "替换", Location = new System.Drawing.Point(365, 70), Width = 90 };
             buttonReplaceAll = new Button { Text = "全部替换", Location = new System.Drawing.Point(365, 100), Width = 90 };
             buttonClose = new Button { Text = "关闭", Location = new System.Drawing.Point(365, 130), Width = 90 };
-            buttonFindNext.Click += delegate { Run(FindNext); };
-            buttonFindAll.Click += delegate { Run(FindAll); };
-            buttonReplace.Click += delegate { Run(ReplaceOne); };
-            buttonReplaceAll.Click += delegate { Run(ReplaceAll); };
+            buttonFindNext.Click += delegate { FormMain.RunOrShowError(FindNext); };
+            buttonFindAll.Click += delegate { FormMain.RunOrShowError(FindAll); };
+            buttonReplace.Click += delegate { FormMain.RunOrShowError(ReplaceOne); };
+            buttonReplaceAll.Click += delegate { FormMain.RunOrShowError(ReplaceAll); };
             buttonClose.Click += delegate { Hide(); };
 
             this.Controls.AddRange(new Control[] { labelFind, labelReplace, labelLookIn, textFind, textReplace, comboLookIn,

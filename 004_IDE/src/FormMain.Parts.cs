@@ -246,10 +246,23 @@ namespace IDE
             ShowDock(dockWndOutput, true);
         }
 
-        private void ShowError(Exception ex)
+        internal static void ShowError(Exception ex)
         {
             IDEGlobal.ErrorOutput(ex.Message + ex.StackTrace);
             MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+
+        /// <summary>Runs the action; an error it throws is logged and shown.</summary>
+        internal static void RunOrShowError(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                ShowError(ex);
+            }
         }
 
         /// <summary>

@@ -110,8 +110,7 @@ namespace IDE
             }
             catch (Exception ex)
             {
-                IDEGlobal.ErrorOutput(ex.Message + ex.StackTrace);
-                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                FormMain.ShowError(ex);
             }
         }
 

@@ -44,7 +44,7 @@ namespace IDE
             {
                 if (e.Node.Name == "file")
                 {
-                    Run(delegate { _main.DocFormManager.ShowDocument((string)e.Node.Tag); });
+                    FormMain.RunOrShowError(delegate { _main.DocFormManager.ShowDocument((string)e.Node.Tag); });
                 }
             };
             treeProject.AfterCollapse += delegate (object s, TreeViewEventArgs e)
@@ -195,22 +195,9 @@ namespace IDE
             return node.Tag as Project;
         }
 
-        private void Run(Action action)
-        {
-            try
-            {
-                action();
-            }
-            catch (Exception ex)
-            {
-                IDEGlobal.ErrorOutput(ex.Message + ex.StackTrace);
-                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
-        }
-
         private void AddItem(string text, Action action)
         {
-            menuContext.Items.Add(text, null, delegate { Run(action); });
+            menuContext.Items.Add(text, null, delegate { FormMain.RunOrShowError(action); });
         }
 
         private bool Confirm(string text)
@@ -326,7 +313,7 @@ namespace IDE
             {
                 return;
             }
-            Run(delegate
+            FormMain.RunOrShowError(delegate
             {
                 if (File.Exists(newPath))
                 {

@@ -50,14 +50,7 @@ namespace IDE
                 gridRam.Build(cells);
                 gridRam.ShowValues(_debuger.Data, _debuger.OldData);
             };
-            if (InvokeRequired)
-            {
-                BeginInvoke(build);
-            }
-            else
-            {
-                build();
-            }
+            this.RunOnUi(build);
         }
     }
 }

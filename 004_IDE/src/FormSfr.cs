@@ -41,24 +41,12 @@ namespace IDE
             d.OnUpdateValue += delegate { ShowValues(); };
         }
 
-        private void RunOnUi(MethodInvoker action)
-        {
-            if (InvokeRequired)
-            {
-                BeginInvoke(action);
-            }
-            else
-            {
-                action();
-            }
-        }
-
         private void Debuger_OnDebugStart(object sender, DebugEventArgs e)
         {
             Chip chip = _debuger.DebugProject.CurChip;
             SfrInfo info = chip.CurSfrInfo ?? (chip.SfrInfoList.Count > 0 ? chip.SfrInfoList[0] : null);
             List<Sfr> sfrs = info != null ? new List<Sfr>(info.Sfrs) : new List<Sfr>();
-            RunOnUi(delegate
+            this.RunOnUi(delegate
             {
                 _sfrs = sfrs;
                 listSfr.BeginUpdate();
@@ -100,7 +88,7 @@ namespace IDE
                     bits[i] += string.Format("{0}={1} ", bit.Name, (v >> bit.Addr) & 1);
                 }
             }
-            RunOnUi(delegate
+            this.RunOnUi(delegate
             {
                 if (sfrs != _sfrs || listSfr.Items.Count != sfrs.Count)
                 {

@@ -84,14 +84,7 @@ namespace IDE
                     _cells[i].ForeColor = changed[i] ? Color.Red : ForeColor;
                 }
             };
-            if (InvokeRequired)
-            {
-                BeginInvoke(apply);
-            }
-            else
-            {
-                apply();
-            }
+            this.RunOnUi(apply);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Text;
+using System.Windows.Forms;
 
 namespace IDE
 {
@@ -9,6 +10,19 @@ namespace IDE
     /// </summary>
     public static class IDEGlobal
     {
+        /// <summary>Runs the action on the control's thread: at once when called there, else posted to it.</summary>
+        public static void RunOnUi(this Control control, MethodInvoker action)
+        {
+            if (control.InvokeRequired)
+            {
+                control.BeginInvoke(action);
+            }
+            else
+            {
+                action();
+            }
+        }
+
         public static bool logEnable;
         public static bool debugLogEnable;
         public static bool errorLogEnable;
