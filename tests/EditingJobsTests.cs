@@ -234,7 +234,7 @@ namespace Tests
         {
             using (IdeSession ide = new IdeSession())
             {
-                FormDocument doc = Open(ide, CText);
+                FormDocument doc = Open(ide, CText + "while (n--) ;\n");
                 ide.Run(() =>
                 {
                     Field<ToolStripTextBox>(ide.Main, "toolStripTextBoxFind").Text = "counter";
@@ -247,6 +247,11 @@ namespace Tests
                     Call(ide.Main, "toolStripButtonFind_Click");
                     Assert.True(ide.Main.FindWindow.Visible);
                     Assert.Equal("counter", Field<TextBox>(ide.Main.FindWindow, "textFind").Text);
+                    // the text is found literally, not as a pattern
+                    Field<ToolStripTextBox>(ide.Main, "toolStripTextBoxFind").Text = "(n--)";
+                    Call(ide.Main, "toolStripButtonNext_Click");
+                    Assert.Equal(10, doc.Editor.GetCurLineNum());
+                    Assert.Equal("(n--)", doc.Editor.GetSelectionText());
                 });
             }
         }
@@ -432,7 +437,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ADotOpensCodeCompletionAndEnterInsertsTheChosenEntry()
+        public void CompletionListsTheIdentifiersOfTheDocumentAndInsertsTheChosenOne()
         {
             using (IdeSession ide = new IdeSession())
             {
@@ -441,34 +446,17 @@ namespace Tests
                 {
                     TextArea area = Area(doc);
                     doc.Editor.GotoLine(10, 0);
+                    doc.Editor.DoInsert("long total;\n");
                     Call(area, "OnKeyPress", new KeyPressEventArgs('.'));
                     CodeCompletionWindow list = area.Controls.OfType<CodeCompletionWindow>().Single();
-                    Assert.Equal("Text0", ((ICompletionData)list.Items[0]).Text);
+                    Assert.Equal(new[] { "counter", "h", "if", "include", "int", "long", "stdio", "tick", "total", "void" },
+                        list.Items.Cast<ICompletionData>().Select(d => d.Text));
+                    Call(area, "OnKeyDown", new KeyEventArgs(Keys.Down));
                     Call(area, "OnKeyDown", new KeyEventArgs(Keys.Down));
                     Call(area, "OnKeyDown", new KeyEventArgs(Keys.Enter));
-                    Assert.Equal(".Text0", Line(doc, 10));
+                    Assert.Equal(".h", Line(doc, 11));
                     Assert.Empty(area.Controls.OfType<CodeCompletionWindow>());
                 });
-            }
-        }
-
-        [Fact]
-        public void RestingTheMouseOverTheTextShowsAToolTip()
-        {
-            using (IdeSession ide = new IdeSession())
-            {
-                FormDocument doc = Open(ide, CText);
-                bool shown = false;
-                Point at = ide.Get(() =>
-                {
-                    TextArea area = Area(doc);
-                    area.ToolTipRequest += (s, e) => shown = e.ToolTipShown;
-                    Rectangle r = area.TextView.DrawingPosition;
-                    return area.PointToScreen(new Point(r.X + 10, r.Y + area.TextView.FontHeight + 2));
-                });
-                // the pointer is moved by a pixel now and then: a stale move from where it stood at the start may come late
-                int k = 0;
-                Assert.True(ide.WaitFor(() => { Cursor.Position = new Point(at.X + k++ / 20 % 2, at.Y); return shown; }, 10));
             }
         }
 

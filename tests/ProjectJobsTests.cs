@@ -372,11 +372,15 @@ namespace Tests
                 FormDocument doc = ide.Get(() => ide.Main.ActivateDocumentForm);
                 TreeAction(ide, "main.c", "关闭");
                 Assert.True(doc.IsDisposed);
+                TreeView tree = Field<TreeView>(ide.Main._projectFrom, "treeProject");
+                // a click on the selected node starts no edit; only the rename item does, once
+                Assert.False(ide.Get(() => tree.LabelEdit));
                 TreeAction(ide, "main.c", "重命名");
                 ide.Run(() =>
                 {
-                    TreeView tree = Field<TreeView>(ide.Main._projectFrom, "treeProject");
+                    Assert.True(tree.SelectedNode.IsEditing);
                     Call(ide.Main._projectFrom, "TreeProject_AfterLabelEdit", tree, new NodeLabelEditEventArgs(tree.SelectedNode, "first.c"));
+                    Assert.False(tree.LabelEdit);
                 });
                 Assert.True(File.Exists(Path.Combine(dir, "first.c")));
                 TreeAction(ide, "b.c", "从项目中移除");

@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using DebugService;
 using IDE;
@@ -219,6 +221,26 @@ namespace Tests
             Assert.Equal(0, Ask(0xa7)[5]);
             ide.Click("menuDebugPause");
             Assert.Equal(1, Ask(0xa7)[5]);
+        }
+
+        [Fact]
+        public void TheToolTipNamesTheVariableUnderTheMouseOnlyDuringASession()
+        {
+            Start("DEMOP8", false);
+            string text = null;
+            ide.Run(() => doc.Editor.ActiveTextAreaControl.TextArea.ToolTipRequest += (s, e) =>
+                text = e.ToolTipShown ? (string)typeof(ToolTipRequestEventArgs).GetProperty("ToolTipText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(e) : null);
+            // the mouse rests over "total" in line 1
+            Action rest = () => ide.Run(() =>
+            {
+                TextArea area = doc.Editor.ActiveTextAreaControl.TextArea;
+                Call(area, "RequestToolTip", new Point((int)(float)Call(area.TextView, "X", 6), area.TextView.DrawingPosition.Y + area.TextView.FontHeight * 3 / 2));
+            });
+            rest();
+            Assert.Null(text);
+            ide.Click("menuDebugStartDebug");
+            rest();
+            Assert.Equal("int total  21H", text);
         }
 
         [Theory]

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
+using static Tests.Reflect;
 using ZDockManager;
 
 namespace Tests
@@ -38,6 +39,41 @@ namespace Tests
         static Rectangle OnScreen(Control c)
         {
             return c.RectangleToScreen(c.ClientRectangle);
+        }
+
+        /// <summary>Presses at a point of c, moves to a point on the screen and releases there.</summary>
+        static void Drag(Control c, Point from, Point toScreen)
+        {
+            Point to = c.PointToClient(toScreen);
+            Call(c, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
+            Call(c, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
+            Call(c, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
+            Application.DoEvents();
+        }
+
+        [Fact]
+        public void DraggingTheGripFloatsTheWindowAndDraggingItToAnEdgeDocksItAgain()
+        {
+            using (Form form = ShowMainForm())
+            {
+                DockManager manager = new DockManager(form) { CanDock = true, CanFloat = true };
+                DockableWindow window = Dock(form, manager, manager.DockContainerBottom, DockDirectionType.Horizontal);
+                Rectangle documents = OnScreen(form.Controls.OfType<MdiClient>().Single());
+                Point middle = new Point(documents.Left + documents.Width / 2, documents.Top + documents.Height / 2);
+
+                Drag(window, new Point(10, 6), middle);
+                Form floating = window.Content.FindForm();
+                Assert.False(window.IsDocked);
+                Assert.NotSame(form, floating);
+                Assert.True(floating.Visible);
+                Assert.False(manager.DockContainerBottom.Visible);
+
+                Drag(floating, new Point(20, 5), new Point(documents.Left + 5, middle.Y));
+                Assert.True(window.IsDocked);
+                Assert.False(floating.Visible);
+                Assert.True(OnScreen(manager.DockContainerLeft).Contains(OnScreen(window)));
+                Assert.True(window.Content.Visible);
+            }
         }
 
         [Fact]

@@ -1,5 +1,8 @@
 using ZGuiDoc;
 
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using ZGuiDoc.Gui.CompletionWindow;
 
@@ -63,31 +66,22 @@ namespace IDE
             return data.InsertAction(textArea, key);
         }
 
+        /// <summary>
+        /// The identifiers of the document, each once, in sorted order.
+        /// </summary>
         public ICompletionData[] GenerateCompletionData(string fileName, TextArea textArea, char charTyped)
         {
-            ICompletionData[] resultList = new ICompletionData[]{
-                new DefaultCompletionData("Text0", "Description0", 1), 
-                new DefaultCompletionData("Text1", "Description1", 1), 
-                new DefaultCompletionData("Text2", "Description2", 1), 
-                new DefaultCompletionData("Text3", "Description3", 1), 
-                new DefaultCompletionData("Text4", "Description4", 1), 
-                new DefaultCompletionData("Text5", "Description5", 1), 
-                new DefaultCompletionData("Text6", "Description6", 1), 
-                new DefaultCompletionData("Text7", "Description7", 1), 
-                new DefaultCompletionData("Text8", "Description8", 1), 
-                new DefaultCompletionData("Text9", "Description9", 1), 
-                new DefaultCompletionData("Text0", "Description10", 1), 
-                new DefaultCompletionData("Text1", "Description11", 1), 
-                new DefaultCompletionData("Text2", "Description12", 1), 
-                new DefaultCompletionData("Text3", "Description13", 1), 
-                new DefaultCompletionData("Text4", "Description14", 1), 
-                new DefaultCompletionData("Text5", "Description15", 1), 
-                new DefaultCompletionData("Text6", "Description16", 1), 
-                new DefaultCompletionData("Text7", "Description17", 1), 
-                new DefaultCompletionData("Text8", "Description18", 1), 
-                new DefaultCompletionData("Text9", "Description19", 1)                
-            };
-            return resultList;
+            SortedSet<string> words = new SortedSet<string>(StringComparer.Ordinal);
+            foreach (Match m in Regex.Matches(textArea.Document.TextContent, @"\b[A-Za-z_][A-Za-z0-9_]*"))
+            {
+                words.Add(m.Value);
+            }
+            List<ICompletionData> resultList = new List<ICompletionData>();
+            foreach (string word in words)
+            {
+                resultList.Add(new CodeCompletionData(word, null, 1));
+            }
+            return resultList.ToArray();
         }
     }
 }

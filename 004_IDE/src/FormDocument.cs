@@ -414,8 +414,16 @@ namespace IDE
             {
                 return area.SelectionManager.SelectedText.Trim();
             }
-            string text = Editor.Document.GetText(Editor.Document.GetLineSegment(area.Caret.Line));
-            int start = Math.Min(area.Caret.Column, text.Length);
+            return GetWordAt(area.Caret.Position);
+        }
+
+        /// <summary>
+        /// The identifier around a position of the text.
+        /// </summary>
+        internal string GetWordAt(ZGuiDoc.Document.TextLocation at)
+        {
+            string text = Editor.Document.GetText(Editor.Document.GetLineSegment(at.Line));
+            int start = Math.Min(at.Column, text.Length);
             int end = start;
             while (start > 0 && (char.IsLetterOrDigit(text[start - 1]) || text[start - 1] == '_'))
             {

@@ -177,9 +177,8 @@ namespace IDE
             {
                 return false;
             }
-            int len = textFind.Text.Length;
-            editor.GotoLine(hit.LineNum - 1, hit.StartPos + len);
-            editor.SetSelection(hit.LineNum - 1, hit.StartPos, hit.LineNum - 1, hit.StartPos + len);
+            editor.GotoLine(hit.LineNum - 1, hit.EndPos);
+            editor.SetSelection(hit.LineNum - 1, hit.StartPos, hit.LineNum - 1, hit.EndPos);
             return true;
         }
 

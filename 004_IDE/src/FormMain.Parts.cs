@@ -958,6 +958,8 @@ namespace IDE
         private void FormMain_Load(object sender, EventArgs e)
         {
             dockManager = new DockManager(this);
+            dockManager.CanDock = true;
+            dockManager.CanFloat = true;
             DockSite left = AddDockSite(dockManager.DockContainerLeft, DockDirectionType.Vertical, new Size(220, 400));
             DockSite bottom = AddDockSite(dockManager.DockContainerBottom, DockDirectionType.Horizontal, new Size(800, 180));
             DockSite right = AddDockSite(dockManager.DockContainerRight, DockDirectionType.Vertical, new Size(300, 400));
@@ -1019,6 +1021,8 @@ namespace IDE
             wnd.Text = content.Text;
             wnd.Content = content;
             DropWindowManagers(content);
+            // again each time it moves between the dock site and a float window
+            content.HandleCreated += delegate { DropWindowManagers(content); };
             site.AddDockWindow(wnd);
             return wnd;
         }
@@ -1409,27 +1413,20 @@ namespace IDE
             Searcher searcher = new Searcher();
             searcher.ContentString = editor.Document.TextContent;
             SearchParam param = new SearchParam();
-            param.FindWhatString = toolStripTextBoxFind.Text;
+            // Searcher takes a regular expression; the text is escaped so it is found literally.
+            param.FindWhatString = System.Text.RegularExpressions.Regex.Escape(toolStripTextBoxFind.Text);
             param.SearchUp = up;
             SearcherEventArgs hit = null;
             EventHandler<SearcherEventArgs> found = (s, ev) => hit = ev;
-            try
+            if (!searcher.SearchNextInFile("editor", param, from.Line, from.Column, found))
             {
-                if (!searcher.SearchNextInFile("editor", param, from.Line, from.Column, found))
-                {
-                    int last = editor.Document.TotalNumberOfLines - 1;
-                    searcher.SearchNextInFile("editor", param, up ? last : 0,
-                        up ? editor.Document.GetLineSegment(last).Length : 0, found);
-                }
-            }
-            catch (ArgumentException ex)
-            {
-                ShowError(ex);
-                return;
+                int last = editor.Document.TotalNumberOfLines - 1;
+                searcher.SearchNextInFile("editor", param, up ? last : 0,
+                    up ? editor.Document.GetLineSegment(last).Length : 0, found);
             }
             if (hit == null)
             {
-                statusLabelNotice.Text = string.Format("\"{0}\" not found", param.FindWhatString);
+                statusLabelNotice.Text = string.Format("\"{0}\" not found", toolStripTextBoxFind.Text);
                 return;
             }
             editor.GotoLine(hit.LineNum - 1, hit.EndPos);

@@ -29,7 +29,6 @@ namespace IDE
             this.Name = "FormProject";
             this.Text = "项目";
             treeProject.Dock = DockStyle.Fill;
-            treeProject.LabelEdit = true;
             treeProject.ContextMenuStrip = menuContext;
             // The context menu opens on the button press, before NodeMouseClick, so the node is
             // picked on the press.
@@ -283,7 +282,7 @@ namespace IDE
                         doc.Close();
                     }
                 });
-                AddItem("重命名", delegate { node.BeginEdit(); });
+                AddItem("重命名", delegate { treeProject.LabelEdit = true; node.BeginEdit(); });
                 AddItem("从项目中移除", delegate
                 {
                     if (_main.PrjManager.RemoveFile(prj, path, null))
@@ -300,6 +299,8 @@ namespace IDE
         /// </summary>
         private void TreeProject_AfterLabelEdit(object sender, NodeLabelEditEventArgs e)
         {
+            // Editing starts only from the rename item, not from a click on the selected node.
+            treeProject.LabelEdit = false;
             // The tree is rebuilt from the project afterwards, so a refused name does not stay.
             RequestRebuild();
             if (string.IsNullOrEmpty(e.Label) || e.Label.Trim().Length == 0)

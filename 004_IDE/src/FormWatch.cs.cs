@@ -346,7 +346,7 @@ namespace IDE
         /// <summary>
         /// Example: a volatile unsigned char gives "volatile unsigned char".
         /// </summary>
-        private string GetTypeString(SymbolType symType)
+        internal string GetTypeString(SymbolType symType)
         {
             string str = "";
             if(symType.Qualifter == QualifterType.VOLATILE)

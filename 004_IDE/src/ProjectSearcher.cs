@@ -211,8 +211,7 @@ namespace IDE
 				'\n'
 			});
 			// FindWhatString is used as a regex pattern without escaping, so characters such as
-			// "." or "(" act as regex syntax. EndPos adds the raw string length, not the matched
-			// length.
+			// "." or "(" act as regex syntax.
 			string pattern = param.FindWhatString;
 			if (param.MatchWholeWord)
 			{
@@ -234,7 +233,7 @@ namespace IDE
 					this.MatchedCount++;
 					if (eventHandler != null)
 					{
-						eventHandler(null, new SearcherEventArgs(i + 1, index, index + param.FindWhatString.Length, filePath, array[i], param));
+						eventHandler(null, new SearcherEventArgs(i + 1, index, index + matchCollection[j].Length, filePath, array[i], param));
 					}
 				}
 			}
@@ -284,7 +283,7 @@ namespace IDE
 						int index = matchCollection[matchCollection.Count - 1].Index;
 						if (eventHandler != null)
 						{
-							eventHandler(null, new SearcherEventArgs(num + 1, index, index + param.FindWhatString.Length, filePath, array[num], param));
+							eventHandler(null, new SearcherEventArgs(num + 1, index, index + matchCollection[matchCollection.Count - 1].Length, filePath, array[num], param));
 						}
 						num2 = index;
 						this.MatchedCount++;
@@ -312,7 +311,7 @@ namespace IDE
 						int index2 = matchCollection2[0].Index + col;
 						if (eventHandler != null)
 						{
-							eventHandler(null, new SearcherEventArgs(num + 1, index2, index2 + param.FindWhatString.Length, filePath, array[num], param));
+							eventHandler(null, new SearcherEventArgs(num + 1, index2, index2 + matchCollection2[0].Length, filePath, array[num], param));
 						}
 						// num2 is a local, so this advance is lost on return; the caller passes
 						// the next position in.

@@ -1,3 +1,4 @@
+using DebugSymbols;
 using ZGuiDoc;
 namespace IDE
 {
@@ -16,14 +17,23 @@ namespace IDE
 			editor.ActiveTextAreaControl.TextArea.ToolTipRequest += new ToolTipRequestEventHandler(toolTipProvider.OnToolTipRequest);
 		}
 		/// <summary>
-		/// The tooltip text is fixed test text followed by the mouse position.
+		/// While a debug session runs, the variable under the mouse is looked up as "add to watch"
+		/// does, and the tip shows its type, name and address; otherwise there is no tip.
 		/// </summary>
 		private void OnToolTipRequest(object sender, ToolTipRequestEventArgs e)
 		{
-			if (e.InDocument && !e.ToolTipShown)
+			FormMain main = docForm.FormManager.MainWindow;
+			if (e.InDocument && !e.ToolTipShown && main.Debuger != null && main.Debuger.Debugging)
 			{
-				TextArea textArea = this.editor.ActiveTextAreaControl.TextArea;
-				e.ShowToolTip("this is test tooltip text" + e.MousePosition);
+				string word = docForm.GetWordAt(e.LogicalPosition);
+				Symbol variable = word.Length == 0 ? null
+					: main.Debuger.Symbols.GetVariableByName(docForm.FilePath, e.LogicalPosition.Line + 1, "_" + word);
+				if (variable != null)
+				{
+					int addr = 0;
+					int.TryParse(variable.Addrress, out addr);
+					e.ShowToolTip(string.Format("{0} {1}  {2:X2}H", main._watchForm.GetTypeString(variable.SymType), word, addr));
+				}
 			}
 		}
 	}

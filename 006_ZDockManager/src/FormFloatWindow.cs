@@ -12,6 +12,7 @@ namespace ZDockManager
     {
         private const int GRIP = 10;
         private bool dragging;
+        private Point dragPoint;
 
         public DockableWindow DockWindow { get; set; }
         public DockManager Manager { get; set; }
@@ -48,7 +49,8 @@ namespace ZDockManager
             base.OnMouseMove(e);
             if (dragging)
             {
-                Manager.OnDrag(DockWindow, PointToScreen(e.Location));
+                dragPoint = PointToScreen(e.Location);
+                Manager.OnDrag(DockWindow, dragPoint);
             }
         }
 
@@ -66,7 +68,9 @@ namespace ZDockManager
             {
                 return;
             }
-            Manager.OnDock(DockWindow, PointToScreen(e.Location));
+            // Dropped where the outline was last drawn: under Mono the release that ends a capture
+            // can report another position than the last move.
+            Manager.OnDock(DockWindow, dragPoint);
             // Docked again, or moved into a new float window: this one is done.
             if (DockWindow.Content.Parent != this)
             {
