@@ -1,6 +1,7 @@
 using ZGuiDoc;
 
 using System.Windows.Forms;
+using ZGuiDoc.Document;
 using ZGuiDoc.Gui.CompletionWindow;
 
 namespace IDE

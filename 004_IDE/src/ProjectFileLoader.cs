@@ -1,3 +1,4 @@
+using IDE.Properties;
 using IDE.Src;
 using System;
 using System.Collections.Generic;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
+using ZGuiDoc;
 namespace IDE
 {
 	public class SearchParam
