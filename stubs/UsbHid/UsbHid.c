@@ -177,7 +177,6 @@ void HID_SetWriteNumber(uint32_t n) { (void)n; }
 uint32_t HID_GetWriteState(void) { return 0; }
 uint32_t HID_GetReadState(void) { return read_state; }
 uint32_t HID_GetRevState(void) { return read_state; }
-uint32_t HID_GetErrCode(void) { return last_error; }
 uint32_t HID_GetLastError(void) { return last_error; }
 
 void MemCopy(void *dst, int32_t dstOff, const void *src, int32_t srcOff, int32_t len) { memmove((uint8_t *)dst + dstOff, (const uint8_t *)src + srcOff, len); }

@@ -1,4 +1,4 @@
-// Replaces the outside library Microsoft.WindowsAPICodePack (Dialogs): the open dialog, shown as a FolderBrowserDialog or OpenFileDialog.
+// Replaces the outside library Microsoft.WindowsAPICodePack (Dialogs): the open dialog, shown as a FolderBrowserDialog.
 using System;
 using System.Windows.Forms;
 
@@ -16,7 +16,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         /// <summary>Folder used when InitialDirectory is empty.</summary>
         public string DefaultDirectory { get; set; }
         public string InitialDirectory { get; set; }
-        /// <summary>The chosen folder (folder picker) or file.</summary>
+        /// <summary>The chosen folder.</summary>
         public string FileName { get; private set; }
 
         public CommonFileDialogResult ShowDialog(IntPtr ownerWindowHandle)
@@ -24,23 +24,11 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
             IWin32Window owner = ownerWindowHandle == IntPtr.Zero ? null : Control.FromHandle(ownerWindowHandle);
             string start = string.IsNullOrEmpty(InitialDirectory) ? DefaultDirectory : InitialDirectory;
             DialogResult result;
-            if (IsFolderPicker)
+            using (FolderBrowserDialog dialog = new FolderBrowserDialog())
             {
-                using (FolderBrowserDialog dialog = new FolderBrowserDialog())
-                {
-                    dialog.SelectedPath = start ?? "";
-                    result = dialog.ShowDialog(owner);
-                    FileName = dialog.SelectedPath;
-                }
-            }
-            else
-            {
-                using (OpenFileDialog dialog = new OpenFileDialog())
-                {
-                    dialog.InitialDirectory = start ?? "";
-                    result = dialog.ShowDialog(owner);
-                    FileName = dialog.FileName;
-                }
+                dialog.SelectedPath = start ?? "";
+                result = dialog.ShowDialog(owner);
+                FileName = dialog.SelectedPath;
             }
             return result == DialogResult.OK ? CommonFileDialogResult.Ok : CommonFileDialogResult.Cancel;
         }

@@ -423,7 +423,7 @@ namespace ZGuiDoc
         }
 
         /// <summary>
-        /// Enter: keeps the indentation of the line (Auto, Smart); Smart indents once more after an opening brace.
+        /// Enter: keeps the indentation of the line (Smart); Smart indents once more after an opening brace.
         /// </summary>
         void NewLine()
         {

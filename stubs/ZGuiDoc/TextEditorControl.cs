@@ -62,8 +62,6 @@ namespace ZGuiDoc
         public LineViewerStyle LineViewerStyle { get { return props.LineViewerStyle; } set { props.LineViewerStyle = value; OptionsChanged(); } }
         public IndentStyle IndentStyle { get { return props.IndentStyle; } set { props.IndentStyle = value; } }
         public BracketMatchingStyle BracketMatchingStyle { get { return props.BracketMatchingStyle; } set { props.BracketMatchingStyle = value; OptionsChanged(); } }
-        public bool EnableUndo => document.CanUndo;
-        public bool EnableRedo => document.CanRedo;
 
         public void Undo()
         {

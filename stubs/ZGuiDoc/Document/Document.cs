@@ -9,11 +9,11 @@ namespace ZGuiDoc.Document
 {
     public enum LineViewerStyle { None, FullRow }
 
-    public enum IndentStyle { None, Auto, Smart }
+    public enum IndentStyle { None, Smart }
 
     public enum BracketMatchingStyle { Before, After }
 
-    public enum FoldType { Unspecified, TypeBody }
+    public enum FoldType { TypeBody }
 
     public struct TextLocation
     {
@@ -30,11 +30,6 @@ namespace ZGuiDoc.Document
         internal static int Compare(TextLocation a, TextLocation b)
         {
             return a.Line != b.Line ? a.Line.CompareTo(b.Line) : a.Column.CompareTo(b.Column);
-        }
-
-        public override string ToString()
-        {
-            return "(Line " + Line + ", Col " + Column + ")";
         }
     }
 
@@ -53,7 +48,6 @@ namespace ZGuiDoc.Document
     public interface IDocument
     {
         int TotalNumberOfLines { get; }
-        int TextLength { get; }
         string TextContent { get; set; }
         LineSegment GetLineSegment(int line);
         int GetLineNumberForOffset(int offset);
@@ -95,10 +89,8 @@ namespace ZGuiDoc.Document
         public FoldingManager FoldingManager { get; }
         public event EventHandler DocumentChanged;
         internal string NewLine { get; private set; } = Environment.NewLine;
-        internal bool CanUndo => undo.Count > 0;
-        internal bool CanRedo => redo.Count > 0;
         public int TotalNumberOfLines => lines.Count;
-        public int TextLength => Starts()[lines.Count - 1] + lines[lines.Count - 1].Length;
+        int TextLength => Starts()[lines.Count - 1] + lines[lines.Count - 1].Length;
 
         internal string LineText(int line)
         {
