@@ -53,7 +53,7 @@ namespace Tests
             using (IdeSession ide = new IdeSession())
             {
                 StartDebugOnDemoA8(ide);
-                ListView grid = Field<ListView>(ide.Main.EepromForm, "gridEeprom");
+                ListView grid = Field<ListView>(ide.Main.EepromForm, "grid");
                 Func<string> cell = () => ide.Get(() => grid.Items[0].SubItems[1].Text + grid.Items[3].SubItems[16].Text);
                 Assert.True(ide.WaitFor(() => grid.Visible && grid.Items.Count == 4 && cell() == "FFFF"), cell());
                 string dir = IdeSession.NewFolder(), load = Path.Combine(dir, "in.txt"), export = Path.Combine(dir, "out.txt");

@@ -21,18 +21,7 @@ namespace IDE
             Label labelChip = new Label { Text = "芯片: (未选择)", Location = new System.Drawing.Point(12, 10), AutoSize = true };
             Button buttonOK = new Button { Text = "确定", Location = new System.Drawing.Point(156, 342), Width = 75, DialogResult = DialogResult.OK, Enabled = false };
             Button buttonCancel = new Button { Text = "取消", Location = new System.Drawing.Point(237, 342), Width = 75, DialogResult = DialogResult.Cancel };
-            this.Controls.AddRange(new Control[] { labelChip, panelChip, buttonOK, buttonCancel });
-            this.AcceptButton = buttonOK;
-            this.CancelButton = buttonCancel;
-            this.AutoScaleMode = AutoScaleMode.None;
-            this.ClientSize = new System.Drawing.Size(324, 377);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
-            this.Name = "FormChooseChip";
-            this.Text = "选择芯片";
+            this.SetUpDialog("FormChooseChip", "选择芯片", 324, 377, buttonOK, buttonCancel, labelChip, panelChip, buttonOK, buttonCancel);
 
             _chipSelect = new FormChipSelect();
             _chipSelect.Parent = panelChip;

@@ -33,18 +33,7 @@ namespace IDE
                     this.DialogResult = DialogResult.OK;
                 }
             };
-            this.Controls.AddRange(new Control[] { labelPrompt, listFiles, buttonOK, buttonCancel });
-            this.AcceptButton = buttonOK;
-            this.CancelButton = buttonCancel;
-            this.AutoScaleMode = AutoScaleMode.None;
-            this.ClientSize = new System.Drawing.Size(424, 280);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
-            this.Name = "FormChooseMainEntryFile";
-            this.Text = "选择入口文件";
+            this.SetUpDialog("FormChooseMainEntryFile", "选择入口文件", 424, 280, buttonOK, buttonCancel, labelPrompt, listFiles, buttonOK, buttonCancel);
         }
 
         public void Init()

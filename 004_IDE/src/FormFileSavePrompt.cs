@@ -27,18 +27,7 @@ namespace IDE
             Button buttonYes = new Button { Text = "是(&Y)", Location = new System.Drawing.Point(175, 245), Width = 75, DialogResult = DialogResult.Yes };
             Button buttonNo = new Button { Text = "否(&N)", Location = new System.Drawing.Point(256, 245), Width = 75, DialogResult = DialogResult.No };
             Button buttonCancel = new Button { Text = "取消", Location = new System.Drawing.Point(337, 245), Width = 75, DialogResult = DialogResult.Cancel };
-            this.Controls.AddRange(new Control[] { labelPrompt, textMessage, buttonYes, buttonNo, buttonCancel });
-            this.AcceptButton = buttonYes;
-            this.CancelButton = buttonCancel;
-            this.AutoScaleMode = AutoScaleMode.None;
-            this.ClientSize = new System.Drawing.Size(424, 280);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
-            this.Name = "FormFileSavePrompt";
-            this.Text = "保存";
+            this.SetUpDialog("FormFileSavePrompt", "保存", 424, 280, buttonYes, buttonCancel, labelPrompt, textMessage, buttonYes, buttonNo, buttonCancel);
         }
     }
 }

@@ -81,18 +81,8 @@ namespace IDE
             buttonOK = new Button { Text = "确定", Location = new System.Drawing.Point(214, 110), Width = 75 };
             buttonOK.Click += ButtonOK_Click;
             buttonCancel = new Button { Text = "取消", Location = new System.Drawing.Point(295, 110), Width = 75, DialogResult = DialogResult.Cancel };
-            this.Controls.AddRange(new Control[] { labelName, labelType, labelDir, textName, comboType, textDir, buttonBrowse, buttonOK, buttonCancel });
-            this.AcceptButton = buttonOK;
-            this.CancelButton = buttonCancel;
-            this.AutoScaleMode = AutoScaleMode.None;
-            this.ClientSize = new System.Drawing.Size(384, 145);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
-            this.Name = "FormNewFile";
-            this.Text = "新建文件";
+            this.SetUpDialog("FormNewFile", "新建文件", 384, 145, buttonOK, buttonCancel,
+                labelName, labelType, labelDir, textName, comboType, textDir, buttonBrowse, buttonOK, buttonCancel);
         }
     }
 }

@@ -115,18 +115,8 @@ namespace IDE
             Button buttonOK = new Button { Text = "确定", Location = new System.Drawing.Point(214, 345), Width = 75 };
             buttonOK.Click += ButtonOK_Click;
             Button buttonCancel = new Button { Text = "取消", Location = new System.Drawing.Point(295, 345), Width = 75, DialogResult = DialogResult.Cancel };
-            this.Controls.AddRange(new Control[] { labelName, labelDir, textName, textDir, buttonBrowse, labelChip, panelChip, buttonOK, buttonCancel });
-            this.AcceptButton = buttonOK;
-            this.CancelButton = buttonCancel;
-            this.AutoScaleMode = AutoScaleMode.None;
-            this.ClientSize = new System.Drawing.Size(384, 380);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
-            this.Name = "FormNewProject";
-            this.Text = "新建项目";
+            this.SetUpDialog("FormNewProject", "新建项目", 384, 380, buttonOK, buttonCancel,
+                labelName, labelDir, textName, textDir, buttonBrowse, labelChip, panelChip, buttonOK, buttonCancel);
         }
     }
 }

@@ -14,18 +14,7 @@ namespace IDE
             textInfo = new TextBox { Location = new System.Drawing.Point(12, 12), Size = new System.Drawing.Size(460, 260),
                 Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false };
             Button buttonOK = new Button { Text = "确定", Location = new System.Drawing.Point(397, 282), Width = 75, DialogResult = DialogResult.OK };
-            this.Controls.AddRange(new Control[] { textInfo, buttonOK });
-            this.AcceptButton = buttonOK;
-            this.CancelButton = buttonOK;
-            this.AutoScaleMode = AutoScaleMode.None;
-            this.ClientSize = new System.Drawing.Size(484, 317);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
-            this.Name = "FormProjectProperties";
-            this.Text = "项目属性";
+            this.SetUpDialog("FormProjectProperties", "项目属性", 484, 317, buttonOK, buttonOK, textInfo, buttonOK);
         }
 
         public void SetProjectInformation(string info)

@@ -42,18 +42,7 @@ namespace IDE
                 }
             };
             Button buttonCancel = new Button { Text = "取消", Location = new System.Drawing.Point(397, 282), Width = 75, DialogResult = DialogResult.Cancel };
-            this.Controls.AddRange(new Control[] { tabControl, buttonOK, buttonCancel });
-            this.AcceptButton = buttonOK;
-            this.CancelButton = buttonCancel;
-            this.AutoScaleMode = AutoScaleMode.None;
-            this.ClientSize = new System.Drawing.Size(484, 317);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
-            this.Name = "FormProjectSettings";
-            this.Text = "项目设置";
+            this.SetUpDialog("FormProjectSettings", "项目设置", 484, 317, buttonOK, buttonCancel, tabControl, buttonOK, buttonCancel);
         }
     }
 }

@@ -23,6 +23,27 @@ namespace IDE
             }
         }
 
+        /// <summary>
+        /// Makes the form a fixed dialog of the given client size, centred on its parent and not in the
+        /// taskbar, holding the controls, with the accept and cancel buttons.
+        /// </summary>
+        public static void SetUpDialog(this Form form, string name, string text, int width, int height,
+            IButtonControl accept, IButtonControl cancel, params Control[] controls)
+        {
+            form.Controls.AddRange(controls);
+            form.AcceptButton = accept;
+            form.CancelButton = cancel;
+            form.AutoScaleMode = AutoScaleMode.None;
+            form.ClientSize = new System.Drawing.Size(width, height);
+            form.FormBorderStyle = FormBorderStyle.FixedDialog;
+            form.MaximizeBox = false;
+            form.MinimizeBox = false;
+            form.ShowInTaskbar = false;
+            form.StartPosition = FormStartPosition.CenterParent;
+            form.Name = name;
+            form.Text = text;
+        }
+
         public static bool logEnable;
         public static bool debugLogEnable;
         public static bool errorLogEnable;
