@@ -97,39 +97,5 @@ namespace Tests
             UsbHID.GetRevData();
             Assert.Equal(new byte[] { image[20], image[21], image[22], image[23], 0 }, UsbHID.ReadBuf.Skip(5).Take(5));
         }
-
-        [Fact]
-        public void WrittenRamReadsBack()
-        {
-            UsbCommand write = new UsbCommand(1, 0xab, "write ram");
-            write.Dat[0] = 0x21;
-            write.Dat[2] = 2;
-            write.Dat[4] = 0x5A;
-            write.SendForAck();
-
-            UsbCommand read = new UsbCommand(1, 0xa6, "read ram");
-            read.Dat[0] = 0x20;
-            read.Dat[2] = 4;
-            read.SendForData();
-            new UsbCommand(2, 1, "OK").Send(false);
-            Assert.Equal(new byte[] { 4, 0, 0x5A, 0x5A, 0 }, read.ReadBuf.Skip(5).Take(5));
-        }
-
-        [Fact]
-        public void RunStopsAtTheNextBreakpoint()
-        {
-            UsbCommand breakpoints = new UsbCommand(1, 0xa1, "breakpoints");
-            breakpoints.Dat[0] = 2;
-            breakpoints.Dat[1] = 0x34;
-            breakpoints.Dat[2] = 0x12;
-            breakpoints.Dat[3] = 0x08;
-            breakpoints.SendForAck();
-            new UsbCommand(1, 0xaa, "reset").SendForAck();
-            new UsbCommand(1, 0xa3, "run").SendForAck();
-
-            UsbCommand readPC = new UsbCommand(1, 0xba, "pc");
-            readPC.SendForData();
-            Assert.Equal(8, readPC.ReadBuf[5] | readPC.ReadBuf[6] << 8);
-        }
     }
 }

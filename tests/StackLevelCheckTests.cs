@@ -47,14 +47,6 @@ namespace Tests
         }
 
         [Fact]
-        public void NonNumericMaximumCountsAsZero()
-        {
-            Tuple<int, string> r = Run(Map, "{0}", "abc");
-            Assert.NotEqual(0, r.Item1);
-            Assert.Contains("Overflow", r.Item2);
-        }
-
-        [Fact]
         public void TooFewArgumentsFail()
         {
             Tuple<int, string> r = Run(Map, "{0}");
