@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using ZGuiDoc.Document;
 using ZGuiDoc.Gui.CompletionWindow;
 
 namespace IDE
