@@ -26,7 +26,10 @@ namespace Tests
         public void AsmReaderYieldsBytesBitsAndArrays()
         {
             SymbolManagerAsm sm = new SymbolManagerAsm();
-            sm.StartParse(Project(".d", "three,counter,20H\nfour,flag,21H,3\nfive,buf,30H,8\n"));
+            string prj = Project(".d", "three,counter,20H\nfour,flag,21H,3\nfive,buf,30H,8\n");
+            sm.StartParse(prj);
+            // the next build writes the file again while the session keeps its symbols
+            File.WriteAllText(Path.ChangeExtension(prj, ".d"), "three,counter,22H\n");
 
             Assert.Equal("32", sm.GetVariableByName("/src/main.asm", 1, "_counter").Addrress);
             Symbol flag = sm.GetVariableByName("/src/main.asm", 1, "_flag");
@@ -54,9 +57,9 @@ namespace Tests
         [Fact]
         public void PiccReaderResolvesGlobalsLocalsAndScope()
         {
-            string sdb = "\"1 /src/main.c\n[v _g `uc 1 e 1 _g ]\n[v _flag `b 1 e 0 @29 ]\n\"10\n[v _main `(v 1 e 0 _main ]\n{\n\"11\n[v main@x `uc 1 a 1 @34 ]\n\"14\n}\n]\n[v _last `i 1 e 2 _last ]";
+            string sdb = "\"1 /src/main.c\n[v _g `uc 1 e 1 _g ]\n[v _flag `b 1 e 0 @29 ]\n\"10\n[v _main `(v 1 e 0 _main ]\n{\n\"11\n[v main@x `uc 1 a 1 @34 ]\n\"14\n}\n]\n[v _last `i 1 e 2 _last ]\n[v _h uc 1 e 1 _h ]\r\n\r\n";
             SymbolManagerPicc sm = new SymbolManagerPicc();
-            sm.StartParse(Project(".sdb", sdb, ".sym", "_g 24 0 BANK0\n_last 40 0 COMMON\nfoo bar\n"));
+            sm.StartParse(Project(".sdb", sdb, ".sym", "_g 24 0 BANK0\n_last 40 0 COMMON\nfoo bar\n_h 50 0 BSS\n"));
 
             Assert.Equal("36", sm.GetVariableByName("/src/main.c", 1, "_g").Addrress);
             Assert.Equal("64", sm.GetVariableByName("/src/main.c", 1, "_last").Addrress);

@@ -103,10 +103,13 @@ namespace Tests
                 int width = manager.DockContainerLeft.Width;
                 Control drawer = window.Controls.Cast<Control>().Single(c => c.GetType().Name == "DockDrawerButton");
                 MethodInfo click = typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance);
+                int resized = 0;
+                window.Resize += (s, e) => resized++;
 
                 click.Invoke(drawer, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
                 Application.DoEvents();
                 Assert.False(window.Expanded);
+                Assert.True(resized > 0);
                 Assert.False(window.Content.Visible);
                 Assert.Equal(16, manager.DockContainerLeft.Width);
                 Assert.True(drawer.Visible);

@@ -22,6 +22,7 @@ namespace DebugSymbols
 		{
 			StreamReader sr = new StreamReader(Path.ChangeExtension(inputFile, ".d"), System.Text.Encoding.Default);
 			string line;
+			using (sr)
 			while ((line = sr.ReadLine()) != null) {
 				
 				string[] strArray = line.Split(',');

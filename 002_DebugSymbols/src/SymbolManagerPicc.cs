@@ -85,8 +85,8 @@ namespace DebugSymbols
 			content = sr.ReadToEnd();
 			
 			// Lines are normalised to "\n" so the path reader, which stops at CR or LF, ends at
-			// one character.
-			content = content.Replace("\r\n", "\n");
+			// one character; the content then ends in exactly one, which the loop below leaves.
+			content = content.Replace("\r\n", "\n").TrimEnd() + "\n";
 			sr.Close();
 			
 			while(index < content.Length - 1){
@@ -509,6 +509,10 @@ namespace DebugSymbols
 					}
 				}
 			}
+			if(symbol.SymType == null)
+			{
+				return;
+			}
 			// Function records may be followed by "{ ... }" holding their locals; the line of the
 			// closing marker becomes the end of the range.
 			if(symbol.SymType.IsFunction){
@@ -659,13 +663,12 @@ namespace DebugSymbols
 		{
 			StreamReader sr = new StreamReader(symFile, System.Text.Encoding.Default);
 			string line = null;
+			using (sr)
 			while ((line = sr.ReadLine()) != null) {
 				string[] strArray = line.Split(' ');
 				if(strArray.Length == 4)
 				{
-					// A section name shorter than four characters makes Substring throw unless it
-					// already matched ABS.
-					if( strArray[3] == "ABS" || strArray[3].Substring(0,4)=="BANK" || strArray[3]=="COMMON")
+					if( strArray[3] == "ABS" || strArray[3].StartsWith("BANK") || strArray[3]=="COMMON")
 					{
 						SymbolAddrList.Add(new Tuple<string, string, string,string>(strArray[0], strArray[1], strArray[2],strArray[3]));
 					}

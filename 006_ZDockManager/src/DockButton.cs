@@ -53,9 +53,9 @@ namespace ZDockManager
 			if (this.Enabled)
 			{
 				base.OnMouseUp(e);
-				IsMouseDown = false;
-				this.Invalidate();
 			}
+			IsMouseDown = false;
+			this.Invalidate();
 		}
 	}
 }

@@ -19,6 +19,7 @@ namespace ZDockManager
 			Pen pen = Enabled ? new Pen(Color.Black, 2) : new Pen(Color.Gray, 2);
 			e.Graphics.DrawLine(pen, new Point(rc.Left, rc.Top), new Point(rc.Right, rc.Bottom));
 			e.Graphics.DrawLine(pen, new Point(rc.Left, rc.Bottom), new Point(rc.Right, rc.Top));
+			pen.Dispose();
 		}
 	}
 }

@@ -215,9 +215,8 @@ namespace ZDockManager
 				Rectangle rcDrawerButton = new Rectangle(new Point(_rcHandler.Right + 2, _rcHandler.Top), new Size(BUTTON_WIDTH, BUTTON_WIDTH));
 				DrawerButton.Location = rcDrawerButton.Location;
 				DrawerButton.Size = new Size(rcDrawerButton.Width, rcDrawerButton.Height);
-				// Layout resets the arrow to the expanded direction on every resize, even while
-				// Expanded is false.
-				DrawerButton.Direction = DirectionType.Top;
+				// Layout keeps the arrow the drawer click set, also when collapsing resizes the window.
+				DrawerButton.Direction = Expanded ? DirectionType.Top : DirectionType.Bottom;
 				rcDrawerButton.Offset(rcDrawerButton.Width, 0);
 				CloseButton.Location = rcDrawerButton.Location;
 				CloseButton.Size = new Size(rcDrawerButton.Width, rcDrawerButton.Height);
@@ -228,14 +227,14 @@ namespace ZDockManager
 				_rcBody = new Rectangle(new Point(rc.X + HEADER_HEIGHT, rc.Y), new Size(rc.Width - HEADER_HEIGHT, rc.Height));
 				// With a left header the close button comes first and the drawer button sits below
 				// it; the grip starts 2 pixels below the pair.
-				_rcHandler = new Rectangle(new Point(_rcHeader.Left, _rcHeader.Top + BUTTON_WIDTH * 2 + 2), new Size(HEADER_HEIGHT, _rcHeader.Height - BUTTON_WIDTH * 2));
+				_rcHandler = new Rectangle(new Point(_rcHeader.Left, _rcHeader.Top + BUTTON_WIDTH * 2 + 2), new Size(HEADER_HEIGHT, _rcHeader.Height - BUTTON_WIDTH * 2 - 2));
 				Rectangle rcDrawerButton = new Rectangle(new Point(_rcHeader.Left, _rcHeader.Top), new Size(BUTTON_WIDTH, BUTTON_WIDTH));
 				CloseButton.Location = rcDrawerButton.Location;
 				CloseButton.Size = new Size(rcDrawerButton.Width, rcDrawerButton.Height);
 				rcDrawerButton.Offset(0, rcDrawerButton.Height);
 				DrawerButton.Location = rcDrawerButton.Location;
 				DrawerButton.Size = new Size(rcDrawerButton.Width, rcDrawerButton.Height);
-				DrawerButton.Direction = DirectionType.Left;
+				DrawerButton.Direction = Expanded ? DirectionType.Left : DirectionType.Right;
 			}
 			// The content container always tracks the body rect, so it must be moved after the
 			// header branch sets _rcBody.
