@@ -7,6 +7,7 @@ using DebugService;
 using IDE;
 using IDE.Src.GUIs;
 using Xunit;
+using ZGuiLib;
 using static Tests.Reflect;
 
 namespace Tests
@@ -95,6 +96,7 @@ namespace Tests
                 ide.Run(() => Call(ide.Main, "startDebugToolStripMenuItem_Click"));
                 Assert.Empty(ide.Messages);
                 Assert.True(ide.Get(() => ide.Main.Debuger.Debugging && ide.Item("menuDebugExitDebug").Enabled));
+                Assert.Equal(Commands.CMD_ID_ACK_NG, ide.Get(() => ide.Main.Debuger.DebugerActuator.CmdAckNG.CmdID));
                 Assert.Equal(arrows, Arrows(ide));
                 ide.Run(() => ide.Main._watchForm.AddToWatch(Path.Combine(Path.GetDirectoryName(prj.ProjectPath), file), 4, "count"));
                 Assert.True(ide.WaitFor(() => FirstValue(ide.Main._sfrForm, 2) == "5A" && FirstValue(ide.Main._ramForm, 1) == "5A"
@@ -117,6 +119,47 @@ namespace Tests
                 ide.Run(() => Call(ide.Main, "startDebugToolStripMenuItem_Click"));
                 Assert.Contains("DEMOA8", ide.Messages.Single());
                 Assert.True(ide.Get(() => (ide.Main.Debuger == null || !ide.Main.Debuger.Debugging) && ide.Item("menuDebugStartDebug").Enabled));
+                Assert.Null(ide.Get(() => prj.CurChip.GetDebuger("asm", 1, 1))); // the stand-in's type and version
+            }
+        }
+
+        [Fact]
+        public void AnArrayDeletedFromTheWatchWhileExpandedCanBeWatchedAgain()
+        {
+            using (IdeSession ide = new IdeSession())
+            {
+                Project prj = Open(ide, "DEMOP8", "main.c", "char buf[4];\n" + C, true);
+                string file = Path.Combine(Path.GetDirectoryName(prj.ProjectPath), "main.c");
+                ide.Run(() => Call(ide.Main, "startDebugToolStripMenuItem_Click"));
+                TreeListView watch = Field<ZListTreeViewEx>(ide.Main._watchForm, "treeListView1").TreeListView;
+                Func<string> rows = () => ide.Get(() => string.Join(" ", watch.Items.Cast<ListViewItem>().Select(r => r.Text)));
+                ide.Run(() => ide.Main._watchForm.AddToWatch(file, 5, "buf"));
+                ide.Run(() => Call(watch.Items[0], "Toggle"));
+                Assert.Equal("buf buf[0] buf[1] buf[2] buf[3]", rows());
+                ide.Run(() => { watch.Items[0].Selected = true; watch.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "删除").PerformClick(); });
+                Assert.Equal("", rows());
+                ide.Run(() => ide.Main._watchForm.AddToWatch(file, 5, "buf"));
+                Assert.Equal("buf", rows());
+                Assert.Empty(ide.Messages);
+                ide.Run(() => Call(ide.Main, "exitDebugToolStripMenuItem_Click"));
+            }
+        }
+
+        [Fact]
+        public void FirmwareEntriesAreFoundByTheIdThatGetIdReads()
+        {
+            string config = Path.Combine(IdeSession.Dir, "firmware", "update_config.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            File.WriteAllText(config, "<configs><file chip-name=\"DEMOA8\" type=\"fpga\" id=\"1a\" version=\"2.1\" addr=\"8000\"/></configs>");
+            try
+            {
+                IDE.Src.FirmewareManager firmware = new IDE.Src.FirmewareManager();
+                int id = (int)firmware.GetID("DEMOA8", "fpga");
+                Assert.Equal(new object[] { "DEMOA8", "2.1", 0x8000u }, new object[] { firmware.GetNameByID(id, "fpga"), firmware.GetVersionString(id, "fpga", ""), firmware.GetAddr(id, "fpga") });
+            }
+            finally
+            {
+                File.Delete(config);
             }
         }
 

@@ -1,5 +1,8 @@
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using IDE;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Tests
@@ -24,6 +27,18 @@ namespace Tests
                     ToolStripMenuItem help = (ToolStripMenuItem)menu.Items["menuHelp"];
                     Assert.False(help.DropDownItems["testToolStripMenuItem"].Available);
                 });
+            }
+        }
+
+        [Fact]
+        public void TheRegisteredOpenCommandQuotesTheProjectPath()
+        {
+            // as at each start, on a machine where the project type is not registered yet
+            Registry.ClassesRoot.DeleteSubKeyTree(Project.REGISTRY_KEY_NAME, false);
+            typeof(FormMain).Assembly.GetType("IDE.Program").GetMethod("SetupFileAssociated", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            using (RegistryKey command = Registry.ClassesRoot.OpenSubKey(Project.REGISTRY_KEY_NAME + "\\Shell\\Open\\Command"))
+            {
+                Assert.Equal("\"" + Application.ExecutablePath + "\" \"%1\"", command.GetValue(""));
             }
         }
     }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using IDE;
 using Xunit;
+using ZGuiLib;
 using static Tests.Reflect;
 
 namespace Tests
@@ -179,6 +180,11 @@ namespace Tests
                 Assert.Equal("DEMOP8", opened.CurChip.Name);
                 Assert.Equal("main.c", Path.GetFileName(opened.GetFiles(null).Single().Path));
                 Assert.Empty(ide.Messages);
+                // the manager refuses the open project's path before it opens it or says so
+                int opens = 0;
+                ide.Run(() => ide.Main.PrjManager.OnProjectManagerEvent += (s, e) => opens += e.ActionType == IDE.Src.IDEFileActionType.OPEN ? 1 : 0);
+                Assert.Throws<Exception>(() => ide.Run(() => ide.Main.PrjManager.OpenProject(prj.ProjectPath)));
+                Assert.Equal(0, opens);
             }
         }
 
@@ -413,11 +419,21 @@ namespace Tests
         {
             using (IdeSession ide = new IdeSession())
             {
-                NewProject(ide, IdeSession.NewFolder(), "p", "DEMOS8");
-                ide.Run(() => ide.Main._watchForm._varListLevel0.Add(new IDE.Src.VarItem()));
+                string dir = IdeSession.NewFolder();
+                Project other = NewProject(ide, dir, "a", "DEMOA8");
+                NewProject(ide, dir, "p", "DEMOS8", "menuProjectNewProject");
+                TreeListView watch = Field<ZListTreeViewEx>(ide.Main._watchForm, "treeListView1").TreeListView;
+                ide.Run(() =>
+                {
+                    ide.Main._watchForm._varListLevel0.Add(new IDE.Src.VarItem { Name = "x" });
+                    ide.Main._watchForm._allVarList.Add(new IDE.Src.VarItem { Name = "x" });
+                    watch.AddItem(new ZListTreeViewItem { Text = "x" });
+                });
                 TreeAction(ide, "p [DEMOS8]", "关闭项目");
                 Assert.Empty(ide.Main._watchForm._varListLevel0);
-                Assert.True(ide.WaitFor(() => TreeTexts(ide).Length == 0));
+                Assert.Empty(ide.Get(() => watch.Items.Cast<ListViewItem>().ToList()));
+                Assert.Same(other, ide.Get(() => ide.Main.PrjManager.CurProject));
+                Assert.True(ide.WaitFor(() => TreeTexts(ide).SequenceEqual(new[] { "a [DEMOA8]" })));
             }
         }
 

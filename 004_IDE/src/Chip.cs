@@ -484,6 +484,11 @@ namespace IDE.Src
             CurDebugerInfo = FindDebugerInfoByDeviceTypeAndVer(type,ver);
             Debuger = CraateDebuger(CurDebugerInfo, lang);
             InitDebuger(Debuger);
+            // No debugger info lists the device: there is no debugger for it.
+            if (Debuger == null)
+            {
+                return null;
+            }
             Debuger.CurDebugerInfo = CurDebugerInfo;
             IDEGlobal.DebugOutput(CurDebugerInfo.ToString());
             return Debuger;

@@ -139,7 +139,7 @@ namespace IDE
         /// Acknowledgements pass 2 as the first argument where requests pass 1.
         /// </summary>
         public static UsbCommand CmdAckOK = new UsbCommand(2, CMD_ID_ACK_OK, "OK");
-        public static UsbCommand CmdAckNG = new UsbCommand(CMD_ID_ACK_NG, CMD_ID_ACK_OK, "NG");
+        public static UsbCommand CmdAckNG = new UsbCommand(2, CMD_ID_ACK_NG, "NG");
 
         /// <summary>
         /// Data commands take a data-type id rather than a command id.

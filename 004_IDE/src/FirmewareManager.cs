@@ -41,7 +41,8 @@ namespace IDE.Src
         }
 
         /// <summary>
-        /// Same lookup as above, keyed by the decimal form of id, so 16 matches id='16'.
+        /// Same lookup as above, keyed by id in the two-digit hex form GetID reads and GetNameByID
+        /// writes, so 16 matches id='10'.
         /// </summary>
         public string GetVersionString(int id, string type, string checkSum)
         {
@@ -50,7 +51,7 @@ namespace IDE.Src
             doc.XmlResolver = null;
             doc.Load(s);
 
-            string s2 = string.Format("/configs/file[@id='{0}' and @type='{1}']", id, type);
+            string s2 = string.Format("/configs/file[@id='{0:x2}' and @type='{1}']", id, type);
             XmlNode node = doc.SelectSingleNode(s2);
             if (node != null)
             {
@@ -89,7 +90,7 @@ namespace IDE.Src
             doc.XmlResolver = null;
             doc.Load(s);
 
-            string s2 = string.Format("/configs/file[@id='{0}' and @type='{1}']", id, type);
+            string s2 = string.Format("/configs/file[@id='{0:x2}' and @type='{1}']", id, type);
             XmlNode node = doc.SelectSingleNode(s2);
             if (node != null)
             {
@@ -118,9 +119,9 @@ namespace IDE.Src
                 for (int i = 0; i < node.ChildNodes.Count; i++)
                 {
                     XmlNode childNode = node.ChildNodes[i];
-                    // Each child must have a checksum attribute; a child without one, or a
-                    // non-element child such as a comment, throws here.
-                    if (childNode.Attributes["checksum"].Value.ToLower() == checkSum.ToLower())
+                    // Each element child must have a checksum attribute; a child without one
+                    // throws here. Non-element children such as comments are passed over.
+                    if (childNode.Attributes != null && childNode.Attributes["checksum"].Value.ToLower() == checkSum.ToLower())
                     {
                         return childNode.Attributes["version"].Value.Trim();
                     }
@@ -137,14 +138,14 @@ namespace IDE.Src
             doc.XmlResolver = null;
             doc.Load(s);
 
-            string s2 = string.Format("/configs/file[@id='{0}' and @type='{1}']", id, "rbf");
+            string s2 = string.Format("/configs/file[@id='{0:x2}' and @type='{1}']", id, "rbf");
             XmlNode node = doc.SelectSingleNode(s2);
             if (node != null)
             {
                 for (int i = 0; i < node.ChildNodes.Count; i++)
                 {
                     XmlNode childNode = node.ChildNodes[i];
-                    if (childNode.Attributes["checksum"].Value.ToLower() == checkSum.ToLower())
+                    if (childNode.Attributes != null && childNode.Attributes["checksum"].Value.ToLower() == checkSum.ToLower())
                     {
                         return childNode.Attributes["version"].Value.Trim();
                     }
@@ -156,7 +157,7 @@ namespace IDE.Src
 
         /// <summary>
         /// Returns the addr attribute read as hex, so "8000" gives 0x8000. Returns uint.MaxValue
-        /// when no entry matches.
+        /// when no entry matches or its addr is not hex.
         /// </summary>
         public uint GetAddr(string chipName, string type)
         {
@@ -170,8 +171,10 @@ namespace IDE.Src
             uint result = uint.MaxValue;
             if (node != null)
             {
-                // When parsing fails, TryParse sets result to 0, not MaxValue.
-                uint.TryParse(node.Attributes["addr"].Value, NumberStyles.HexNumber, CultureInfo.CurrentCulture, out result);
+                if (!uint.TryParse(node.Attributes["addr"].Value, NumberStyles.HexNumber, CultureInfo.CurrentCulture, out result))
+                {
+                    result = uint.MaxValue;
+                }
             }
 
             return result;
@@ -184,12 +187,15 @@ namespace IDE.Src
             doc.XmlResolver = null;
             doc.Load(s);
 
-            string s2 = string.Format("/configs/file[@id='{0}' and @type='{1}']", id, type);
+            string s2 = string.Format("/configs/file[@id='{0:x2}' and @type='{1}']", id, type);
             XmlNode node = doc.SelectSingleNode(s2);
             uint result = uint.MaxValue;
             if (node != null)
             {
-                uint.TryParse(node.Attributes["addr"].Value, NumberStyles.HexNumber, CultureInfo.CurrentCulture, out result);
+                if (!uint.TryParse(node.Attributes["addr"].Value, NumberStyles.HexNumber, CultureInfo.CurrentCulture, out result))
+                {
+                    result = uint.MaxValue;
+                }
             }
 
             return result;
@@ -197,7 +203,7 @@ namespace IDE.Src
 
 
         /// <summary>
-        /// The id attribute is read as hex here, while the int overloads format id in decimal.
+        /// The id attribute is read as hex here, as the int overloads format id.
         /// </summary>
         public uint GetID(string chipName, string type)
         {

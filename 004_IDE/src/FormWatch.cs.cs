@@ -103,8 +103,8 @@ namespace IDE
         }
 
         /// <summary>
-        /// Only the close of the current project empties both lists, so a later ReBind does not
-        /// re-add that project's variables.
+        /// Only the close of the current project empties both lists and the rows, so a later
+        /// ReBind does not re-add that project's variables.
         /// </summary>
         private void PrjManager_OnProjectManagerEvent(object sender, Src.IDEFileActionEventArgs e)
         {
@@ -113,6 +113,7 @@ namespace IDE
             {
                 _varListLevel0.Clear();
                 _allVarList.Clear();
+                this.treeListView1.TreeListView.Items.Clear();
             }
         }
 
@@ -605,18 +606,19 @@ namespace IDE
                 if (lt != null)
                 {
                     IDE.Src.VarItem var = FindVariable(_allVarList, lt.Text);
+                    lt.Remove();
                     if (var != null)
                     {
-                        lt.Remove();
                         _allVarList.Remove(var);
                         IDE.Src.VarItem var0 = FindVariable(_varListLevel0, lt.Text);
                         if (var0 != null)
                         {
                             _varListLevel0.Remove(var0);
                         }
-                        // For a collapsed array, element entries are removed by their generated
-                        // names, for example "buf[0]" through "buf[n-1]".
-                        if (var.IsArray && !lt.Expanded)
+                        // An array's element entries are removed by their generated names, for
+                        // example "buf[0]" through "buf[n-1]". The element rows of an expanded
+                        // array stay in the list after its own row, so they are removed too.
+                        if (var.IsArray)
                         {
                             IDE.Src.VarItem var1 = null;                            
                             for (int i = 0; i < var.ElementCount; i++)
@@ -625,6 +627,13 @@ namespace IDE
                                 if (var1 != null)
                                 {
                                     _allVarList.Remove(var1);
+                                }
+                            }
+                            for (int i = this.treeListView1.TreeListView.Items.Count - 1; i >= 0; i--)
+                            {
+                                if (this.treeListView1.TreeListView.Items[i].Text.StartsWith(lt.Text + "["))
+                                {
+                                    this.treeListView1.TreeListView.Items.RemoveAt(i);
                                 }
                             }
                             

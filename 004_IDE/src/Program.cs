@@ -110,8 +110,9 @@ namespace IDE
                     // ",0" picks the first icon in the .ico file.
                     registryKey.CreateSubKey("DefaultIcon").SetValue("", iconPath + "\\HS-IDE-Sword0.ico,0");
                     registryKey.SetValue("", typeName);
-                    // %1 is replaced by the shell with the path of the opened file.
-                    registryKey.CreateSubKey("Shell").CreateSubKey("Open").CreateSubKey("Command").SetValue("", Application.ExecutablePath.ToString() + " %1");
+                    // %1 is replaced by the shell with the path of the opened file; the quotes keep a
+                    // path with spaces one argument.
+                    registryKey.CreateSubKey("Shell").CreateSubKey("Open").CreateSubKey("Command").SetValue("", "\"" + Application.ExecutablePath.ToString() + "\" \"%1\"");
 
                     //关联文件类型
                     typeName = Project.PRJ_EXT;

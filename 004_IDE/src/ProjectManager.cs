@@ -27,10 +27,14 @@ namespace IDE
 		}
 		/// <summary>
 		/// The OPEN event fires before AddProject, so handlers see a project that is not yet in
-		/// ProjectList. If the path is already open, AddProject throws after OPEN has fired.
+		/// ProjectList. If the path is already open, it throws before opening or raising OPEN.
 		/// </summary>
 		public Project OpenProject(string path)
 		{
+			if (this.FindProject(path) != null)
+			{
+				throw new Exception(string.Format("项目[{0}]已经被打开", path));
+			}
 			Project project = new Project();
 			project.Open(path);
 			project.OwnerManager = this;
@@ -101,11 +105,11 @@ namespace IDE
 				{
 					this.OnProjectManagerEvent(this, iDEFileActionEventArgs);
 				}
-				// CurProject is cleared only when the last project closes; closing the current
-				// project while others stay open leaves CurProject pointing at the closed one.
-				if (this.ProjectList.Count == 0)
+				// When the current project is no longer open, the last of the others becomes
+				// current, or none when no project is left.
+				if (!this.ProjectList.Contains(this.CurProject))
 				{
-					this.SetCurProject((Project)null);
+					this.SetCurProject(this.ProjectList.Count > 0 ? this.ProjectList[this.ProjectList.Count - 1] : null);
 				}
 				return true;
 			}
