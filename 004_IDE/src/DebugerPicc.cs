@@ -66,8 +66,10 @@ namespace IDE
             {
                 DisassemblyDebuger.OnExitDebug();
             }
-            // A new delegate with the same target and method compares equal, so this removes the
-            // handler added at start.
+            // A new delegate with the same target and method compares equal, so these remove the
+            // handlers added at start.
+            DisassemblyDebuger.OnUpdatePC -= new EventHandler<DebugService.DebugUpdateValueEventArgs>(Debuger_OnUpdatePC);
+            DisassemblyDebuger.OnUpdateValue -= new EventHandler<EventArgs>(Debuger_OnUpdateValue);
             DisassemblyDebuger.OnProcessorState -= new EventHandler<ProcessorStateEventArgs>(DebugProject.CurChip.DebugerActuator_OnProcessorState);
             base.ExitDebug();
         }

@@ -56,7 +56,7 @@ namespace IDE
         }
 
         /// <summary>
-        /// OnExitDebug runs only while a session is active, but the processor-state handler is
+        /// OnExitDebug runs only while a session is active, but the handlers added at start are
         /// detached either way before the base exit.
         /// </summary>
         public override void ExitDebug()
@@ -66,6 +66,8 @@ namespace IDE
                 DisassemblyDebuger.OnExitDebug();
             }
 
+            DisassemblyDebuger.OnUpdatePC -= this.Debuger_OnUpdatePC;
+            DisassemblyDebuger.OnUpdateValue -= this.Debuger_OnUpdateValue;
             DisassemblyDebuger.OnProcessorState -= DebugProject.CurChip.DebugerActuator_OnProcessorState;
             base.ExitDebug();
         }

@@ -52,8 +52,9 @@ namespace IDE
             var brd = new BinaryReader(fs);
 
             // The code area starts at byte 32804 and runs to the end of the file, two bytes per
-            // word. For example, a file of 34852 bytes gives (34852 - 32804) / 2 = 1024 words.
-            CodeSize = (fs.Length - 32804)/2;
+            // word. For example, a file of 34852 bytes gives (34852 - 32804) / 2 = 1024 words; a
+            // file shorter than that gives none.
+            CodeSize = Math.Max(0, (fs.Length - 32804)/2);
             ConfigValues = new uint[5];
             byte[] configBytes = new byte[10];
             // Five 16-bit config words sit at byte offset 100, each stored low byte first.

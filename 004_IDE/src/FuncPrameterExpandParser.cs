@@ -41,16 +41,20 @@ namespace IDE.Src
             if (CurPos < FuncStringSrc.Length)
             {
                 //跳过空格
-                while (Char.IsWhiteSpace(FuncStringSrc[CurPos]))
+                while (CurPos < FuncStringSrc.Length && Char.IsWhiteSpace(FuncStringSrc[CurPos]))
                 {
                     CurPos++;
+                }
+                if (CurPos == FuncStringSrc.Length)
+                {
+                    return token;
                 }
 
                 //数字
                 if (Char.IsDigit(FuncStringSrc[CurPos]))
                 {
                     int start = CurPos;
-                    while (Char.IsDigit(FuncStringSrc[CurPos]))
+                    while (CurPos < FuncStringSrc.Length && Char.IsDigit(FuncStringSrc[CurPos]))
                     {
                         CurPos++;
                     }
@@ -63,7 +67,7 @@ namespace IDE.Src
                 if (Char.IsLetter(FuncStringSrc[CurPos]))
                 {
                     int start = CurPos;
-                    while (Char.IsLetterOrDigit(FuncStringSrc[CurPos]))
+                    while (CurPos < FuncStringSrc.Length && Char.IsLetterOrDigit(FuncStringSrc[CurPos]))
                     {
                         CurPos++;
                     }

@@ -87,6 +87,7 @@ namespace IDE.Src.GUIs
                 labelSample.Font = SelectedFont;
                 labelSample.Refresh();
             }
+            dlg.Dispose();
             return;
         }
     }
