@@ -616,8 +616,7 @@ namespace IDE
                             _varListLevel0.Remove(var0);
                         }
                         // An array's element entries are removed by their generated names, for
-                        // example "buf[0]" through "buf[n-1]". The element rows of an expanded
-                        // array stay in the list after its own row, so they are removed too.
+                        // example "buf[0]" through "buf[n-1]", whether or not it was expanded.
                         if (var.IsArray)
                         {
                             IDE.Src.VarItem var1 = null;                            
@@ -627,13 +626,6 @@ namespace IDE
                                 if (var1 != null)
                                 {
                                     _allVarList.Remove(var1);
-                                }
-                            }
-                            for (int i = this.treeListView1.TreeListView.Items.Count - 1; i >= 0; i--)
-                            {
-                                if (this.treeListView1.TreeListView.Items[i].Text.StartsWith(lt.Text + "["))
-                                {
-                                    this.treeListView1.TreeListView.Items.RemoveAt(i);
                                 }
                             }
                             

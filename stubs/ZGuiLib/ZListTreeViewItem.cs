@@ -35,12 +35,8 @@ namespace ZGuiLib
             }
             if (Expanded)
             {
-                ListView lv = ListView;
                 Prune();
-                while (Index + 1 < lv.Items.Count && IsAncestorOf(lv.Items[Index + 1] as ZListTreeViewItem))
-                {
-                    lv.Items.RemoveAt(Index + 1);
-                }
+                RemoveShownChildren();
                 Expanded = false;
             }
             else
@@ -51,6 +47,25 @@ namespace ZGuiLib
                 {
                     at = child.InsertAt(ListView, at);
                 }
+            }
+        }
+
+        /// <summary>Removes the row from the list together with the child rows it shows.</summary>
+        public override void Remove()
+        {
+            if (ListView != null)
+            {
+                RemoveShownChildren();
+            }
+            base.Remove();
+        }
+
+        private void RemoveShownChildren()
+        {
+            ListView lv = ListView;
+            while (Index + 1 < lv.Items.Count && IsAncestorOf(lv.Items[Index + 1] as ZListTreeViewItem))
+            {
+                lv.Items.RemoveAt(Index + 1);
             }
         }
 
