@@ -278,10 +278,13 @@ namespace DebugService
             UInt32 state = 0;
             try
             {
-                // Wait then Reset is two separate steps, not one atomic take: two threads can both
-                // pass Wait before either calls Reset.
-                _deviceFree.Wait();
-                _deviceFree.Reset();
+                // Wait and Reset are taken together under the lock, so only one thread at a time
+                // passes the gate.
+                lock (_deviceFree)
+                {
+                    _deviceFree.Wait();
+                    _deviceFree.Reset();
+                }
                 if (dat == null)
                 {
                     DebugServiceGlobal.ErrorOutput("发送的数据为null");
@@ -296,12 +299,11 @@ namespace DebugService
                     throw new Exception("数据太长");
                 }
 
-                // The write state is read before this package is sent, so a nonzero value comes
-                // from the previous transfer. The throw below therefore fires only after the new
-                // package has already gone out and been logged.
-                state = GetWriteState();
-
+                // The write state is read after this package is sent, so a nonzero value reports
+                // this transfer. The throw below fires after the package has been logged.
                 HID_SendPackage(dat, sync);
+
+                state = GetWriteState();
 
                 string str = DebugServiceGlobal.GetDatString("DebugService Send:", dat, dat.Length);
                 DebugServiceGlobal.DebugOutput(str);
