@@ -24,6 +24,8 @@ namespace Tests
     {
         const string Asm = "count ds 1\nflag bit count,0\n    goto main\nsub:\n    nop\n    return\nmain:\n    movia 5\n    call sub\n    nop\n    goto main\n";
         const string C = "char count;\nint total;\nvoid sub()\n{\n    count = count + 1;\n}\nvoid main()\n{\n    count = 5;\n    sub();\n    total = 0;\n    while (1)\n    {\n        sub();\n    }\n}\n";
+        // main at 1-4 (its call of sub at 3), sub at 5-6 (one line: the call of add and the return), add at 7-8
+        const string Nested = "char count;\nvoid main()\n{\n    count = 5;\n    while (1)\n    {\n        sub();\n    }\n}\nvoid sub()\n{\n    add(); }\nvoid add()\n{\n    count = count + 1;\n}\n";
         IdeSession ide;
         FormDocument doc;
         string chip;
@@ -41,12 +43,12 @@ namespace Tests
         }
 
         /// <summary>Builds the project as its chip file's compiler item does, opens it and starts debugging.</summary>
-        void Start(string chipName, bool debug = true)
+        void Start(string chipName, bool debug = true, string source = C)
         {
             chip = chipName;
             disassembly = chip == "DEMOS8";
             string dir = IdeSession.NewFolder(), src = Path.Combine(dir, chip == "DEMOA8" ? "main.asm" : "main.c"), prj = Path.Combine(dir, "demo.hsprj2");
-            File.WriteAllText(src, chip == "DEMOA8" ? Asm : C);
+            File.WriteAllText(src, chip == "DEMOA8" ? Asm : source);
             File.WriteAllText(prj, "<project><chip>" + chip + "</chip><ver>2</ver><config-values count=\"2\">0001 0000</config-values><type>ccs</type>"
                 + "<output-dir>/bin</output-dir><folder><file>/" + Path.GetFileName(src) + "</file></folder></project>");
             string args = chip == "DEMOA8" ? "ac0 -rom 1024 -ram 20 -ramend 80 -id 0A08" : chip == "DEMOP8" ? "cc1 -rom 2048 -ram 20 -ramend 100 -id 0B08" : "cc2 -rom 2048 -ram 0 -ramend 80 -id 0C08";
@@ -211,6 +213,39 @@ namespace Tests
             Caret(Ed, 7);
             ide.Click("menuDebugRunToCursor");
             AssertArrowAt(7);
+        }
+
+        [Fact]
+        public void StepOverFromTheReturnAfterACallOnTheSameLineStepsTheReturn()
+        {
+            Start("DEMOP8", true, Nested);
+            ide.Run(() => ide.Main._disassemblyForm.Editor.AddBreakpointAtLine(6)); // sub's return, after its call of add
+            ide.Click("menuDebugRun");
+            Assert.Equal(6, Ask(0xba)[5]);
+            byte[] runTo = Commands.CmdRunToAddr.Dat.Take(2).ToArray(); // reset's run to main
+            ide.Click("menuDebugStepOver");
+            Assert.Equal(7, Ask(0xba)[5]);
+            Assert.Equal(14, ide.Get(() => Arrow(doc.Editor)));
+            Assert.Equal(runTo, Commands.CmdRunToAddr.Dat.Take(2)); // the return was stepped, not run over as a call
+        }
+
+        [Fact]
+        public void StepOutRunsOverACallAndClosesItsWindowWithoutTouchingItOffTheUiThread()
+        {
+            Start("DEMOS8", true, Nested);
+            Caret(Ed, 5); // sub's call of add
+            ide.Click("menuDebugRunToCursor");
+            Control.CheckForIllegalCrossThreadCalls = true; // as under a debugger: a control touched off its thread throws
+            try
+            {
+                ide.ClickLater("menuDebugStepOut");
+                Assert.True(ide.WaitFor(() => Arrow(Ed) == 7, 10)); // over the call, then through sub's return
+            }
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
+            }
+            Assert.Empty(ide.Messages);
         }
 
         [Fact]

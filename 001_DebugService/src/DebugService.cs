@@ -67,6 +67,18 @@ namespace DebugService
             closeWindow = false;
 
             Task task = new Task(this.OnStepOut);
+            // A failure outside the polling loop's own catch is logged and, while the dialog is
+            // still open, shown and the dialog closed, as that catch does.
+            task.ContinueWith(t =>
+            {
+                DebugServiceGlobal.ErrorOutput(t.Exception.InnerException.Message + t.Exception.InnerException.StackTrace);
+                if (!this.closeWindow)
+                {
+                    MessageBox.Show(t.Exception.InnerException.Message, "Error",
+                      MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    this.Invoke(new MethodInvoker(this.Close));
+                }
+            }, TaskContinuationOptions.OnlyOnFaulted);
             task.Start();
         }
 
@@ -164,7 +176,7 @@ namespace DebugService
                                 eState.State = new ProcessorState();
                                 OnProcessorState?.Invoke(this, eState);
 
-                                this.label1.Text = eState.State.Tip;
+                                this.Invoke(new MethodInvoker(() => this.label1.Text = eState.State.Tip));
 
                                 if (eState.State.Stop == true)
                                 {
@@ -181,7 +193,7 @@ namespace DebugService
                   MessageBoxButtons.OK, MessageBoxIcon.Error);
                             // Setting closeWindow ends both loops, so any error ends the step-out.
                             this.closeWindow = true;
-                            this.Close();
+                            this.Invoke(new MethodInvoker(this.Close));
                         }
                     }
 
@@ -232,8 +244,12 @@ namespace DebugService
             }
 
             DebugServiceGlobal.WarningOutput("Stepout task finished");
-            // The form closes on every exit from the loop.
-            this.Close();
+            // The form closes on the UI thread on every exit from the loop, unless the Stop button
+            // or an error has already closed it.
+            if (!this.closeWindow)
+            {
+                this.Invoke(new MethodInvoker(this.Close));
+            }
         }
 
         private void WaitStop()

@@ -202,9 +202,9 @@ namespace DebugService
                     List<uint> romAddres = server.CfileDictionary[item.FilePath].LinesDictionary[item.LineNum].RomAddrList;
                     for (int i = 0; i < romAddres.Count ; i++)
                     {
-                        // Indexes MachCodes by ROM address, so every address in the line's list
-                        // must lie within MachCodes.
-                        uint curMachCode=server.MachCodes[romAddres[i]];
+                        // Indexes MachCodes by the PC, which can start mid-line, so the PC must
+                        // lie within MachCodes.
+                        uint curMachCode=server.MachCodes[CurrentPC];
                         bool haveCallInst=false;
                         InstItem callInstItem = null;
                         //检测是否为 call 指令
