@@ -647,8 +647,8 @@ namespace DebugService
                     lineItem.FilePath = null;
                     lineItem.LineNum = item.LineNum;
                     // MachCodes is indexed by listing position, not by address, so it must have at
-                    // least as many entries as the listing. A repeated line number discards the
-                    // earlier addresses, leaving only the last instruction in CodeList.
+                    // least as many entries as the listing. A repeated line number adds its address
+                    // after the earlier ones, so CodeList holds every instruction of the line.
                     lineItem.CodeList.Add(new Tuple<uint, uint>((uint)item.Addr, MachCodes[i]));
                     LineMap.Add((uint)item.LineNum, lineItem);
                 }
@@ -657,7 +657,6 @@ namespace DebugService
                     AsmLineItem lineItem = LineMap[(uint)item.LineNum];
                     lineItem.FilePath = null;
                     lineItem.LineNum = item.LineNum;
-                    lineItem.CodeList.Clear();
                     lineItem.CodeList.Add(new Tuple<uint, uint>((uint)item.Addr, MachCodes[i]));
                 }
             }
