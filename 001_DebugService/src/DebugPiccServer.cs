@@ -142,8 +142,9 @@ namespace DebugService
                 return;
             FileStream aFile = new FileStream(path, FileMode.Open, FileAccess.Read);
             StreamReader sr = new StreamReader(aFile, System.Text.Encoding.Default);
-            // The dictionaries are rebuilt on every call, but CodeLineList is not cleared, so a
-            // second call appends entries again and duplicates the function and line addresses.
+            // The list and the dictionaries are rebuilt on every call, so a second call does not
+            // duplicate the function and line addresses.
+            CodeLineList = new List<Tuple<int, uint, string, string>>();
             RomAddrDictionary = new Dictionary<uint, RomAddrItem>();
             FunctionsDictionary = new Dictionary<string, FunctionItem>();
             CfileDictionary = new Dictionary<string, FileItem>();

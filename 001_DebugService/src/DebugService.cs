@@ -132,9 +132,8 @@ namespace DebugService
                     DebugServiceGlobal.DebugOutput("Find call inst in OnStepOut,this inst will be executed like stepover");
                     uint retInstPC = Debuger.CurrentPC + 1;//src源文件环境 call 那行，PC是不变的，正好我们期望返回的地址。
 
-                    // Addresses above MaxRomSize wrap to 0. An address equal to MaxRomSize is
-                    // kept.
-                    if (retInstPC > Debuger.MaxRomSize)
+                    // Addresses at or above MaxRomSize wrap to 0.
+                    if (retInstPC >= Debuger.MaxRomSize)
                     {
                         DebugServiceGlobal.WarningOutput("PC Value Overflow,will set to 0");
                         retInstPC = 0;
@@ -266,6 +265,7 @@ namespace DebugService
             dlg.OnProcessorState += this.OnProcessorState;
             dlg.ShowDialog();
             dlg.OnProcessorState -= this.OnProcessorState;
+            dlg.Dispose();
             // The PC is reread after the machine has stopped.
             this.Debuger.CurrentPC = this.GetPC();
         }

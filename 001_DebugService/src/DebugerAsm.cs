@@ -326,9 +326,8 @@ namespace DebugService
             // one address.
             uint nextPCValue = CurrentPC + 1;
 
-            // The comparison is against MaxRomSize, so a PC of MaxRomSize - 1 still gives
-            // MaxRomSize and only a larger value wraps to 0.
-            if (nextPCValue > MaxRomSize)
+            // MaxRomSize is one past the last address, so a PC of MaxRomSize - 1 wraps to 0.
+            if (nextPCValue >= MaxRomSize)
             {
                DebugServiceGlobal.WarningOutput("PC Value Overflow,will set to 0");
                nextPCValue = 0;
@@ -495,6 +494,7 @@ namespace DebugService
          frm.OnProcessorState += this.OnProcessorState;
          frm.ShowDialog();
          frm.OnProcessorState -= this.OnProcessorState;
+         frm.Dispose();
          this.CurrentPC = GetPC();
       }
 

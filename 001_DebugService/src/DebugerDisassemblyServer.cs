@@ -328,9 +328,8 @@ namespace DebugService
             {
                 //call inst
                 var addrOfReturn = this.CurrentPC + 1;
-                // An address past the ROM size wraps to 0. A value equal to MaxRomSize is not
-                // wrapped, because the test is strictly greater.
-                if (addrOfReturn > this.MaxRomSize)
+                // An address at or past the ROM size wraps to 0.
+                if (addrOfReturn >= this.MaxRomSize)
                 {
                     addrOfReturn = 0;
                 }
@@ -455,6 +454,7 @@ namespace DebugService
             stateChecker.OnProcessorState += this.OnProcessorState;
             stateChecker.ShowDialog();
             stateChecker.OnProcessorState -= this.OnProcessorState;
+            stateChecker.Dispose();
             this.CurrentPC = this.GetPC();
         }
 

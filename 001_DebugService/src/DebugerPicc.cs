@@ -225,9 +225,9 @@ namespace DebugService
                         {
                             //是call 指令，执行到下一句
                             uint nextPC = CurrentPC + 1;
-                            // The target is the address after the current PC, wrapped to 0 past
-                            // MaxRomSize. With MaxRomSize 0x0FFF, PC 0x0FFF gives 0.
-                            if (nextPC > this.MaxRomSize)
+                            // The target is the address after the current PC, wrapped to 0 at
+                            // MaxRomSize. With MaxRomSize 0x1000, PC 0x0FFF gives 0.
+                            if (nextPC >= this.MaxRomSize)
                             {
                                 nextPC = 0;
                             }
@@ -441,6 +441,7 @@ namespace DebugService
             queryFrom.OnProcessorState += OnProcessorState;
             queryFrom.ShowDialog();
             queryFrom.OnProcessorState -= OnProcessorState;
+            queryFrom.Dispose();
             CurrentPC=GetPC();
         }
         /// <summary>

@@ -20,9 +20,11 @@ namespace DebugService
             form.CmdDownload = CmdDownload;
             form.DataCmdList = DataCmdList;
             form.ShowDialog();
+            form.Dispose();
             // The CRC comes from bytes 5 (low) and 6 (high) of the last data command's reply. It
-            // is read even when the download failed, and an empty list throws.
-            AckedCrc16Value = DataCmdList[DataCmdList.Count - 1].ReadBuf[6] << 8 | DataCmdList[DataCmdList.Count - 1].ReadBuf[5];
+            // is read only when the download succeeded with at least one data command.
+            if (form.DownSuccess && DataCmdList.Count > 0)
+                AckedCrc16Value = DataCmdList[DataCmdList.Count - 1].ReadBuf[6] << 8 | DataCmdList[DataCmdList.Count - 1].ReadBuf[5];
             return form.DownSuccess; ;
         }
     }

@@ -102,9 +102,9 @@ namespace DebugService
 
         private void FormQueryMachineState_FormClosed(object sender, FormClosedEventArgs e)
         {
-            // Only unhooks the tick handler. The timer itself is stopped only by Stop or after an
-            // error.
+            // Unhooks the tick handler and releases the timer, which also stops it.
             queryTimer.Tick -= QueryTimer_Tick;
+            queryTimer.Dispose();
         }
 
         protected override void Dispose(bool disposing)
