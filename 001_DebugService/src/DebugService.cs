@@ -277,8 +277,8 @@ namespace DebugService
 
             // The background reader is told to stop after its current package, and GetPC waits at
             // most 200 ms for it before reading the PC. The wait's result is not checked. If the
-            // reader is idle, stopReadNext stays set, and its next cycle ends after the first
-            // package without raising OnUpdateValue.
+            // reader is idle, stopReadNext stays set until UpdateValue clears it before waking the
+            // reader for its next cycle.
             DebugServiceGlobal.DebugOutput(string.Format("GetCurrentPC:OLD PC AT:[{0:X4}]", Debuger.CurrentPC));
 
             //获取加载断点完成后的PC，一定要等到数据读取结束，才能继续读取
