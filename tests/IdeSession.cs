@@ -58,7 +58,16 @@ namespace Tests
             timer.Interval = 50;
             timer.Tick += (s, e) =>
             {
-                foreach (Form f in new List<Form>(Application.OpenForms.Cast()))
+                List<Form> forms;
+                try
+                {
+                    forms = new List<Form>(Application.OpenForms.Cast());
+                }
+                catch (InvalidOperationException)
+                {
+                    return; // a form opened or closed on another thread meanwhile: look again at the next tick
+                }
+                foreach (Form f in forms)
                 {
                     if (f == Main || !f.Visible || !f.Modal)
                     {

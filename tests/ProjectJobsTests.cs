@@ -42,6 +42,8 @@ namespace Tests
                     f.DialogResult = DialogResult.OK;
                     return;
                 }
+                // from the paths' folder: the folder the dialog remembers from an earlier run may be gone
+                Call(Field<object>(dlg, "mwfFileView"), "ChangeDirectory", null, Path.GetDirectoryName(paths[0]));
                 Field<ComboBox>(dlg, "fileNameComboBox").Text = string.Join(" ", paths.Select(p => "\"" + p + "\""));
                 Call(dlg, "OnClickOpenSaveButton", null, EventArgs.Empty);
             });

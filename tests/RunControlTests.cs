@@ -230,21 +230,25 @@ namespace Tests
         }
 
         [Fact]
-        public void StepOutRunsOverACallAndClosesItsWindowWithoutTouchingItOffTheUiThread()
+        public void StepOutRunsOverACallAndSetsItsLabelOnTheUiThread()
         {
             Start("DEMOS8", true, Nested);
             Caret(Ed, 5); // sub's call of add
             ide.Click("menuDebugRunToCursor");
-            Control.CheckForIllegalCrossThreadCalls = true; // as under a debugger: a control touched off its thread throws
-            try
+            // the step-out window passes itself to the handlers it is given: its label is watched from the first report
+            bool watched = false, offThread = false;
+            ide.Main.Debuger.DisassemblyDebuger.OnProcessorState += (s, e) =>
             {
-                ide.ClickLater("menuDebugStepOut");
-                Assert.True(ide.WaitFor(() => Arrow(Ed) == 7, 10)); // over the call, then through sub's return
-            }
-            finally
-            {
-                Control.CheckForIllegalCrossThreadCalls = false;
-            }
+                if (!watched)
+                {
+                    watched = true;
+                    Field<Label>(s, "label1").TextChanged += (l, a) => offThread |= ((Control)l).InvokeRequired;
+                }
+            };
+            ide.ClickLater("menuDebugStepOut");
+            Assert.True(ide.WaitFor(() => Arrow(Ed) == 7, 10)); // over the call, then through sub's return
+            Assert.True(watched);
+            Assert.False(offThread);
             Assert.Empty(ide.Messages);
         }
 

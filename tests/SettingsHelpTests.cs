@@ -41,6 +41,8 @@ namespace Tests
         {
             ide.Answer<Form>(f =>
             {
+                // from the path's folder: the folder the dialog remembers from an earlier run may be gone
+                Call(Field<object>(Field<CommonDialog>(f, "owner"), "mwfFileView"), "ChangeDirectory", null, Path.GetDirectoryName(path));
                 f.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
                 f.Controls.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
             });
