@@ -829,7 +829,7 @@ namespace DebugService
 
 		private byte[] _dat = new byte[USB_CMDDAT_LEN];
 
-        private byte[] _readBuf = new byte[65];
+        private byte[] _readBuf = new byte[UsbHID.USB_BUF_SIZE];
 
         protected Mutex muxSend = new Mutex();
 		/// <summary>
@@ -923,7 +923,7 @@ namespace DebugService
                 // thread and the step-out task. Different command objects can still interleave on
                 // the link.
                 this.muxSend.WaitOne();
-                byte[] buf = new byte[65];
+                byte[] buf = new byte[UsbHID.USB_BUF_SIZE];
 
                 // Byte 0 is the HID report ID. Bytes 1..64 form the device packet.
                 buf[0] = 0x00;
@@ -966,7 +966,7 @@ namespace DebugService
             try
             {
                 this.muxSend.WaitOne();
-                byte[] buf = new byte[65];
+                byte[] buf = new byte[UsbHID.USB_BUF_SIZE];
 
                 buf[0] = 0x00;
                 buf[1] = this.Header0;
@@ -1003,7 +1003,7 @@ namespace DebugService
             try
             {
                 this.muxSend.WaitOne();
-                byte[] buf = new byte[65];
+                byte[] buf = new byte[UsbHID.USB_BUF_SIZE];
 
                 buf[0] = 0x00;
                 buf[1] = this.Header0;
@@ -1089,7 +1089,7 @@ namespace DebugService
             try
             {
                 this.muxSend.WaitOne();
-                byte[] buf = new byte[65];
+                byte[] buf = new byte[UsbHID.USB_BUF_SIZE];
 
                 buf[0] = 0x00;
                 buf[1] = this.Header0;
@@ -1129,7 +1129,7 @@ namespace DebugService
             try
             {
                 this.muxSend.WaitOne();
-                byte[] buf = new byte[65];
+                byte[] buf = new byte[UsbHID.USB_BUF_SIZE];
 
                 buf[0] = 0x00;
                 buf[1] = this.Header0;
@@ -1164,7 +1164,7 @@ namespace DebugService
             try
             {
                 this.muxSend.WaitOne();
-                byte[] buf = new byte[65];
+                byte[] buf = new byte[UsbHID.USB_BUF_SIZE];
 
                 buf[0] = 0x00;
                 buf[1] = this.Header0;

@@ -52,7 +52,7 @@ namespace DebugService
                 this.CmdQueryState.SendForData();
                 // Only a reply with this four-byte pattern is acknowledged and passed to handlers.
                 // Any other reply is ignored until the next tick.
-                if (CmdQueryState.ReadBuf[1] == 0x25 && CmdQueryState.ReadBuf[2] == 0xda && CmdQueryState.ReadBuf[3] == 0x00 && CmdQueryState.ReadBuf[4] == 0x11)
+                if (CmdQueryState.ReadBuf[1] == UsbCommand.PKG_S_HEADER0 && CmdQueryState.ReadBuf[2] == UsbCommand.PKG_S_HEADER1 && CmdQueryState.ReadBuf[3] == UsbCommand.CMD_S_ID_PKG_TYPE_QUERY_STOP && CmdQueryState.ReadBuf[4] == UsbCommand.CMD_S_ID_ACK_QUERY_STOP)
                 {
                     this.CmdAckOK.Send(false);
                     ProcessorStateEventArgs args = new ProcessorStateEventArgs();
