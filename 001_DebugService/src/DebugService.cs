@@ -234,7 +234,7 @@ namespace DebugService
                 {
                     // Reaching the reset address, or a PC beyond ROM, means no return will be
                     // reached, so the step-out ends with an error.
-                    MessageBox.Show(string.Format("程序运行到了复位地址处，跳出过程失败"),
+                    MessageBox.Show("程序运行到了复位地址处，跳出过程失败",
                        "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
                 }

@@ -427,7 +427,7 @@ namespace DebugService
             times++;
             if(times>10)
             {
-               MessageBox.Show(string.Format("仿真器运行异常，请检查程序或仿真器设备"), "Info", MessageBoxButtons.OK, MessageBoxIcon.Information);
+               MessageBox.Show("仿真器运行异常，请检查程序或仿真器设备", "Info", MessageBoxButtons.OK, MessageBoxIcon.Information);
                return;
             }
          }
@@ -473,7 +473,7 @@ namespace DebugService
 
       public virtual void OnSetBreakpoint()
       {
-         DebugServiceGlobal.DebugOutput(string.Format("SetBreakpoint:"));
+         DebugServiceGlobal.DebugOutput("SetBreakpoint:");
          ramReader.stopReadNext = true;
          ramReader.stopReadData.Wait(200);
          DebugServiceGlobal.DebugOutput("stopReadData");

@@ -316,7 +316,7 @@ namespace DebugService
                 // The instruction is a call when its masked bits equal the pattern. For example,
                 // with mask 0xF000 and value 0x8000, code 0x8123 matches and 0x9123 does not. The
                 // first match wins.
-                if (((long)curMachCode & this.CallInsts[i].MaskValue) == this.CallInsts[i].Value)
+                if ((curMachCode & this.CallInsts[i].MaskValue) == this.CallInsts[i].Value)
                 {
                     macthCallInst = this.CallInsts[i];
                     isCallInst = true;
@@ -511,7 +511,7 @@ namespace DebugService
             // The PC comes back little-endian in bytes 5 (low) and 6 (high) of the read buffer, so
             // only a 16-bit value is kept; for example, bytes 0x34 and 0x12 give PC 0x1234. Any
             // higher bytes are ignored.
-            pcValue = ((uint)this.CmdReadPC.ReadBuf[6] << 8) | (uint)this.CmdReadPC.ReadBuf[5];
+            pcValue = ((uint)this.CmdReadPC.ReadBuf[6] << 8) | this.CmdReadPC.ReadBuf[5];
             DebugServiceGlobal.DebugOutput($"NEW PC at:[{pcValue:X4}]");
             // Each read is acknowledged so the target can proceed, and the acknowledgement carries
             // no payload.
@@ -523,7 +523,7 @@ namespace DebugService
 
         public virtual void OnSetBreakpoint()
         {
-            DebugServiceGlobal.DebugOutput($"SetBreakpoint:");
+            DebugServiceGlobal.DebugOutput("SetBreakpoint:");
             this.ramReader.stopReadNext = true;
             this.ramReader.stopReadData.Wait(200);
             DebugServiceGlobal.DebugOutput("stopReadData");
@@ -608,7 +608,7 @@ namespace DebugService
 
         public override void OnStartDebug()
         {
-            DebugServiceGlobal.DebugOutput($"DebugerDisassemblySn8c:OnStartDebug:");
+            DebugServiceGlobal.DebugOutput("DebugerDisassemblySn8c:OnStartDebug:");
 
             DebugAsmServerSn8c server = new DebugAsmServerSn8c();
             // The listing file sits beside the project path with a .lst extension.
@@ -649,7 +649,7 @@ namespace DebugService
                     // MachCodes is indexed by listing position, not by address, so it must have at
                     // least as many entries as the listing. A repeated line number adds its address
                     // after the earlier ones, so CodeList holds every instruction of the line.
-                    lineItem.CodeList.Add(new Tuple<uint, uint>((uint)item.Addr, MachCodes[i]));
+                    lineItem.CodeList.Add(new Tuple<uint, uint>(item.Addr, MachCodes[i]));
                     LineMap.Add((uint)item.LineNum, lineItem);
                 }
                 else
@@ -657,7 +657,7 @@ namespace DebugService
                     AsmLineItem lineItem = LineMap[(uint)item.LineNum];
                     lineItem.FilePath = null;
                     lineItem.LineNum = item.LineNum;
-                    lineItem.CodeList.Add(new Tuple<uint, uint>((uint)item.Addr, MachCodes[i]));
+                    lineItem.CodeList.Add(new Tuple<uint, uint>(item.Addr, MachCodes[i]));
                 }
             }
 

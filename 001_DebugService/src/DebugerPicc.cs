@@ -350,7 +350,7 @@ namespace DebugService
                 errCount++;
                 if(errCount>10)
                 {
-                    MessageBox.Show(string.Format("仿真器运行异常，请检查程序或仿真器设备"), "Info", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    MessageBox.Show("仿真器运行异常，请检查程序或仿真器设备", "Info", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     break;
                 }
             }
@@ -398,7 +398,7 @@ namespace DebugService
         /// </summary>
         public virtual void OnSetBreakpoint()
         {
-            DebugServiceGlobal.DebugOutput(string.Format("SetBreakpoint:"));
+            DebugServiceGlobal.DebugOutput("SetBreakpoint:");
             this.ramReader.stopReadNext = true;
             this.ramReader.stopReadData.Wait(200);
             DebugServiceGlobal.DebugOutput("stopReadData");

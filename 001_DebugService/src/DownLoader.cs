@@ -25,7 +25,7 @@ namespace DebugService
             // is read only when the download succeeded with at least one data command.
             if (form.DownSuccess && DataCmdList.Count > 0)
                 AckedCrc16Value = DataCmdList[DataCmdList.Count - 1].ReadBuf[6] << 8 | DataCmdList[DataCmdList.Count - 1].ReadBuf[5];
-            return form.DownSuccess; ;
+            return form.DownSuccess;
         }
     }
 }
