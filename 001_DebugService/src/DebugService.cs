@@ -688,8 +688,7 @@ namespace DebugService
                 readDataThread.Join();
             }
 
-            var exitMsg = Name + ":" + "Ram reader exit";
-            DebugServiceGlobal.DebugOutput(exitMsg);
+            DebugServiceGlobal.DebugOutput(Name + ":" + "Ram reader exit");
 
         }
 
@@ -720,8 +719,7 @@ namespace DebugService
                     //已经发送关闭线程事件
                     if (self.readDataThreadStop)
                     {
-                        String warningMsg = Name + ":" + "ReadData Thread Will Exit";
-                        DebugServiceGlobal.DebugOutput(warningMsg);
+                        DebugServiceGlobal.DebugOutput(Name + ":" + "ReadData Thread Will Exit");
                         break;
                     }
 
@@ -749,14 +747,12 @@ namespace DebugService
                         // Raised on the reader thread, so handlers that touch controls must
                         // marshal to the UI thread.
                         self.OnUpdateValue?.Invoke(self, new EventArgs());
-                        var okMsg = Name + ":ReadData:OnUpdateValue";
-                        DebugServiceGlobal.DebugOutput(okMsg);
+                        DebugServiceGlobal.DebugOutput(Name + ":ReadData:OnUpdateValue");
                     }
                 }
                 catch (Exception ex)
                 {
-                    var errorMsg = Name + ":ReadData Thread Exception:" + ex.Message + ex.StackTrace;
-                    DebugServiceGlobal.ErrorOutput(errorMsg);
+                    DebugServiceGlobal.ErrorOutput(Name + ":ReadData Thread Exception:" + ex.Message + ex.StackTrace);
                     // An exception ends only the current cycle. The finally block still runs
                     // before the loop waits again.
                     continue;
@@ -766,8 +762,7 @@ namespace DebugService
                     // Signalled on every exit path, including thread exit, so a GetPC waiting on
                     // it is released.
                     self.stopReadData.Set();
-                    var showMsg = Name + ":ReadData:stopReadData Event Set";
-                    DebugServiceGlobal.DebugOutput(showMsg);
+                    DebugServiceGlobal.DebugOutput(Name + ":ReadData:stopReadData Event Set");
                 }
             }
 

@@ -507,8 +507,7 @@ namespace DebugService
             // MaxRomSize 0x1000 becomes 0x0FFF.
             if (pcValue>this.MaxRomSize)
             {
-                string errMsg = string.Format("Error:Invalid PC:[{0:X4}],PC Value Overflow", pcValue);
-                DebugServiceGlobal.ErrorOutput(errMsg);
+                DebugServiceGlobal.ErrorOutput(string.Format("Error:Invalid PC:[{0:X4}],PC Value Overflow", pcValue));
                 pcValue = (uint)(MaxRomSize-1);
             }
             return pcValue;

@@ -305,8 +305,7 @@ namespace DebugService
 
                 state = GetWriteState();
 
-                string str = DebugServiceGlobal.GetDatString("DebugService Send:", dat, dat.Length);
-                DebugServiceGlobal.DebugOutput(str);
+                DebugServiceGlobal.DebugOutput(DebugServiceGlobal.GetDatString("DebugService Send:", dat, dat.Length));
 
                 if (state != 0)
                 {
@@ -363,8 +362,7 @@ namespace DebugService
             // leftovers from the previous packet.
             MemSet(_readBuf, 0, 0, _readBuf.Length);
             HID_GetRevData(_readBuf);
-            string str = DebugServiceGlobal.GetDatString("DebugService Rev:", ReadBuf, ReadBuf.Length);
-            DebugServiceGlobal.DebugOutput(str);
+            DebugServiceGlobal.DebugOutput(DebugServiceGlobal.GetDatString("DebugService Rev:", ReadBuf, ReadBuf.Length));
         }
 
         /// <summary>
@@ -379,8 +377,7 @@ namespace DebugService
             // least as large as the data the device returns.
             MemSet(dat, 0, 0, dat.Length);
             HID_GetRevData(dat);
-            string str = DebugServiceGlobal.GetDatString("DebugService Rev:", dat, dat.Length);
-            DebugServiceGlobal.DebugOutput(str);
+            DebugServiceGlobal.DebugOutput(DebugServiceGlobal.GetDatString("DebugService Rev:", dat, dat.Length));
         }
 
         /// <summary>
