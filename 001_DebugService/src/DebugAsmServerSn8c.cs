@@ -32,7 +32,7 @@ namespace DebugService
          // Matches disassembly rows such as "  01A3: 2F04 ...": group 1 is the hex address and
          // group 2 the hex machine code.
          string checkLinePattern = @"^\s+([0-9a-fA-F]+):\s+([0-9a-fA-F]+)\s+.+";
-         int addr = 0;
+         int lineNum = 0;
          while ((textLine = reader.ReadLine()) != null)
          {
             // IndexOf must be greater than 0, so the marker is only found when it does not start
@@ -44,7 +44,7 @@ namespace DebugService
                {
                   // The counter rises for every line after the marker, matched or not, so LineNum
                   // is the line's position after the marker in this file, not a source line.
-                  addr++;
+                  lineNum++;
                   textLine = textLine.Replace('\t', ' ');
                   Match m = System.Text.RegularExpressions.Regex.Match(textLine, checkLinePattern);
 
@@ -62,7 +62,7 @@ namespace DebugService
                      // keyed by inputFile.
                      item.FilePath = inputFile;
 
-                     item.LineNum = addr;
+                     item.LineNum = lineNum;
 
                      this.ListFileLineList.Add(item);
                   }

@@ -551,21 +551,19 @@ namespace DebugService
         /// <returns></returns>
         public virtual List<uint> GetBreakpointAddrs(List<Breakpoint> breakpoints)
         {
-            List<uint> vs = new List<uint>();
+            List<uint> addrs = new List<uint>();
             for (int i = 0; i < breakpoints.Count; i++)
             {
-                uint hitActLineValue = 0;
                 if (LineMap.ContainsKey((uint)breakpoints[i].LineNum))
                 {
                     AsmLineItem lineItem = LineMap[(uint)breakpoints[i].LineNum];
                     if (lineItem != null)
                     {
-                        hitActLineValue = lineItem.CodeList[0].Item1;
-                        vs.Add(hitActLineValue);
+                        addrs.Add(lineItem.CodeList[0].Item1);
                     }
                 }
             }
-            return vs;
+            return addrs;
         }
 
         public virtual void PrintDebugerInfo()

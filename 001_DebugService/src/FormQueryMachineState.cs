@@ -17,7 +17,7 @@ namespace DebugService
         public UsbCommand CmdAckNG { get; set; }
         public event EventHandler<ProcessorStateEventArgs> OnProcessorState;
         private Timer queryTimer;
-        const int PorecessBarMaxValue = 10;
+        const int ProgressBarMaxValue = 10;
 
         int count = 0;
 
@@ -32,7 +32,7 @@ namespace DebugService
 
             count = 0;
             progressBar1.Minimum = 0;
-            progressBar1.Maximum = PorecessBarMaxValue;
+            progressBar1.Maximum = ProgressBarMaxValue;
             progressBar1.Step = 1;
 
             // A Windows Forms timer ticks on the UI thread, so each USB exchange holds up the
@@ -48,7 +48,7 @@ namespace DebugService
             try
             {
                 // The bar cycles through 1 to 9 and then 0, because count is taken modulo 10.
-                progressBar1.Value = (++count) % PorecessBarMaxValue;
+                progressBar1.Value = (++count) % ProgressBarMaxValue;
                 this.CmdQueryState.SendForData();
                 // Only a reply with this four-byte pattern is acknowledged and passed to handlers.
                 // Any other reply is ignored until the next tick.
