@@ -14,7 +14,7 @@ namespace Tests
     {
         public DebugServiceTests()
         {
-            LogDelete quiet = s => { };
+            LogDelegate quiet = s => { };
             DebugServiceGlobal.Log = DebugServiceGlobal.InfoOutput = DebugServiceGlobal.ErrorOutput = quiet;
             DebugServiceGlobal.WarningOutput = DebugServiceGlobal.DebugOutput = DebugServiceGlobal.MiscMessageOutput = quiet;
             UsbHID.Dispose();

@@ -2,12 +2,12 @@ namespace DebugService
 {
     public static class DebugServiceGlobal
     {                
-        public static LogDelete Log;
-        public static LogDelete InfoOutput;
-        public static LogDelete ErrorOutput;
-        public static LogDelete WarningOutput;
-        public static LogDelete DebugOutput;
-        public static LogDelete MiscMessageOutput;
+        public static LogDelegate Log;
+        public static LogDelegate InfoOutput;
+        public static LogDelegate ErrorOutput;
+        public static LogDelegate WarningOutput;
+        public static LogDelegate DebugOutput;
+        public static LogDelegate MiscMessageOutput;
 
         /// <summary>
         /// For msg "Tx", dat {0x01, 0xAB} and len 2 this gives "Tx:01 AB ". len must not exceed

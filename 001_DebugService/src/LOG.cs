@@ -4,5 +4,5 @@ namespace DebugService
     /// 写日志的代理方法
     /// </summary>
     /// <param name="str"></param>
-    public delegate void LogDelete(string str);
+    public delegate void LogDelegate(string str);
 }

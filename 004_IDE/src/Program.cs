@@ -45,12 +45,12 @@ namespace IDE
 
             // Sends the debug service's log output to the IDE's own log sinks. This must happen
             // before the main form is created so early output is not lost.
-            DebugService.DebugServiceGlobal.DebugOutput = new DebugService.LogDelete(IDEGlobal.DebugOutput);
-            DebugService.DebugServiceGlobal.Log = new DebugService.LogDelete(IDEGlobal.Log);
-            DebugService.DebugServiceGlobal.ErrorOutput = new DebugService.LogDelete(IDEGlobal.ErrorOutput);
-            DebugService.DebugServiceGlobal.WarningOutput = new DebugService.LogDelete(IDEGlobal.WarningOutput);
-            DebugService.DebugServiceGlobal.InfoOutput = new DebugService.LogDelete(IDEGlobal.InfoOutput);
-            DebugService.DebugServiceGlobal.MiscMessageOutput = new DebugService.LogDelete(IDEGlobal.MiscMessageOutput);
+            DebugService.DebugServiceGlobal.DebugOutput = new DebugService.LogDelegate(IDEGlobal.DebugOutput);
+            DebugService.DebugServiceGlobal.Log = new DebugService.LogDelegate(IDEGlobal.Log);
+            DebugService.DebugServiceGlobal.ErrorOutput = new DebugService.LogDelegate(IDEGlobal.ErrorOutput);
+            DebugService.DebugServiceGlobal.WarningOutput = new DebugService.LogDelegate(IDEGlobal.WarningOutput);
+            DebugService.DebugServiceGlobal.InfoOutput = new DebugService.LogDelegate(IDEGlobal.InfoOutput);
+            DebugService.DebugServiceGlobal.MiscMessageOutput = new DebugService.LogDelegate(IDEGlobal.MiscMessageOutput);
             DebugSymbols.SMGlobal.ErrorOutput = IDEGlobal.ErrorOutput;
 
             mainForm = new FormMain();
