@@ -78,9 +78,8 @@ namespace DebugSymbols
 		{
 			// Unlike the assembly reader, the whole name is matched, including its first
 			// character.
-			string tempName = name.Substring(0,name.Length);
 			for(int i = 0;i < SymbolList.Count;i++){
-				if(SymbolList[i].Name == tempName){
+				if(SymbolList[i].Name == name){
 					return SymbolList[i];
 				}
 			}
