@@ -246,7 +246,7 @@ namespace DebugSymbols
 					ParseVariable(list);
 				}
 				else{
-					SMGlobal.ErrorOutput(string.Format("Error record"));
+					SMGlobal.ErrorOutput("Error record");
 					GotoRecordEnd();
 				}
 			}
