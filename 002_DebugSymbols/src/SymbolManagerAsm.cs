@@ -76,13 +76,13 @@ namespace DebugSymbols
 					symbol.SymType.BaseType.Name = "";
 					
 					symbol.ArrayExtra = new ArrayExtra();
-					int eleSize = 0;
+					int elementCount = 0;
 					// The fourth field is the element count; with one-byte elements it is also the
 					// total size, so 8 gives Size 8.
-					int.TryParse(strArray[3],NumberStyles.Integer,CultureInfo.CurrentCulture,out eleSize);
-					symbol.ArrayExtra.ElementCount =eleSize;
-					symbol.SymType.Size = eleSize;
-					symbol.Size = eleSize;
+					int.TryParse(strArray[3],NumberStyles.Integer,CultureInfo.CurrentCulture,out elementCount);
+					symbol.ArrayExtra.ElementCount =elementCount;
+					symbol.SymType.Size = elementCount;
+					symbol.Size = elementCount;
 					SymbolList.Add(symbol);
 				}
 			}

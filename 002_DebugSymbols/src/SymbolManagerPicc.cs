@@ -627,12 +627,12 @@ namespace DebugSymbols
 						while(Char.IsDigit(strType[i])){
 							i ++;
 						}
-						string arrayElementSize = strType.Substring(s,i - s);
-						int elementSize = 0;
-						int.TryParse(arrayElementSize,out elementSize);
+						string elementCountText = strType.Substring(s,i - s);
+						int elementCount = 0;
+						int.TryParse(elementCountText,out elementCount);
 						result.IsArray = true;
 						result.Name = "Array";
-						result.Size = elementSize;
+						result.Size = elementCount;
 						result.BaseType= new SymbolType();
 						result = result.BaseType;
 						break;
