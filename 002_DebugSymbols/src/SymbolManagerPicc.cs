@@ -713,23 +713,23 @@ namespace DebugSymbols
 					if(symbol.SymType.Name == "bit")
 					{
 						// The division is already integer, so Truncate changes nothing.
-						int first =(int) Math.Truncate((double)(value/8));
-						int second = value % 8;
-						symbol.Addrress = first.ToString();
-						symbol.BExtra.Bit = second.ToString();
-						if(first >= 0x00 && first < 0x80)
+						int byteAddr =(int) Math.Truncate((double)(value/8));
+						int bit = value % 8;
+						symbol.Addrress = byteAddr.ToString();
+						symbol.BExtra.Bit = bit.ToString();
+						if(byteAddr >= 0x00 && byteAddr < 0x80)
 						{
 							symbol.Bank = 0;
 						}
-						else if(first >= 0x80 && first < 0x100)
+						else if(byteAddr >= 0x80 && byteAddr < 0x100)
 						{
 							symbol.Bank = 1;
 						}
-						else if(first >= 0x100 && first < 0x180)
+						else if(byteAddr >= 0x100 && byteAddr < 0x180)
 						{
 							symbol.Bank = 2;
 						}
-						else if(first >= 0x180 && first < 0x200)
+						else if(byteAddr >= 0x180 && byteAddr < 0x200)
 						{
 							symbol.Bank = 3;
 						}
@@ -749,10 +749,10 @@ namespace DebugSymbols
 						int.TryParse(addrLine.Item2,System.Globalization.NumberStyles.HexNumber,CultureInfo.CurrentCulture,out ivalue);
 						if(symbol.SymType.Name == "bit")
 						{
-							int first =(int) Math.Truncate((double)(ivalue/8));
-							int second = ivalue % 8;
-							symbol.Addrress = first.ToString();
-							symbol.BExtra.Bit = second.ToString();
+							int byteAddr =(int) Math.Truncate((double)(ivalue/8));
+							int bit = ivalue % 8;
+							symbol.Addrress = byteAddr.ToString();
+							symbol.BExtra.Bit = bit.ToString();
 						}
 						else
 						{
