@@ -712,8 +712,7 @@ namespace DebugSymbols
 					// taken again from the byte address.
 					if(symbol.SymType.Name == "bit")
 					{
-						// The division is already integer, so Truncate changes nothing.
-						int byteAddr =(int) Math.Truncate((double)(value/8));
+						int byteAddr = value/8;
 						int bit = value % 8;
 						symbol.Addrress = byteAddr.ToString();
 						symbol.BExtra.Bit = bit.ToString();
@@ -749,7 +748,7 @@ namespace DebugSymbols
 						int.TryParse(addrLine.Item2,System.Globalization.NumberStyles.HexNumber,CultureInfo.CurrentCulture,out ivalue);
 						if(symbol.SymType.Name == "bit")
 						{
-							int byteAddr =(int) Math.Truncate((double)(ivalue/8));
+							int byteAddr = ivalue/8;
 							int bit = ivalue % 8;
 							symbol.Addrress = byteAddr.ToString();
 							symbol.BExtra.Bit = bit.ToString();
