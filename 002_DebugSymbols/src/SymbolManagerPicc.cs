@@ -567,57 +567,57 @@ namespace DebugSymbols
 					case '(':
 						// Only the type being built at this point is marked, so "*(" marks the
 						// pointed-to type and not the outer pointer.
-						result.IsFunction = true;
+						current.IsFunction = true;
 						break;
 					case '*':
-						result.Name = "pointer";
-						result.Size = 2;
-						result.IsPointer = true;
-						result.BaseType = new SymbolType();
-						result = result.BaseType;
+						current.Name = "pointer";
+						current.Size = 2;
+						current.IsPointer = true;
+						current.BaseType = new SymbolType();
+						current = current.BaseType;
 						break;
 					case 'u':
-						result.IsUnsigned = true;
-						result.Name = "int";
-						result.Size = 2;
+						current.IsUnsigned = true;
+						current.Name = "int";
+						current.Size = 2;
 						break;
 					case 'c':
-						result.Name = "char";
-						result.Size = 1;
+						current.Name = "char";
+						current.Size = 1;
 						break;
 					case 'i':
-						result.Name = "int";
-						result.Size = 2;
+						current.Name = "int";
+						current.Size = 2;
 						break;
 					case 'l':
-						result.Name = "long";
-						result.Size = 4;
+						current.Name = "long";
+						current.Size = 4;
 						break;
 					case 'f':
-						result.Name = "float";
-						result.Size = 2;
+						current.Name = "float";
+						current.Size = 2;
 						break;
 					case 'd':
-						result.Name = "double";
-						result.Size = 4;
+						current.Name = "double";
+						current.Size = 4;
 						break;
 					case 's':
-						result.Name = "short";
-						result.Size = 2;
+						current.Name = "short";
+						current.Size = 2;
 						break;
 					case 'V':
-						result.Qualifter = QualifterType.VOLATILE;
+						current.Qualifter = QualifterType.VOLATILE;
 						break;
 					case 'C':
-						result.IsConst = true;
+						current.IsConst = true;
 						break;
 					case 'b':
-						result.Name = "bit";
-						result.Size = 0;
+						current.Name = "bit";
+						current.Size = 0;
 						break;
 					case 'v':
-						result.Name = "void";
-						result.Size = 0;
+						current.Name = "void";
+						current.Size = 0;
 						break;
 					// The digits after '[' are the element count stored as Size; the loop leaves i
 					// on the first non-digit, which the for loop then skips.
@@ -630,29 +630,29 @@ namespace DebugSymbols
 						string elementCountText = strType.Substring(s,i - s);
 						int elementCount = 0;
 						int.TryParse(elementCountText,out elementCount);
-						result.IsArray = true;
-						result.Name = "Array";
-						result.Size = elementCount;
-						result.BaseType= new SymbolType();
-						result = result.BaseType;
+						current.IsArray = true;
+						current.Name = "Array";
+						current.Size = elementCount;
+						current.BaseType= new SymbolType();
+						current = current.BaseType;
 						break;
 					case 'P':
-						result.Bank = 0x10;
+						current.Bank = 0x10;
 						break;
 					case 'X':
-						result.Bank = 0x20;
+						current.Bank = 0x20;
 						break;
 					case 'Y':
-						result.Bank = 0x30;
+						current.Bank = 0x30;
 						break;
 					case 'Z':
-						result.Bank = 0x40;
+						current.Bank = 0x40;
 						break;
 					default:
 						break;
 				}
 			}
-			return current;
+			return result;
 		}
 		
 		/// <summary>
