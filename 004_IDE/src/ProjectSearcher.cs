@@ -79,13 +79,13 @@ namespace IDE
 		public SearcherEventArgs()
 		{
 		}
-		public SearcherEventArgs(int line, int spos, int epos, string p, string lineStr, SearchParam param)
+		public SearcherEventArgs(int line, int spos, int epos, string filePath, string lineStr, SearchParam param)
 		{
 			this.LineNum = line;
 			this.StartPos = spos;
 			this.EndPos = epos;
 			this.LineString = lineStr;
-			this.FilePath = p;
+			this.FilePath = filePath;
 			this.Param = param;
 		}
 	}
@@ -207,7 +207,7 @@ namespace IDE
 			{
 				return;
 			}
-			string[] array = this.ContentString.Split(new char[]
+			string[] lines = this.ContentString.Split(new char[]
 			{
 				'\n'
 			});
@@ -225,16 +225,16 @@ namespace IDE
 			{
                 regexOptions |= RegexOptions.IgnoreCase;
 			}
-			for (int i = 0; i < array.GetLength(0); i++)
+			for (int i = 0; i < lines.Length; i++)
 			{
-				MatchCollection matchCollection = Regex.Matches(array[i], pattern, regexOptions);
-				for (int j = 0; j < matchCollection.Count; j++)
+				MatchCollection matches = Regex.Matches(lines[i], pattern, regexOptions);
+				for (int j = 0; j < matches.Count; j++)
 				{
-					int index = matchCollection[j].Index;
+					int index = matches[j].Index;
 					this.MatchedCount++;
 					if (eventHandler != null)
 					{
-						eventHandler(null, new SearcherEventArgs(i + 1, index, index + matchCollection[j].Length, filePath, array[i], param));
+						eventHandler(null, new SearcherEventArgs(i + 1, index, index + matches[j].Length, filePath, lines[i], param));
 					}
 				}
 			}
@@ -253,16 +253,16 @@ namespace IDE
 			{
 				return false;
 			}
-			string[] array = this.ContentString.Split(new char[]
+			string[] lines = this.ContentString.Split(new char[]
 			{
 				'\n'
 			});
-			if (row >= array.Length)
+			if (row >= lines.Length)
 			{
 				return false;
 			}
-			int num = row;
-			int num2 = col;
+			int lineIndex = row;
+			int searchCol = col;
 			string pattern = param.FindWhatString;
 			if (param.MatchWholeWord)
 			{
@@ -278,50 +278,50 @@ namespace IDE
 				if (param.SearchUp)
 				{
 					// Searching up only looks before col and takes the last match before it.
-					MatchCollection matchCollection = Regex.Matches(array[num].Substring(0, num2), pattern, regexOptions);
-					if (matchCollection.Count > 0)
+					MatchCollection matches = Regex.Matches(lines[lineIndex].Substring(0, searchCol), pattern, regexOptions);
+					if (matches.Count > 0)
 					{
-						int index = matchCollection[matchCollection.Count - 1].Index;
+						int index = matches[matches.Count - 1].Index;
 						if (eventHandler != null)
 						{
-							eventHandler(null, new SearcherEventArgs(num + 1, index, index + matchCollection[matchCollection.Count - 1].Length, filePath, array[num], param));
+							eventHandler(null, new SearcherEventArgs(lineIndex + 1, index, index + matches[matches.Count - 1].Length, filePath, lines[lineIndex], param));
 						}
-						num2 = index;
+						searchCol = index;
 						this.MatchedCount++;
 						return true;
 					}
-					num--;
-					if (num < 0)
+					lineIndex--;
+					if (lineIndex < 0)
 					{
 						break;
 					}
-					num2 = array[num].Length;
-					col = num2;
+					searchCol = lines[lineIndex].Length;
+					col = searchCol;
 				}
 				else
 				{
-					if (num > array.GetLength(0) - 1)
+					if (lineIndex > lines.Length - 1)
 					{
 						break;
 					}
-					MatchCollection matchCollection2 = Regex.Matches(array[num].Substring(num2), pattern, regexOptions);
-					if (matchCollection2.Count > 0)
+					MatchCollection matches = Regex.Matches(lines[lineIndex].Substring(searchCol), pattern, regexOptions);
+					if (matches.Count > 0)
 					{
 						// Match indexes are relative to the substring starting at col, so col is
 						// added back. col is reset to 0 on each new line for this reason.
-						int index2 = matchCollection2[0].Index + col;
+						int index = matches[0].Index + col;
 						if (eventHandler != null)
 						{
-							eventHandler(null, new SearcherEventArgs(num + 1, index2, index2 + matchCollection2[0].Length, filePath, array[num], param));
+							eventHandler(null, new SearcherEventArgs(lineIndex + 1, index, index + matches[0].Length, filePath, lines[lineIndex], param));
 						}
-						// num2 is a local, so this advance is lost on return; the caller passes
+						// searchCol is a local, so this advance is lost on return; the caller passes
 						// the next position in.
-						num2 += param.FindWhatString.Length;
+						searchCol += param.FindWhatString.Length;
 						this.MatchedCount++;
 						return true;
 					}
-					num++;
-					num2 = 0;
+					lineIndex++;
+					searchCol = 0;
 					col = 0;
 				}
 			}
