@@ -105,7 +105,7 @@ namespace IDE
         {
             try
             {
-                FindWindow.Owner = (Form)this;
+                FindWindow.Owner = this;
                 FindWindow.BringToFront();
                 FindWindow.ShowFindDialog();
                 if (Program.IsDisassemblyDebuger)
@@ -131,7 +131,7 @@ namespace IDE
         {
             try
             {
-                FindWindow.Owner = (Form)this;
+                FindWindow.Owner = this;
                 FindWindow.BringToFront();
                 FindWindow.ShowReplaceDialog();
                 // Unlike DoFind, the replace text is only filled in from a selection when a
@@ -163,19 +163,19 @@ namespace IDE
         {
             try
             {
-                FormNewFile ff = new FormNewFile();
-                ff.Dir = System.Environment.CurrentDirectory;
+                FormNewFile dlg = new FormNewFile();
+                dlg.Dir = System.Environment.CurrentDirectory;
 
                 if (PrjManager.CurProject != null)
                 {
-                    ff.Dir = System.IO.Path.GetDirectoryName(PrjManager.CurProject.ProjectPath);
+                    dlg.Dir = System.IO.Path.GetDirectoryName(PrjManager.CurProject.ProjectPath);
                 }
 
-                if (ff.ShowDialog() == DialogResult.OK)
+                if (dlg.ShowDialog() == DialogResult.OK)
                 {
-                    IDEDocument doc = new IDEDocument(ff.Path);
+                    IDEDocument doc = new IDEDocument(dlg.Path);
                     doc.CreateFile();
-                    DocFormManager.ShowDocument(ff.Path);
+                    DocFormManager.ShowDocument(dlg.Path);
                 }
             }
             catch (Exception ex)
@@ -207,8 +207,8 @@ namespace IDE
                 List<string> files = new List<string>();
                 if (ofileDlg.ShowDialog() == DialogResult.OK)
                 {
-                    int num = ofileDlg.FileNames.Count();
-                    for (int i = 0; i < num; i++)
+                    int fileCount = ofileDlg.FileNames.Count();
+                    for (int i = 0; i < fileCount; i++)
                     {
                         string src = ofileDlg.FileNames[i];
                         files.Add(src);
@@ -328,26 +328,26 @@ namespace IDE
                     Debuger.ExitDebug();
                 }
 
-                FormNewProject ff = new FormNewProject(this);
+                FormNewProject dlg = new FormNewProject(this);
 
-                if (ff.ShowDialog() == DialogResult.OK)
+                if (dlg.ShowDialog() == DialogResult.OK)
                 {
-                    Project tmp = ff.GetNewProject();
-                    tmp.OwnerManager = PrjManager;
+                    Project newPrj = dlg.GetNewProject();
+                    newPrj.OwnerManager = PrjManager;
 
-                    if (PrjManager.FindProject(tmp.ProjectPath) != null)
+                    if (PrjManager.FindProject(newPrj.ProjectPath) != null)
                     {
-                        throw new Exception(string.Format("项目:[{0}] 已经被打开", tmp.ProjectPath));
+                        throw new Exception(string.Format("项目:[{0}] 已经被打开", newPrj.ProjectPath));
                     }
 
                     // The project is added to the manager first and then saved, after which the
                     // navigation history is cleared because its entries may point into other
                     // projects.
-                    PrjManager.AddProject(tmp);
-                    tmp.Save();
+                    PrjManager.AddProject(newPrj);
+                    newPrj.Save();
                     DocFormManager.RollBackList.Clear();
 
-                    return tmp;
+                    return newPrj;
                 }
             }
             catch (Exception ex)
@@ -442,14 +442,14 @@ namespace IDE
         {
             try
             {
-                SaveFileDialog ofileDlg = new SaveFileDialog();
-                ofileDlg.Filter = Project.PRJ_SAVEAS_FILTER;
+                SaveFileDialog saveDlg = new SaveFileDialog();
+                saveDlg.Filter = Project.PRJ_SAVEAS_FILTER;
 
-                if (ofileDlg.ShowDialog() == DialogResult.OK)
+                if (saveDlg.ShowDialog() == DialogResult.OK)
                 {
                     if (prj != null)
                     {
-                        prj.SaveAs(ofileDlg.FileName);
+                        prj.SaveAs(saveDlg.FileName);
                     }
                 }
             }
@@ -672,11 +672,11 @@ namespace IDE
                 {
                     Font font = fm.SelectedFont;
                     ApplyEditorFont(font);
-                    int val = AppSettingsLoader.GetProperty("eeprom-enable").ToLower() == "true" ? 1 : 0;
+                    int eepromSetting = AppSettingsLoader.GetProperty("eeprom-enable").ToLower() == "true" ? 1 : 0;
 
                     bool enableEepromWnd = false;
                     {
-                        if (val != 0 && Debuger != null && Debuger.Debugging && PrjManager.CurProject.CurChip.EEPROM  != null)
+                        if (eepromSetting != 0 && Debuger != null && Debuger.Debugging && PrjManager.CurProject.CurChip.EEPROM  != null)
                         {
                             enableEepromWnd = true;
                         }
@@ -744,35 +744,35 @@ namespace IDE
         /// returns true only when the list is empty. A non-empty list returns false even after
         /// every project has been closed.
         /// </summary>
-        public bool DoCloseProjects(List<Project> prjPathList)
+        public bool DoCloseProjects(List<Project> prjList)
         {
             try
             {
                 List<IDEDocument> saveFileList = new List<IDEDocument>();
 
                 string msg = "";
-                for (int i = 0; i < prjPathList.Count; i++)
+                for (int i = 0; i < prjList.Count; i++)
                 {
-                    List<IDEDocument> files = prjPathList[i].GetNotSavedFiles(null, null);
+                    List<IDEDocument> files = prjList[i].GetNotSavedFiles(null, null);
 
-                    string vup = Path.GetDirectoryName(prjPathList[i].ProjectPath);
+                    string prjDir = Path.GetDirectoryName(prjList[i].ProjectPath);
                     string dispPath = "";
                     // A project is listed when it is unsaved itself or has unsaved files, so a
                     // project with no dirty files still shows its name in the prompt.
-                    if (files.Count > 0 || prjPathList[i].Saved == false)
+                    if (files.Count > 0 || prjList[i].Saved == false)
                     {
                         // The prompt shows paths relative to the project's folder. For a project
                         // path of C:\p\a.prj the folder is C:\p, which has length 4, so the name
                         // shown is a.prj. File paths keep their leading separator (\src\x.c) and
                         // are indented by four spaces under the project name.
-                        dispPath = prjPathList[i].ProjectPath.Substring(vup.Length + 1);
+                        dispPath = prjList[i].ProjectPath.Substring(prjDir.Length + 1);
                         msg += (dispPath + "\r\n");
 
                         string file = "";
                         for (int k = 0; k < files.Count; k++)
                         {
                             file = files[k].Path;
-                            file = file.Substring(vup.Length);
+                            file = file.Substring(prjDir.Length);
                             file = "    " + file;
                             file += "\r\n";
                             msg+= file;
@@ -791,19 +791,19 @@ namespace IDE
                     DialogResult res = fmPrompt.ShowDialog();
                     if (res == DialogResult.Yes)
                     {
-                        for (int i = 0; i < prjPathList.Count; i++)
+                        for (int i = 0; i < prjList.Count; i++)
                         {
-                            prjPathList[i].Save();
+                            prjList[i].Save();
                         }
                     }
                     else if (res == DialogResult.No)
                     {
                         for (int i = 0; i < saveFileList.Count; i++)
                         {
-                            FormDocument doc1 = DocFormManager.FindDocumentForm(saveFileList[i].Path);
-                            if (doc1 != null)
+                            FormDocument doc = DocFormManager.FindDocumentForm(saveFileList[i].Path);
+                            if (doc != null)
                             {
-                                doc1.NeedSave = false;
+                                doc.NeedSave = false;
                             }
                         }
                     }
@@ -817,17 +817,17 @@ namespace IDE
                 // Projects are closed from last to first. The chip header document is looked up
                 // before the project closes and is closed only when the manager reports that the
                 // project itself closed.
-                for (int i = prjPathList.Count - 1; i >= 0; i--)
+                for (int i = prjList.Count - 1; i >= 0; i--)
                 {
-                    string headerFile = prjPathList[i].GetHeaderFile();
+                    string headerFile = prjList[i].GetHeaderFile();
                     FormDocument doc = DocFormManager.FindDocumentForm(headerFile);
 
-                    if (PrjManager.CloseProject(prjPathList[i]) && doc != null)
+                    if (PrjManager.CloseProject(prjList[i]) && doc != null)
                     {
                         doc.Close();
                     }
                 }
-                if (prjPathList.Count == 0)
+                if (prjList.Count == 0)
                 {
                     return true;
                 }
