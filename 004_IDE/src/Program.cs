@@ -69,7 +69,7 @@ namespace IDE
             string typeName = Project.REGISTRY_KEY_VALUE;
             string keyName = Project.REGISTRY_KEY_NAME;
 
-            bool createNewForFaul = true;
+            bool createNewAssociation = true;
 
             //判断是否已经关联了IDE，并且是否是当前IDE
             try
@@ -79,40 +79,40 @@ namespace IDE
                 regKey = Registry.ClassesRoot.OpenSubKey(keyName);
                 if (regKey == null)
                 {//找不到
-                    createNewForFaul = true;
+                    createNewAssociation = true;
                 }
-                else if (regKey.GetValue("executer").ToString() == Application.ExecutablePath.ToString())
+                else if (regKey.GetValue("executer").ToString() == Application.ExecutablePath)
                 {//已经关联了
-                    createNewForFaul = false;
+                    createNewAssociation = false;
                 }
                 else
                 {//要清除原关联，并创建新关联
                     Registry.ClassesRoot.DeleteSubKeyTree(keyName);
-                    createNewForFaul = true;
+                    createNewAssociation = true;
                 }
             }
             catch (Exception e)
             {
                 // A read or delete failure still leads to a rebuild attempt.
-                createNewForFaul = true;
+                createNewAssociation = true;
                 IDEGlobal.ErrorOutput("File Associated Exception:" + e.Message + e.StackTrace);
             }
 
             //创建新关联
-            if (createNewForFaul)
+            if (createNewAssociation)
             {
                 try
                 {
 
                     RegistryKey registryKey = Registry.ClassesRoot.CreateSubKey(keyName);
-                    registryKey.SetValue("executer", Application.ExecutablePath.ToString());//记录协议关联的文件路径
+                    registryKey.SetValue("executer", Application.ExecutablePath);//记录协议关联的文件路径
 
                     // ",0" picks the first icon in the .ico file.
                     registryKey.CreateSubKey("DefaultIcon").SetValue("", iconPath + "\\HS-IDE-Sword0.ico,0");
                     registryKey.SetValue("", typeName);
                     // %1 is replaced by the shell with the path of the opened file; the quotes keep a
                     // path with spaces one argument.
-                    registryKey.CreateSubKey("Shell").CreateSubKey("Open").CreateSubKey("Command").SetValue("", "\"" + Application.ExecutablePath.ToString() + "\" \"%1\"");
+                    registryKey.CreateSubKey("Shell").CreateSubKey("Open").CreateSubKey("Command").SetValue("", "\"" + Application.ExecutablePath + "\" \"%1\"");
 
                     //关联文件类型
                     typeName = Project.PRJ_EXT;
