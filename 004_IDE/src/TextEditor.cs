@@ -150,17 +150,16 @@ namespace IDE
         }
 
         /// <summary>
-        /// The first value of each pair is the line and the second is the column, despite the x/y
-        /// names.
+        /// The first value of each pair is the line and the second is the column.
         /// </summary>
-        public void SetSelection(int x0, int y0, int x1, int y1)
+        public void SetSelection(int startLine, int startColumn, int endLine, int endColumn)
         {
             TextLocation startSelection = default(TextLocation);
             TextLocation endSelection = default(TextLocation);
-            startSelection.Line = x0;
-            startSelection.Column = y0;
-            endSelection.Line = x1;
-            endSelection.Column = y1;
+            startSelection.Line = startLine;
+            startSelection.Column = startColumn;
+            endSelection.Line = endLine;
+            endSelection.Column = endColumn;
             ActiveTextAreaControl.TextArea.SelectionManager.SetSelection(startSelection, endSelection);
         }
 
