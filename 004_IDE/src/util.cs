@@ -23,15 +23,15 @@ namespace IDE
 			}
 			return new Tuple<bool, string>(false, "");
 		}
-		public static Tuple<bool, string> HasSpace(string lstString)
+		public static Tuple<bool, string> HasSpace(string text)
 		{
-			if (lstString.IndexOfAny(new char[]
+			if (text.IndexOfAny(new char[]
 			{
 				' ',
 				'\t'
 			}) > 0)
 			{
-				return new Tuple<bool, string>(true, lstString);
+				return new Tuple<bool, string>(true, text);
 			}
 			return new Tuple<bool, string>(false, "");
 		}
