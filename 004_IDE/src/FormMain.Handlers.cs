@@ -15,8 +15,8 @@ using ZDockManager;
 namespace IDE
 {
     /// <summary>
-    /// Third part of the main window: the designer's controls, the managers and tool windows, the
-    /// menu and tool button handlers, the end of a build and the set-up of a debug session.
+    /// The main window's designer controls, managers and tool windows, its menu and tool button
+    /// handlers, the end of a build and the set-up of a debug session.
     /// </summary>
     public partial class FormMain
     {
