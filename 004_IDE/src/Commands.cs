@@ -99,47 +99,47 @@ namespace IDE
         /// Request commands pass 1 as the first constructor argument; the last argument is the
         /// display text.
         /// </summary>
-        public static UsbCommand CmdReset = new UsbCommand(1, CMD_ID_RESET, "复位");
-        public static UsbCommand CmdDownload = new UsbCommand(1, CMD_ID_PROGRAM_DOWNLOAD, "下载");
-        public static UsbCommand CmdSetBreakpoint = new UsbCommand(1, CMD_ID_SET_BREAKPOINT, "断点");
-        public static UsbCommand CmdStep = new UsbCommand(1, CMD_ID_STEP, "单步");
-        public static UsbCommand CmdRun = new UsbCommand(1, CMD_ID_RUN, "运行");
-        public static UsbCommand CmdReadCode = new UsbCommand(1, CMD_ID_READCODE, "读代码");
-        public static UsbCommand CmdWriteData = new UsbCommand(1, CMD_ID_WRITE_DATA, "写数据");
-        public static UsbCommand CmdWritePC = new UsbCommand(1, CMD_ID_WRITE_PC, "写PC");
-        public static UsbCommand CmdReadPC = new UsbCommand(1, CMD_ID_READ_PC, "读PC");
-        public static UsbCommand CmdFPGAConfig = new UsbCommand(1, CMD_ID_FPGA_CONFIG, "FPGA配置");
-        public static UsbCommand CmdRunToAddr = new UsbCommand(1, CMD_ID_RUN_TO_ADDR, "运行到光标处");
-        public static UsbCommand CmdQueryState = new UsbCommand(1, CMD_ID_QUERY_STOP, "查询状态");
-        public static UsbCommand CmdRunToCurAndStep = new UsbCommand(1, CMD_ID_RUN_TO_CUR_AND_STEP, "运行到光标处并且单步");
-        public static UsbCommand CmdPause = new UsbCommand(1, CMD_ID_PAUSE, "暂停");
-        public static UsbCommand CmdDownloadChipConfig = new UsbCommand(1, CMD_ID_DOWNLOAD_CHIPCONFIG, "下载配置字");
-        public static UsbCommand CmdReadEEPROM = new UsbCommand(1, CMD_ID_READ_EE, "读EEPROM");
-        public static UsbCommand CmdWriteEEPROM = new UsbCommand(1, CMD_ID_WRITE_EE, "写EEPROM");
-        public static UsbCommand CmdEraseEEPROM = new UsbCommand(1, CMD_ID_ERASE_EE, "EEPROM擦除");
-        public static UsbCommand CmdReadData = new UsbCommand(1, CMD_ID_READ_RAM, "读RAM");
-        public static UsbCommand CmdWriteRam = new UsbCommand(1, CMD_ID_WRITE_RAM, "写RAM");
+        public static UsbCommand CmdReset = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_RESET, "复位");
+        public static UsbCommand CmdDownload = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_PROGRAM_DOWNLOAD, "下载");
+        public static UsbCommand CmdSetBreakpoint = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_SET_BREAKPOINT, "断点");
+        public static UsbCommand CmdStep = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_STEP, "单步");
+        public static UsbCommand CmdRun = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_RUN, "运行");
+        public static UsbCommand CmdReadCode = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_READCODE, "读代码");
+        public static UsbCommand CmdWriteData = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_WRITE_DATA, "写数据");
+        public static UsbCommand CmdWritePC = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_WRITE_PC, "写PC");
+        public static UsbCommand CmdReadPC = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_READ_PC, "读PC");
+        public static UsbCommand CmdFPGAConfig = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_FPGA_CONFIG, "FPGA配置");
+        public static UsbCommand CmdRunToAddr = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_RUN_TO_ADDR, "运行到光标处");
+        public static UsbCommand CmdQueryState = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_QUERY_STOP, "查询状态");
+        public static UsbCommand CmdRunToCurAndStep = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_RUN_TO_CUR_AND_STEP, "运行到光标处并且单步");
+        public static UsbCommand CmdPause = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_PAUSE, "暂停");
+        public static UsbCommand CmdDownloadChipConfig = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_DOWNLOAD_CHIPCONFIG, "下载配置字");
+        public static UsbCommand CmdReadEEPROM = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_READ_EE, "读EEPROM");
+        public static UsbCommand CmdWriteEEPROM = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_WRITE_EE, "写EEPROM");
+        public static UsbCommand CmdEraseEEPROM = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_ERASE_EE, "EEPROM擦除");
+        public static UsbCommand CmdReadData = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_READ_RAM, "读RAM");
+        public static UsbCommand CmdWriteRam = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_WRITE_RAM, "写RAM");
 
-        public static UsbCommand CmdQuerySimulatorConnectionState = new UsbCommand(1, CMD_ID_QUERY_SIMULATOR_CONNECT_STATE, "查询仿真器连接状态");
-        public static UsbCommand CmdReadSimulatorSerial = new UsbCommand(1, CMD_ID_READ_SIMULATOR_SERIAL, "读取仿真器序列号");
-        public static UsbCommand CmdQuerySimulatorType = new UsbCommand(1, CMD_ID_QUERY_SIMULATOR_TYPE, "读取仿真器类型");
-        public static UsbCommand CmdQuerySimulatorVer = new UsbCommand(1, CMD_ID_QUERY_SIMULATOR_VER, "读取仿真器版本");
-        public static UsbCommand CmdReadDeviceSerial = new UsbCommand(1, CMD_ID_READ_DEVICE_SERIAL, "读取设备序列号");
-        public static UsbCommand CmdReadDeviceVersion = new UsbCommand(1, CMD_ID_READ_DEVICE_VER, "读取设备版本");
-        public static UsbCommand CmdReadDeviceType = new UsbCommand(1, CMD_ID_QUERY_DEVICE_TYPE, "读取设备类型");
+        public static UsbCommand CmdQuerySimulatorConnectionState = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_QUERY_SIMULATOR_CONNECT_STATE, "查询仿真器连接状态");
+        public static UsbCommand CmdReadSimulatorSerial = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_READ_SIMULATOR_SERIAL, "读取仿真器序列号");
+        public static UsbCommand CmdQuerySimulatorType = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_QUERY_SIMULATOR_TYPE, "读取仿真器类型");
+        public static UsbCommand CmdQuerySimulatorVer = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_QUERY_SIMULATOR_VER, "读取仿真器版本");
+        public static UsbCommand CmdReadDeviceSerial = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_READ_DEVICE_SERIAL, "读取设备序列号");
+        public static UsbCommand CmdReadDeviceVersion = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_READ_DEVICE_VER, "读取设备版本");
+        public static UsbCommand CmdReadDeviceType = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_QUERY_DEVICE_TYPE, "读取设备类型");
 
-        public static UsbCommand CmdDownloadDeviceConfigInfoStart = new UsbCommand(1, CMD_ID_DOWNLOAD_DEV_CFG_START, "开始下载设备配置信息");
-        public static UsbCommand CmdDownloadDeviceConfigInfo = new UsbCommand(1, CMD_ID_DOWNLOAD_DEV_CFG, "下载设备配置信息");
-        public static UsbCommand CmdDownloadDeviceConfigInfoEnd = new UsbCommand(1, CMD_ID_DOWNLOAD_DEV_CFG_END, "下载设备配置信息结束");
-        public static UsbCommand CmdReadDeviceConfigInfoStart = new UsbCommand(1, CMD_ID_READ_DEV_CFG_START, "开始读取设备配置信息");
-        public static UsbCommand CmdReadDeviceConfigInfo = new UsbCommand(1, CMD_ID_READ_DEV_CFG, "读取设备配置信息");
-        public static UsbCommand CmdReadDeviceConfigInfoEnd = new UsbCommand(1, CMD_ID_READ_DEV_CFG_END, "读取设备配置信息结束");
+        public static UsbCommand CmdDownloadDeviceConfigInfoStart = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_DOWNLOAD_DEV_CFG_START, "开始下载设备配置信息");
+        public static UsbCommand CmdDownloadDeviceConfigInfo = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_DOWNLOAD_DEV_CFG, "下载设备配置信息");
+        public static UsbCommand CmdDownloadDeviceConfigInfoEnd = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_DOWNLOAD_DEV_CFG_END, "下载设备配置信息结束");
+        public static UsbCommand CmdReadDeviceConfigInfoStart = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_READ_DEV_CFG_START, "开始读取设备配置信息");
+        public static UsbCommand CmdReadDeviceConfigInfo = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_READ_DEV_CFG, "读取设备配置信息");
+        public static UsbCommand CmdReadDeviceConfigInfoEnd = new UsbCommand(UsbCommand.PKG_TYPE_CMD, CMD_ID_READ_DEV_CFG_END, "读取设备配置信息结束");
 
         /// <summary>
         /// Acknowledgements pass 2 as the first argument where requests pass 1.
         /// </summary>
-        public static UsbCommand CmdAckOK = new UsbCommand(2, CMD_ID_ACK_OK, "OK");
-        public static UsbCommand CmdAckNG = new UsbCommand(2, CMD_ID_ACK_NG, "NG");
+        public static UsbCommand CmdAckOK = new UsbCommand(UsbCommand.PKG_TYPE_ACK, CMD_ID_ACK_OK, "OK");
+        public static UsbCommand CmdAckNG = new UsbCommand(UsbCommand.PKG_TYPE_ACK, CMD_ID_ACK_NG, "NG");
 
         /// <summary>
         /// Data commands take a data-type id rather than a command id.
