@@ -36,16 +36,16 @@ namespace IDE
 		/// </summary>
 		public static bool GetConnectedSimulatorState()
 		{
-			int num = -1;
+			int state = -1;
 			try
 			{
 				Commands.CmdQuerySimulatorConnectionState.SendForAck();
-				num = (int)Commands.CmdQuerySimulatorConnectionState.ReadBuf[5];
+				state = Commands.CmdQuerySimulatorConnectionState.ReadBuf[5];
 			}
 			catch (Exception)
 			{
 			}
-			return num > 0;
+			return state > 0;
 		}
 		/// <summary>
 		/// Bytes 5 to 8 of the reply are read little-endian, for example 01 02 00 00 gives 0x0201.
@@ -53,41 +53,41 @@ namespace IDE
 		/// </summary>
 		public static int GetConnectedSimulatorType()
 		{
-			int num = -1;
+			int type = -1;
 			try
 			{
 				Commands.CmdQuerySimulatorType.SendForAck();
-				num = (int)Commands.CmdQuerySimulatorType.ReadBuf[8];
-				num <<= 8;
-				num |= (int)Commands.CmdQuerySimulatorType.ReadBuf[7];
-				num <<= 8;
-				num |= (int)Commands.CmdQuerySimulatorType.ReadBuf[6];
-				num <<= 8;
-				num |= (int)Commands.CmdQuerySimulatorType.ReadBuf[5];
+				type = Commands.CmdQuerySimulatorType.ReadBuf[8];
+				type <<= 8;
+				type |= Commands.CmdQuerySimulatorType.ReadBuf[7];
+				type <<= 8;
+				type |= Commands.CmdQuerySimulatorType.ReadBuf[6];
+				type <<= 8;
+				type |= Commands.CmdQuerySimulatorType.ReadBuf[5];
 			}
 			catch (Exception)
 			{
 			}
-			return num;
+			return type;
 		}
 		public static int GetConnectedSimulatorVer()
 		{
-			int num = -1;
+			int version = -1;
 			try
 			{
 				Commands.CmdQuerySimulatorVer.SendForAck();
-				num = (int)Commands.CmdQuerySimulatorVer.ReadBuf[8];
-				num <<= 8;
-				num |= (int)Commands.CmdQuerySimulatorVer.ReadBuf[7];
-				num <<= 8;
-				num |= (int)Commands.CmdQuerySimulatorVer.ReadBuf[6];
-				num <<= 8;
-				num |= (int)Commands.CmdQuerySimulatorVer.ReadBuf[5];
+				version = Commands.CmdQuerySimulatorVer.ReadBuf[8];
+				version <<= 8;
+				version |= Commands.CmdQuerySimulatorVer.ReadBuf[7];
+				version <<= 8;
+				version |= Commands.CmdQuerySimulatorVer.ReadBuf[6];
+				version <<= 8;
+				version |= Commands.CmdQuerySimulatorVer.ReadBuf[5];
 			}
 			catch (Exception)
 			{
 			}
-			return num;
+			return version;
 		}
 		/// <summary>
 		/// id is sent low byte first. The reply's 30 serial bytes start at offset 9. On failure a
@@ -95,24 +95,24 @@ namespace IDE
 		/// </summary>
 		public static byte[] GetConnectedSimulatorSerialNumber(int id = 65535)
 		{
-			int num = 0;
-			byte[] array = new byte[1];
+			int length = 0;
+			byte[] serialNumber = new byte[1];
 			try
 			{
 				Commands.CmdReadSimulatorSerial.Dat[0] = (byte)(id & 255);
 				Commands.CmdReadSimulatorSerial.Dat[1] = (byte)(id >> 8 & 255);
 				Commands.CmdReadSimulatorSerial.SendForAck();
-				num = 30;
-				array = new byte[num];
-				for (int i = 0; i < num; i++)
+				length = 30;
+				serialNumber = new byte[length];
+				for (int i = 0; i < length; i++)
 				{
-					array[i] = Commands.CmdReadSimulatorSerial.ReadBuf[9 + i];
+					serialNumber[i] = Commands.CmdReadSimulatorSerial.ReadBuf[9 + i];
 				}
 			}
 			catch (Exception)
 			{
 			}
-			return array;
+			return serialNumber;
 		}
 		public static DeviceVersionInfo GetSimulatorVersionInfo()
 		{
@@ -123,7 +123,7 @@ namespace IDE
 				VersionString = Commands.GetCmdString(Commands.CmdQuerySimulatorVer, 9)
 			};
 			StringBuilder stringBuilder = new StringBuilder();
-			byte[] connectedSimulatorSerialNumber = DebugSimulator.GetConnectedSimulatorSerialNumber(65535);
+			byte[] connectedSimulatorSerialNumber = DebugSimulator.GetConnectedSimulatorSerialNumber();
 			stringBuilder.AppendFormat("{0}", IDEGlobal.GetAsciiString(connectedSimulatorSerialNumber));
 			deviceVersionInfo.SerialNumber = stringBuilder.ToString();
 			return deviceVersionInfo;
