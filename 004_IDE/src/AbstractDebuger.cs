@@ -396,7 +396,7 @@ namespace IDE
                 {
                     // The expected CRC covers Dat from offset 0. The probe's value is in ReadBuf
                     // bytes 5-6, little-endian: ReadBuf[5]=0xCD and ReadBuf[6]=0xAB give 0xABCD.
-                    crc16Calculated = (int)IDEGlobal.CalulateCRC16(CmdConfigWord.Dat, 0); //配置字内容产生的crc
+                    crc16Calculated = IDEGlobal.CalulateCRC16(CmdConfigWord.Dat, 0); //配置字内容产生的crc
                     crc16Read = (CmdConfigWord.ReadBuf[6] << 8) | CmdConfigWord.ReadBuf[5];
                     if (crc16Read != crc16Calculated)
                     {
@@ -412,7 +412,7 @@ namespace IDE
                 //判断配置字是否烧写成功
                 if (FgDataCheck)
                 {
-                    crc16Calculated = (int)IDEGlobal.CalulateCRC16(CmdConfigWord.Dat, 0); //配置字内容产生的crc
+                    crc16Calculated = IDEGlobal.CalulateCRC16(CmdConfigWord.Dat, 0); //配置字内容产生的crc
                     crc16Read = (CmdConfigWord.ReadBuf[6] << 8) | CmdConfigWord.ReadBuf[5];
                     if (crc16Read != crc16Calculated)
                     {

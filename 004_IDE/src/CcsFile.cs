@@ -647,7 +647,7 @@ namespace IDE
                 return new byte[0];
             }
             // The length reuses the value of CONFIG_CONFIGWORD0_L, which is 64.
-            byte[] buffer = new byte[(int)CcsFile.CONFIG_CONFIGWORD0_L];
+            byte[] buffer = new byte[CcsFile.CONFIG_CONFIGWORD0_L];
             FileStream fs = CcsFile.Open(ccsFilePath);
 
             try
@@ -699,7 +699,7 @@ namespace IDE
             // loaded.
             xmlDoc.XmlResolver = null;
             xmlDoc.Load(chipFilePath);
-            XmlNodeList xmlNodeList = xmlDoc.SelectNodes(string.Format("/chip/ccs-config/config-item"));
+            XmlNodeList xmlNodeList = xmlDoc.SelectNodes("/chip/ccs-config/config-item");
 
 
             FileStream fs = CcsFile.Open(ccsFilePath);

@@ -541,7 +541,7 @@ namespace IDE.Src
             // fetched.
             xDoc.XmlResolver = null;
             xDoc.Load(path);
-            XmlNode xChipNode = xDoc.SelectSingleNode(string.Format("/project/chip"));
+            XmlNode xChipNode = xDoc.SelectSingleNode("/project/chip");
             Chip chip = null;
             if (xChipNode != null)
             {
@@ -1095,8 +1095,8 @@ namespace IDE.Src
                     {
                         CcsRecordItem item = new CcsRecordItem();
                         item.Name = pair.Value.Name;
-                        item.Addr = (uint)161;
-                        item.Value = (int?)(int.Parse(pair.Value.Value));
+                        item.Addr = 161;
+                        item.Value = int.Parse(pair.Value.Value);
                         item.Destination = "ccs";
                         CcsRecordItem.AddCcsRecordValue(CcsRecordMap, item);
                     }

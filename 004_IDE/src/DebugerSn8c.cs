@@ -13,8 +13,8 @@ namespace IDE
         protected DebugService.DebugerSn8c sn8cDebuger;
         public DebugerSn8c()
         {
-            // The same instance is kept both as DebugerActuator and in the typed field so it can
-            // be cast to DebugerAsm when debugging starts.
+            // The same instance is kept both as DebugerActuator and in the typed field so its
+            // ramReader can be read through the typed field when debugging starts.
             DebugerActuator = sn8cDebuger = new DebugService.DebugerSn8c();
             Symbols = new SymbolManagerSn8c();
             DisassemblyDebuger = new DebugerDisassemblySn8c();
@@ -28,7 +28,7 @@ namespace IDE
         {
             base.OnDebugStarting();
 
-            DisassemblyDebuger.ramReader = ((DebugerAsm)sn8cDebuger).ramReader;
+            DisassemblyDebuger.ramReader = sn8cDebuger.ramReader;
             DisassemblyDebuger.ProjectPath = this.DebugProject.ProjectPath;
             DisassemblyDebuger.MachCodes = this.MachCodes;
             DisassemblyDebuger.MaxRomSize = DebugProject.CurChip.UserRomSize;

@@ -312,11 +312,11 @@ namespace IDE
                 else
                 {
                     // Other sizes, such as a whole array, show an empty value here.
-                    lt.SubItems.Add(string.Format(""));
+                    lt.SubItems.Add("");
                 }              
                 lt.SubItems.Add(string.Format("{0}",variable.TypeStr));
 
-                lt.SubItems.Add(string.Format("No"));
+                lt.SubItems.Add("No");
 
                 lt.SubItems.Add(string.Format("{0}", variable.Bank));
                 variable.Value = value;
@@ -510,7 +510,7 @@ namespace IDE
 
                 lt.SubItems[3].Text = string.Format("{0}", variable.TypeStr);
 
-                lt.SubItems[4].Text = string.Format("No");
+                lt.SubItems[4].Text = "No";
 
                 lt.SubItems[5].Text = string.Format("{0}", variable.Bank);
                 variable.Value = value;
