@@ -582,10 +582,10 @@ namespace IDE
                 // Only the 36 header bytes are kept. The index used below is a position within
                 // this header, not a config offset.
                 fs.Read(configBuffer, 0, CcsFile.CONFIG_OFFSET);
-                // 32768 equals CONFIG_SIZE, so the code area follows the configuration block. If
+                // The code area follows the CONFIG_SIZE bytes of the configuration block. If
                 // the file ends early, Read fills fewer bytes and the rest of byteBuffer stays
                 // zero.
-                fs.Seek(32768 + CcsFile.CONFIG_OFFSET, SeekOrigin.Begin);
+                fs.Seek(CcsFile.CONFIG_SIZE + CcsFile.CONFIG_OFFSET, SeekOrigin.Begin);
                 fs.Read(byteBuffer, 0, ccsLen);
 
                 // Header byte 35 equal to 0x04 selects the decoding path. Any other value returns

@@ -581,24 +581,24 @@ namespace IDE.Src
                 int valueAddr = ramList[i].ValueAddr;
                 int readStartAddr = ramList[i].ReadStartAddr;
                 int size = ramList[i].Size;
-                int pages = size / 58;
-                int remain = size % 58;
+                int pages = size / Commands.USB_DATA_LEN;
+                int remain = size % Commands.USB_DATA_LEN;
                 int dest = 0;
                 int src = 0;
                 for (int j = 0; j < pages; j++)
                 {
-                    UsbCommand cmd = new UsbCommand(1, 0xa6, "Read RAM");
+                    UsbCommand cmd = new UsbCommand(1, Commands.CMD_ID_READ_RAM, "Read RAM");
                     UsbCommandExtraDatReadRam extra = new UsbCommandExtraDatReadRam();
-                    dest = valueAddr + j * 58;
-                    src = readStartAddr + j * 58;
-                    extra.Length = 58;
+                    dest = valueAddr + j * Commands.USB_DATA_LEN;
+                    src = readStartAddr + j * Commands.USB_DATA_LEN;
+                    extra.Length = Commands.USB_DATA_LEN;
                     extra.StartAddr = src;
                     extra.EndAddr = src + extra.Length;
                     cmd.ExtraDat = extra;
-                    IDEGlobal.DebugOutput(string.Format("Create Read Data CMD:ReadAddr:[{0:X4}] ValueAddr:[{1:X4}] Len:[{2}]", src, dest, 58));
+                    IDEGlobal.DebugOutput(string.Format("Create Read Data CMD:ReadAddr:[{0:X4}] ValueAddr:[{1:X4}] Len:[{2}]", src, dest, Commands.USB_DATA_LEN));
                     cmd.Dat[0] = (byte)src;
                     cmd.Dat[1] = (byte)(src >> 8);
-                    cmd.Dat[2] = (byte)58;
+                    cmd.Dat[2] = Commands.USB_DATA_LEN;
                     // A full block is 58 bytes, so the length high byte is always zero.
                     cmd.Dat[3] = 0x00;
                     cmd.Dat[4] = (byte)dest;
@@ -607,10 +607,10 @@ namespace IDE.Src
                 }
                 if (remain > 0)
                 {
-                    UsbCommand cmd = new UsbCommand(1, 0xa6, "Read RAM");
+                    UsbCommand cmd = new UsbCommand(1, Commands.CMD_ID_READ_RAM, "Read RAM");
                     UsbCommandExtraDatReadRam extra = new UsbCommandExtraDatReadRam();
-                    dest = valueAddr + pages * 58;
-                    src = readStartAddr + pages * 58;
+                    dest = valueAddr + pages * Commands.USB_DATA_LEN;
+                    src = readStartAddr + pages * Commands.USB_DATA_LEN;
                     extra.Length = remain;
                     extra.StartAddr = src;
                     extra.EndAddr = src + extra.Length;
@@ -646,8 +646,8 @@ namespace IDE.Src
             int valueAddr = EEPROM.ValueAddr;
             int readStartAddr = EEPROM.StartAddr;
             int size = EEPROM.Size;
-            int pages = size / 58;
-            int remain = size % 58;
+            int pages = size / Commands.USB_DATA_LEN;
+            int remain = size % Commands.USB_DATA_LEN;
             int dest = 0;
             int src = 0;
 
@@ -655,7 +655,7 @@ namespace IDE.Src
             {
                 return ;
             }
-            UsbCommand cmd0 = cmds.Find(delegate(UsbCommand cmd) { return cmd.CmdID == 0xc2; });
+            UsbCommand cmd0 = cmds.Find(delegate(UsbCommand cmd) { return cmd.CmdID == Commands.CMD_ID_READ_EE; });
             if (cmd0 != null)
             {
                 return ;
@@ -663,18 +663,18 @@ namespace IDE.Src
 
             for (int j = 0; j < pages; j++)
             {
-                UsbCommand cmd = new UsbCommand(1, 0xc2, "Read EEPROM Data");
+                UsbCommand cmd = new UsbCommand(1, Commands.CMD_ID_READ_EE, "Read EEPROM Data");
                 UsbCommandExtraDatReadRam extra = new UsbCommandExtraDatReadRam();
-                dest = valueAddr + j * 58;
-                src = readStartAddr + j * 58;
-                extra.Length = 58;
+                dest = valueAddr + j * Commands.USB_DATA_LEN;
+                src = readStartAddr + j * Commands.USB_DATA_LEN;
+                extra.Length = Commands.USB_DATA_LEN;
                 extra.StartAddr = src;
                 extra.EndAddr = src + extra.Length;
                 cmd.ExtraDat = extra;
-                IDEGlobal.DebugOutput(string.Format("Create Read EEPROM Data CMD:ReadAddr:[{0:X4}] ValueAddr:[{1:X4}] Len:[{2}]", src, dest, 58));
+                IDEGlobal.DebugOutput(string.Format("Create Read EEPROM Data CMD:ReadAddr:[{0:X4}] ValueAddr:[{1:X4}] Len:[{2}]", src, dest, Commands.USB_DATA_LEN));
                 cmd.Dat[0] = (byte)src;
                 cmd.Dat[1] = (byte)(src >> 8);
-                cmd.Dat[2] = (byte)58;
+                cmd.Dat[2] = Commands.USB_DATA_LEN;
                 cmd.Dat[3] = 0x00;
                 cmd.Dat[4] = (byte)dest;
                 cmd.Dat[5] = (byte)(dest >> 8);
@@ -682,10 +682,10 @@ namespace IDE.Src
             }
             if (remain > 0)
             {
-                UsbCommand cmd = new UsbCommand(1, 0xc2, "Read EEPROM Data");
+                UsbCommand cmd = new UsbCommand(1, Commands.CMD_ID_READ_EE, "Read EEPROM Data");
                 UsbCommandExtraDatReadRam extra = new UsbCommandExtraDatReadRam();
-                dest = valueAddr + pages * 58;
-                src = readStartAddr + pages * 58;
+                dest = valueAddr + pages * Commands.USB_DATA_LEN;
+                src = readStartAddr + pages * Commands.USB_DATA_LEN;
                 extra.Length = remain;
                 extra.StartAddr = src;
                 extra.EndAddr = src + extra.Length;
@@ -707,7 +707,7 @@ namespace IDE.Src
         {
             if (cmds!=null)
             {
-                cmds.RemoveAll(delegate(UsbCommand cmd) { return cmd.CmdID == 0xc2; });
+                cmds.RemoveAll(delegate(UsbCommand cmd) { return cmd.CmdID == Commands.CMD_ID_READ_EE; });
             }
         }
 
@@ -727,8 +727,8 @@ namespace IDE.Src
                 dat[2 * i + 1]  = (byte)((MachCodes[i]>>8) & 0xff);
             }
             src = dat.Length;
-            int pages = src / 58;
-            int remain = src % 58;
+            int pages = src / Commands.USB_DATA_LEN;
+            int remain = src % Commands.USB_DATA_LEN;
             // The shared download command is changed in place. Dat[0..3] carry the total byte
             // length and Dat[5..6] the CRC16 of the whole image, low byte first. Dat[4] is not
             // touched here.
@@ -742,15 +742,15 @@ namespace IDE.Src
             for (int i = 0; i < pages; i++)
             {
                 UsbDataCommand cmdD = new UsbDataCommand(1,"Code Data");
-                cmdD.DatLen = 58;
-                UsbHID.MemCopy(cmdD.Dat, 0, dat, i * 58, 58);
+                cmdD.DatLen = Commands.USB_DATA_LEN;
+                UsbHID.MemCopy(cmdD.Dat, 0, dat, i * Commands.USB_DATA_LEN, Commands.USB_DATA_LEN);
                 cmdList.Add(cmdD);
             }
             if (remain > 0)
             {
                 UsbDataCommand cmdD = new UsbDataCommand(1, "Code Data");
                 cmdD.DatLen = (byte)(remain);
-                UsbHID.MemCopy(cmdD.Dat, 0, dat, pages * 58, remain);
+                UsbHID.MemCopy(cmdD.Dat, 0, dat, pages * Commands.USB_DATA_LEN, remain);
                 cmdList.Add(cmdD);
             }
             return cmdList;
@@ -1415,7 +1415,7 @@ namespace IDE.Src
         {
             // For 0xa7, bit 0 (stopped) is tested before bit 1 (sleeping). Other non-zero status
             // bytes leave the state unchanged.
-            if (e.Command.CmdID == 0xa7)
+            if (e.Command.CmdID == Commands.CMD_ID_QUERY_STOP)
             {
                 if ((e.Command.ReadBuf[5] & 0x01) == 0x01)
                 {
@@ -1436,7 +1436,7 @@ namespace IDE.Src
                     e.State.Stop = false;
                 }
             }
-            else if (e.Command.CmdID == 0xa2)
+            else if (e.Command.CmdID == Commands.CMD_ID_STEP)
             {
                 if (e.Command.ReadBuf[8] == 0x01)
                 {

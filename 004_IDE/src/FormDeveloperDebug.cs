@@ -159,8 +159,8 @@ namespace IDE
 
             // Splits the data into 58-byte packets plus a remainder. For example, 130 bytes gives
             // 2 full packets and one of 14 bytes.
-            int mLen = downLength / 58;
-            int rLen = downLength % 58;
+            int mLen = downLength / Commands.USB_DATA_LEN;
+            int rLen = downLength % Commands.USB_DATA_LEN;
             Commands.CmdDownload.Dat[0] = (byte)(downLength & 0xff);
             Commands.CmdDownload.Dat[1] = (byte)((downLength >> 8) & 0xff);
             Commands.CmdDownload.Dat[2] = (byte)((downLength >> 16) & 0xff);
@@ -168,15 +168,15 @@ namespace IDE
             for (int i = 0; i < mLen; i++)
             {
                 DebugService.UsbDataCommand dataCmd = new DebugService.UsbDataCommand(1, "Code Data");
-                dataCmd.DatLen = 58;
-                DebugService.UsbHID.MemCopy(dataCmd.Dat, 0, dat, i * 58, 58);
+                dataCmd.DatLen = Commands.USB_DATA_LEN;
+                DebugService.UsbHID.MemCopy(dataCmd.Dat, 0, dat, i * Commands.USB_DATA_LEN, Commands.USB_DATA_LEN);
                 downloadList.Add(dataCmd);
             }
             if (rLen > 0)
             {
                 DebugService.UsbDataCommand dataCmd = new DebugService.UsbDataCommand(1, "Code Data");
                 dataCmd.DatLen = (byte)rLen;
-                DebugService.UsbHID.MemCopy(dataCmd.Dat, 0, dat, mLen * 58, rLen);
+                DebugService.UsbHID.MemCopy(dataCmd.Dat, 0, dat, mLen * Commands.USB_DATA_LEN, rLen);
                 downloadList.Add(dataCmd);
             }
             return downloadList;
