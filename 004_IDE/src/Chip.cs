@@ -719,23 +719,23 @@ namespace IDE.Src
         protected virtual List<UsbDataCommand> GetDownloadDataCmdList()
         {
             List<UsbDataCommand> cmdList = new List<UsbDataCommand>();
-            int src = UserRomSize;
-            byte[] dat = new byte[src*2];
-            for (int i = 0; i < src; i++)
+            int size = UserRomSize;
+            byte[] dat = new byte[size*2];
+            for (int i = 0; i < size; i++)
             {
                 dat[2 * i]      = (byte)(MachCodes[i] & 0xff);
                 dat[2 * i + 1]  = (byte)((MachCodes[i]>>8) & 0xff);
             }
-            src = dat.Length;
-            int pages = src / Commands.USB_DATA_LEN;
-            int remain = src % Commands.USB_DATA_LEN;
+            size = dat.Length;
+            int pages = size / Commands.USB_DATA_LEN;
+            int remain = size % Commands.USB_DATA_LEN;
             // The shared download command is changed in place. Dat[0..3] carry the total byte
             // length and Dat[5..6] the CRC16 of the whole image, low byte first. Dat[4] is not
             // touched here.
-            Commands.CmdDownload.Dat[0] =(byte)(src & 0xff);
-            Commands.CmdDownload.Dat[1] = (byte)((src>>8) & 0xff);
-            Commands.CmdDownload.Dat[2] = (byte)((src>>16) & 0xff);
-            Commands.CmdDownload.Dat[3] = (byte)((src>>24) & 0xff);
+            Commands.CmdDownload.Dat[0] =(byte)(size & 0xff);
+            Commands.CmdDownload.Dat[1] = (byte)((size>>8) & 0xff);
+            Commands.CmdDownload.Dat[2] = (byte)((size>>16) & 0xff);
+            Commands.CmdDownload.Dat[3] = (byte)((size>>24) & 0xff);
             ushort crc16=IDEGlobal.CalulateCRC16(dat,0);
             Commands.CmdDownload.Dat[5] = (byte)(crc16 &0xff);
             Commands.CmdDownload.Dat[6] = (byte)((crc16>>8) & 0xff);
@@ -842,13 +842,13 @@ namespace IDE.Src
         public virtual StringBuilder ReadCode()
         {
             StringBuilder sBuilder = new StringBuilder();
-            int src = UserRomSize+5;
-            byte[] buf = new byte[src * 2];
+            int size = UserRomSize+5;
+            byte[] buf = new byte[size * 2];
             int readStartAddr = 0;
 
             int unitLen = 29;//(63-5)/2
-            int pages = src / unitLen;
-            int remain = src % unitLen;
+            int pages = size / unitLen;
+            int remain = size % unitLen;
             IDEGlobal.DebugOutput(string.Format("ReadCode times:{0} remain:{1}", pages, remain));
             UsbHID.ResetParameters();
             for (int i = 0; i < pages; i++)
@@ -880,17 +880,16 @@ namespace IDE.Src
                 UsbHID.GetRevData();
                 UsbHID.MemCopy(buf, pages * 58, UsbHID.ReadBuf, 5, remain*2);
             }
-            ushort[] dat = new ushort[src];
-            src = dat.Length;
-                for (int i = 0; i < src; i++)
+            ushort[] dat = new ushort[size];
+                for (int i = 0; i < size; i++)
                 {
                     dat[i] = buf[i * 2];
                     dat[i] |= (ushort)(buf[i * 2 + 1] << 8);
                 }
             // Dump of 16 words per line, each prefixed by its column in hex. A short last line
             // holds the remaining words.
-            int len =src/16;
-            int endLen = src%16;
+            int len =size/16;
+            int endLen = size%16;
             sBuilder.AppendLine("\nRom Code:");
             for (int i = 0; i < len; i++)
             {

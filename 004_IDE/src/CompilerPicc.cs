@@ -21,7 +21,7 @@ namespace IDE
         public override Tuple<string, string, int> GetMessageLocation(string srcMsg)
         {
 
-            string filename = "";
+            string level = "";
             int line = 0;
             // The "warnning" spelling must match the compiler output as it stands. Group 1 is the
             // tag, group 2 the file, group 3 the line; group 4 is not used.
@@ -34,9 +34,9 @@ namespace IDE
                 string fileName = match.Groups[2].Value;
                 // line stays 0 if the digits do not fit in an int.
                 int.TryParse(match.Groups[3].Value, out line);
-                filename = match.Groups[1].Value.ToLower();
+                level = match.Groups[1].Value.ToLower();
 
-                ret = new Tuple<string, string, int>(fileName, filename, line);
+                ret = new Tuple<string, string, int>(fileName, level, line);
             }
             return ret;
         }

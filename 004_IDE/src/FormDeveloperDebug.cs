@@ -22,14 +22,14 @@ namespace IDE
         /// </summary>
         private void buttonPrintRamValues_Click(object sender, EventArgs e)
         {
-            int RamSize = 1024 * 64;
+            int rowCount = 1024 * 64;
             Console.WriteLine("Data values:");
             if (MainWindow.Debuger == null)
             {
                 Console.WriteLine("Debuger = null");
                 return;
             }
-            for (int i = 0; i < RamSize; i++)
+            for (int i = 0; i < rowCount; i++)
             {
                 Console.Write("{0:X4}:", i * 8);
                 for (int j = 0; j < 8; j++)
