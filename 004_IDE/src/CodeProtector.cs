@@ -51,22 +51,22 @@ namespace IDE
         {
             int nCodeLen = btDats.Length;
             int i1 = 0;
-            byte btCode2 = 0;
+            byte btCode = 0;
 
             for (int i = 0; i < nCodeLen; i++)
             {
-                btCode2 = (byte)(btDats[i] ^ (byte)((byte)(i1 % 255)));
+                btCode = (byte)(btDats[i] ^ (byte)((byte)(i1 % 255)));
                 if (btDats[i] == 0)
                 {
                     continue;
                 }
-                if (btCode2 == 0)
+                if (btCode == 0)
                 {
                     continue;
                 }
                 else
                 {
-                    btDats[i] = btCode2;
+                    btDats[i] = btCode;
                     i1++;
                 }
             }

@@ -158,9 +158,9 @@ namespace IDE
         public override List<uint> GetBreakpointAddrs(List<Breakpoint> srcList, List<Breakpoint> disList)
         {
             List<uint> addrs = DebugerActuator.GetBreakpointAddrs(srcList);
-            List<uint> addr2 = DisassemblyDebuger.GetBreakpointAddrs(disList);
+            List<uint> disAddrs = DisassemblyDebuger.GetBreakpointAddrs(disList);
 
-            addrs.AddRange(addr2);
+            addrs.AddRange(disAddrs);
             return addrs;
         }
     }

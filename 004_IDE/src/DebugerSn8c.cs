@@ -110,9 +110,9 @@ namespace IDE
         public override List<uint> GetBreakpointAddrs(List<Breakpoint> srcList,List<Breakpoint> disList)
         {
             List<uint> addrs = this.DebugerActuator.GetBreakpointAddrs(srcList);
-            List<uint> addrs2 = DisassemblyDebuger.GetBreakpointAddrs(disList);
+            List<uint> disAddrs = DisassemblyDebuger.GetBreakpointAddrs(disList);
 
-            addrs.AddRange(addrs2);
+            addrs.AddRange(disAddrs);
 
             return addrs;
         }
