@@ -21,15 +21,15 @@ namespace IDE.Src
         /// </summary>
         public string GetVersionString(string chipName, string type, string checkSum)
         {
-            string s = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
+            string path = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(s);
+            doc.Load(path);
 
             // Arguments go into the XPath inside single quotes, so a value that contains a quote
             // breaks the query.
-            string s2 = string.Format("/configs/file[@chip-name='{0}' and @type='{1}']", chipName, type);
-            XmlNode node = doc.SelectSingleNode(s2);
+            string xpath = string.Format("/configs/file[@chip-name='{0}' and @type='{1}']", chipName, type);
+            XmlNode node = doc.SelectSingleNode(xpath);
             if (node != null)
             {
                 // Throws if the matching entry has no version attribute.
@@ -46,13 +46,13 @@ namespace IDE.Src
         /// </summary>
         public string GetVersionString(int id, string type, string checkSum)
         {
-            string s = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
+            string path = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(s);
+            doc.Load(path);
 
-            string s2 = string.Format("/configs/file[@id='{0:x2}' and @type='{1}']", id, type);
-            XmlNode node = doc.SelectSingleNode(s2);
+            string xpath = string.Format("/configs/file[@id='{0:x2}' and @type='{1}']", id, type);
+            XmlNode node = doc.SelectSingleNode(xpath);
             if (node != null)
             {
                 return node.Attributes["version"].Value.Trim();
@@ -65,13 +65,13 @@ namespace IDE.Src
         //人工设定的版本号，只用于软件RBF版本号
         public string GetMinVersionString(string chipName, string type, string checkSum)
         {
-            string s = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
+            string path = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(s);
+            doc.Load(path);
 
-            string s2 = string.Format("/configs/file[@chip-name='{0}' and @type='{1}']", chipName, type);
-            XmlNode node = doc.SelectSingleNode(s2);
+            string xpath = string.Format("/configs/file[@chip-name='{0}' and @type='{1}']", chipName, type);
+            XmlNode node = doc.SelectSingleNode(xpath);
             if (node != null)
             {
                 // Throws if the matching entry has no min-version attribute.
@@ -85,13 +85,13 @@ namespace IDE.Src
         //人工设定的版本号，只用于软件RBF版本号
         public string GetMinVersionString(int id, string type, string checkSum)
         {
-            string s = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
+            string path = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(s);
+            doc.Load(path);
 
-            string s2 = string.Format("/configs/file[@id='{0:x2}' and @type='{1}']", id, type);
-            XmlNode node = doc.SelectSingleNode(s2);
+            string xpath = string.Format("/configs/file[@id='{0:x2}' and @type='{1}']", id, type);
+            XmlNode node = doc.SelectSingleNode(xpath);
             if (node != null)
             {
                 return node.Attributes["min-version"].Value.Trim();
@@ -107,13 +107,13 @@ namespace IDE.Src
         /// </summary>
         public string FindRbfVersionByChecksum(string chipName, string checkSum)
         {
-            string s = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
+            string path = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(s);
+            doc.Load(path);
 
-            string s2 = string.Format("/configs/file[@chip-name='{0}' and @type='{1}']", chipName, "rbf");
-            XmlNode node = doc.SelectSingleNode(s2);
+            string xpath = string.Format("/configs/file[@chip-name='{0}' and @type='{1}']", chipName, "rbf");
+            XmlNode node = doc.SelectSingleNode(xpath);
             if (node!=null)
             {
                 for (int i = 0; i < node.ChildNodes.Count; i++)
@@ -133,13 +133,13 @@ namespace IDE.Src
 
         public string FindRbfVersionByChecksum(int id, string checkSum)
         {
-            string s = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
+            string path = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(s);
+            doc.Load(path);
 
-            string s2 = string.Format("/configs/file[@id='{0:x2}' and @type='{1}']", id, "rbf");
-            XmlNode node = doc.SelectSingleNode(s2);
+            string xpath = string.Format("/configs/file[@id='{0:x2}' and @type='{1}']", id, "rbf");
+            XmlNode node = doc.SelectSingleNode(xpath);
             if (node != null)
             {
                 for (int i = 0; i < node.ChildNodes.Count; i++)
@@ -161,13 +161,13 @@ namespace IDE.Src
         /// </summary>
         public uint GetAddr(string chipName, string type)
         {
-            string s = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
+            string path = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(s);
+            doc.Load(path);
 
-            string s2 = string.Format("/configs/file[@chip-name='{0}' and @type='{1}']", chipName, type);
-            XmlNode node = doc.SelectSingleNode(s2);
+            string xpath = string.Format("/configs/file[@chip-name='{0}' and @type='{1}']", chipName, type);
+            XmlNode node = doc.SelectSingleNode(xpath);
             uint result = uint.MaxValue;
             if (node != null)
             {
@@ -182,13 +182,13 @@ namespace IDE.Src
 
         public uint GetAddr(int id, string type)
         {
-            string s = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
+            string path = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(s);
+            doc.Load(path);
 
-            string s2 = string.Format("/configs/file[@id='{0:x2}' and @type='{1}']", id, type);
-            XmlNode node = doc.SelectSingleNode(s2);
+            string xpath = string.Format("/configs/file[@id='{0:x2}' and @type='{1}']", id, type);
+            XmlNode node = doc.SelectSingleNode(xpath);
             uint result = uint.MaxValue;
             if (node != null)
             {
@@ -207,13 +207,13 @@ namespace IDE.Src
         /// </summary>
         public uint GetID(string chipName, string type)
         {
-            string s = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
+            string path = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(s);
+            doc.Load(path);
 
-            string s2 = string.Format("/configs/file[@chip-name='{0}' and @type='{1}']", chipName, type);
-            XmlNode node = doc.SelectSingleNode(s2);
+            string xpath = string.Format("/configs/file[@chip-name='{0}' and @type='{1}']", chipName, type);
+            XmlNode node = doc.SelectSingleNode(xpath);
             uint result = uint.MaxValue;
             if (node != null)
             {
@@ -229,20 +229,19 @@ namespace IDE.Src
         /// </summary>
         public string GetNameByID(int id, string type)
         {
-            string s = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
+            string path = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(s);
+            doc.Load(path);
 
-            string s2 = string.Format("/configs/file[@id='{0:x2}' and @type='{1}']", id, type);
-            XmlNode node = doc.SelectSingleNode(s2);
-            string result = "";
+            string xpath = string.Format("/configs/file[@id='{0:x2}' and @type='{1}']", id, type);
+            XmlNode node = doc.SelectSingleNode(xpath);
             if (node != null)
             {
                 return node.Attributes["chip-name"].Value;
             }
 
-            return result;
+            return "";
         }
 
         /// <summary>
@@ -250,11 +249,11 @@ namespace IDE.Src
         /// </summary>
         public byte[] GetFirmwareCode(string filename)
         {
-            string s = System.Windows.Forms.Application.StartupPath + "\\firmware\\" + filename;
+            string path = System.Windows.Forms.Application.StartupPath + "\\firmware\\" + filename;
 
             byte[] data = null;
 
-            FileStream fs = new FileStream(s, System.IO.FileMode.Open);
+            FileStream fs = new FileStream(path, System.IO.FileMode.Open);
             BinaryReader r = new BinaryReader(fs);
 
             data = new byte[fs.Length];
@@ -272,19 +271,19 @@ namespace IDE.Src
         /// </summary>
         public List<string> GetAllNames()
         {
-            string s = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
+            string path = System.Windows.Forms.Application.StartupPath + "\\firmware\\update_config.xml";
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(s);
+            doc.Load(path);
 
             XmlNodeList nodes = doc.SelectNodes("/configs/file");
-            List<string> foundModeNameList = new List<string>();
+            List<string> chipNames = new List<string>();
             for (int i = 0; i < nodes.Count; i++)
             {
-                foundModeNameList.Add(nodes[i].Attributes["chip-name"].Value);
+                chipNames.Add(nodes[i].Attributes["chip-name"].Value);
             }
 
-            return foundModeNameList;
+            return chipNames;
         }
     }
 }
