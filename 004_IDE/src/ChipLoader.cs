@@ -63,10 +63,10 @@ namespace IDE.Src
 			// Reset first because chip-id-debug is optional; without it the debug ID stays 0
 			// rather than any earlier value.
 			chip.DebugChipID = 0;
-			XmlNode xn1 = doc.SelectSingleNode("/chip/chip-id-debug");
-			if (xn1 != null)
+			XmlNode debugChipIdNode = doc.SelectSingleNode("/chip/chip-id-debug");
+			if (debugChipIdNode != null)
 			{
-				str = xn1.InnerText;
+				str = debugChipIdNode.InnerText;
 				Int32.TryParse(str, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out i);
 				chip.DebugChipID = i;
 			}
@@ -127,12 +127,12 @@ namespace IDE.Src
             // The rams block is optional; when absent RamInfoList stays as Chip constructs it.
             // Every direct child is treated as a RAM group, including comment nodes, whose null
             // Attributes would throw.
-            XmlNode xn2 = doc.SelectSingleNode("/chip/rams");
-            if (xn2 != null)
+            XmlNode ramsNode = doc.SelectSingleNode("/chip/rams");
+            if (ramsNode != null)
             {
-                for (int j = 0; j < xn2.ChildNodes.Count; j++)
+                for (int j = 0; j < ramsNode.ChildNodes.Count; j++)
                 {
-                    XmlNode xr = xn2.ChildNodes[j]; 
+                    XmlNode xr = ramsNode.ChildNodes[j]; 
                     RamInfo radd = new RamInfo();
                     var att = xr.Attributes["mode"];
                     if (att != null)
@@ -248,13 +248,13 @@ namespace IDE.Src
             // Items take their config word from the most recent config-word seen above them, so
             // document order matters: a config-item placed before any config-word falls back to
             // index 0.
-            XmlNode xn3 = doc.SelectSingleNode("/chip/configs");
-            if(xn3 != null)
+            XmlNode configsNode = doc.SelectSingleNode("/chip/configs");
+            if(configsNode != null)
             {
 				int index = 0;
-				for (int k = 0; k < xn3.ChildNodes.Count; k++)
+				for (int k = 0; k < configsNode.ChildNodes.Count; k++)
                 {
-                    XmlNode xc = xn3.ChildNodes[k];
+                    XmlNode xc = configsNode.ChildNodes[k];
 
 					if (xc.Name.ToLower() == "config-word")
 					{
@@ -397,12 +397,12 @@ namespace IDE.Src
             #region 读取芯片SFR
             // Each child of sfrs is a register group with an optional mode list, read the same way
             // as for RAM groups.
-            XmlNode xn4 = doc.SelectSingleNode("/chip/sfrs");
-            if (xn4 != null)
+            XmlNode sfrsNode = doc.SelectSingleNode("/chip/sfrs");
+            if (sfrsNode != null)
             {
-                for (int k = 0; k < xn4.ChildNodes.Count;k++)
+                for (int k = 0; k < sfrsNode.ChildNodes.Count;k++)
                 {
-                    XmlNode xs = xn4.ChildNodes[k];
+                    XmlNode xs = sfrsNode.ChildNodes[k];
                     SfrInfo sReg = new SfrInfo();
                     XmlAttribute att = xs.Attributes["mode"];
                     if (att != null)
@@ -528,12 +528,12 @@ namespace IDE.Src
 
 
             #region 读取inst
-            XmlNode xn5 = doc.SelectSingleNode("/chip/insts");
-            if (xn5 != null)
+            XmlNode instsNode = doc.SelectSingleNode("/chip/insts");
+            if (instsNode != null)
             {
-                for (int k = 0; k < xn5.ChildNodes.Count; k++)
+                for (int k = 0; k < instsNode.ChildNodes.Count; k++)
                 {
-                    XmlNode xi = xn5.ChildNodes[k];
+                    XmlNode xi = instsNode.ChildNodes[k];
                     if (xi.Name.ToLower() == "inst")
                     {
                         // Only call and return entries are kept; other inst names are ignored.
@@ -568,12 +568,12 @@ namespace IDE.Src
             }
             #endregion
 
-            XmlNode xn6 = doc.SelectSingleNode("/chip/compilers");
-            if (xn6 != null)
+            XmlNode compilersNode = doc.SelectSingleNode("/chip/compilers");
+            if (compilersNode != null)
             {
-                for (int k = 0; k < xn6.ChildNodes.Count; k++)
+                for (int k = 0; k < compilersNode.ChildNodes.Count; k++)
                 {
-                    XmlNode xc = xn6.ChildNodes[k];
+                    XmlNode xc = compilersNode.ChildNodes[k];
 
                     // A CompilerInfo, with its modes, is added for every child, even one not named
                     // compiler, which then has an empty item list.
@@ -675,12 +675,12 @@ namespace IDE.Src
             }
 
             #region 调试器部分
-            XmlNode xn7 = doc.SelectSingleNode("/chip/debugers");
-            if (xn7 != null)
+            XmlNode debugersNode = doc.SelectSingleNode("/chip/debugers");
+            if (debugersNode != null)
             {
-                for (int k = 0; k < xn7.ChildNodes.Count; k++)
+                for (int k = 0; k < debugersNode.ChildNodes.Count; k++)
                 {
-                    XmlNode xc = xn7.ChildNodes[k];
+                    XmlNode xc = debugersNode.ChildNodes[k];
 
                     // Unlike compilers, a debugger entry is added only when its element is named
                     // debuger; other children are dropped along with their mode list.
@@ -862,24 +862,24 @@ namespace IDE.Src
             #region 语言编辑器配置
             // editor-language with both c-lang and asm-lang is required; if either is missing,
             // loading throws NullReferenceException.
-            XmlNode xn8 = doc.SelectSingleNode("/chip/editor-language/c-lang");
-            chip.CHighLightName = xn8.Attributes["name"].Value;
-            XmlNode xn9 = doc.SelectSingleNode("/chip/editor-language/asm-lang");
-            chip.AsmHighLightName = xn9.Attributes["name"].Value;
+            XmlNode cLangNode = doc.SelectSingleNode("/chip/editor-language/c-lang");
+            chip.CHighLightName = cLangNode.Attributes["name"].Value;
+            XmlNode asmLangNode = doc.SelectSingleNode("/chip/editor-language/asm-lang");
+            chip.AsmHighLightName = asmLangNode.Attributes["name"].Value;
 
 
             #endregion
             // 读芯片EEPROM布局配置信息
             // 设置EEPROM 布局
-            XmlNode xn10 = doc.SelectSingleNode("/chip/eeprom");
+            XmlNode eepromNode = doc.SelectSingleNode("/chip/eeprom");
             // EEPROM is optional; when absent chip.EEPROM keeps Chip's own default. Size is
             // decimal while both addresses are hex.
-            if (xn10 != null)
+            if (eepromNode != null)
             {
                 EEPROMInfo eepInfo = new EEPROMInfo();
-                for (int i1 = 0; i1 < xn10.ChildNodes.Count; ++i1)
+                for (int i1 = 0; i1 < eepromNode.ChildNodes.Count; ++i1)
                 {
-                    XmlNode xn = xn10.ChildNodes[i1];
+                    XmlNode xn = eepromNode.ChildNodes[i1];
                     if (xn.Name.ToLower() == "size")
                     {
                         str =xn.InnerText; 
