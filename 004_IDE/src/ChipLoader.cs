@@ -635,7 +635,7 @@ namespace IDE.Src
                                                 {
                                                     // ignore-error is optional; when absent IgnoreErr
                                                     // keeps IdeAction's own default.
-                                                    ia.IgnoreErr = (att.Value.ToString().ToLower() == "true" ? true : false);
+                                                    ia.IgnoreErr = (att.Value.ToLower() == "true" ? true : false);
                                                 }
                                                 ia.Option = xbb.InnerText;
                                                 item.ActionBeforeList.Add(ia);
@@ -657,7 +657,7 @@ namespace IDE.Src
                                                 att = xbb.Attributes["ignore-error"];
                                                 if (att != null)
                                                 {
-                                                    ia.IgnoreErr = (att.Value.ToString().ToLower() == "true" ? true : false);
+                                                    ia.IgnoreErr = (att.Value.ToLower() == "true" ? true : false);
                                                 }
                                                 ia.Option = xbb.InnerText;
                                                 item.ActionAfterList.Add(ia);
@@ -820,7 +820,7 @@ namespace IDE.Src
                                         att = xbb.Attributes["ignore-error"];
                                         if (att != null)
                                         {
-                                            ia.IgnoreErr = (att.Value.ToString().ToLower() == "true" ? true : false);
+                                            ia.IgnoreErr = (att.Value.ToLower() == "true" ? true : false);
                                         }
                                         ia.Option = xbb.InnerText;
                                         da.ActionBeforeList.Add(ia);
@@ -840,7 +840,7 @@ namespace IDE.Src
                                         att = xbb.Attributes["ignore-error"];
                                         if (att != null)
                                         {
-                                            ia.IgnoreErr = (att.Value.ToString().ToLower() == "true" ? true : false);
+                                            ia.IgnoreErr = (att.Value.ToLower() == "true" ? true : false);
                                         }
                                         ia.Option = xbb.InnerText;
                                         da.ActionAfterList.Add(ia);
