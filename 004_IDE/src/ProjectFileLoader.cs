@@ -30,18 +30,18 @@ namespace IDE
 			XmlNode xmlnode = null;
 			XmlDocument xmlDocument = new XmlDocument();
 			xmlDocument.Load(path);
-			this._projectFile.ChipName = xmlDocument.SelectSingleNode(string.Format("/project/chip", new object[0])).InnerText;
-			this._projectFile.FileVersion = xmlDocument.SelectSingleNode(string.Format("/project/ver", new object[0])).InnerText;
-			xmlnode = xmlDocument.SelectSingleNode(string.Format("/project/ide-ver", new object[0]));
+			this._projectFile.ChipName = xmlDocument.SelectSingleNode("/project/chip").InnerText;
+			this._projectFile.FileVersion = xmlDocument.SelectSingleNode("/project/ver").InnerText;
+			xmlnode = xmlDocument.SelectSingleNode("/project/ide-ver");
 			if (xmlnode != null)
 			{
 				this._projectFile.IDEVersion = xmlnode.InnerText;
 			}
 			// A count that does not parse leaves num at 0, so every config value stays 0.
-			string innerText = xmlDocument.SelectSingleNode(string.Format("/project/config-values/@count", new object[0])).InnerText;
+			string innerText = xmlDocument.SelectSingleNode("/project/config-values/@count").InnerText;
 			int num = 0;
 			int.TryParse(innerText, out num);
-			string innerText2 = xmlDocument.SelectSingleNode(string.Format("/project/config-values", new object[0])).InnerText;
+			string innerText2 = xmlDocument.SelectSingleNode("/project/config-values").InnerText;
 			// Always 20 slots: the count is clamped to 20 below, and unread slots stay 0. If count
 			// exceeds the number of space-separated tokens, array2[i] throws
 			// IndexOutOfRangeException.
@@ -62,17 +62,17 @@ namespace IDE
 			this._projectFile.ConfigValues = array;
 			// Any type text other than exactly "lib" loads as CCS.
 			this._projectFile.PrjOutputType = ProjectOutputType.CCS;
-			if (xmlDocument.SelectSingleNode(string.Format("/project/type", new object[0])).InnerText == "lib")
+			if (xmlDocument.SelectSingleNode("/project/type").InnerText == "lib")
 			{
 				this._projectFile.PrjOutputType = ProjectOutputType.LIB;
 			}
-			XmlNode xmlNode = xmlDocument.SelectSingleNode(string.Format("/project/clean-ram", new object[0]));
+			XmlNode xmlNode = xmlDocument.SelectSingleNode("/project/clean-ram");
 			if (xmlNode != null && xmlNode.InnerText == "true")
 			{
 				this._projectFile.Properties.IsCleanRam = true;
 			}
 			this._projectFile.OptLevel = "debug";
-			XmlNode xmlNode2 = xmlDocument.SelectSingleNode(string.Format("/project/OPT", new object[0]));
+			XmlNode xmlNode2 = xmlDocument.SelectSingleNode("/project/OPT");
 			if (xmlNode2 != null)
 			{
 				this._projectFile.OptLevel = xmlNode2.InnerText;
@@ -83,11 +83,11 @@ namespace IDE
 			// output-dir is stored relative to the project directory and appended by plain
 			// concatenation, so the stored text must begin with a separator. UnLoad strips exactly
 			// the directory length to keep this round trip.
-			this._projectFile.OutputDir = directoryName + xmlDocument.SelectSingleNode(string.Format("/project/output-dir", new object[0])).InnerText;
-			XmlNode folderNode = xmlDocument.SelectSingleNode(string.Format("/project/folder", new object[0]));
+			this._projectFile.OutputDir = directoryName + xmlDocument.SelectSingleNode("/project/output-dir").InnerText;
+			XmlNode folderNode = xmlDocument.SelectSingleNode("/project/folder");
 			this.LoadFiles(folderNode, this._projectFile.HsprjFileFolder, directoryName);
-			xmlDocument.SelectSingleNode(string.Format("/project/properties", new object[0]));
-			XmlNode xmlNode3 = xmlDocument.SelectSingleNode(string.Format("/project/record", new object[0]));
+			xmlDocument.SelectSingleNode("/project/properties");
+			XmlNode xmlNode3 = xmlDocument.SelectSingleNode("/project/record");
 			if (xmlNode3 != null)
 			{
 				XmlNode xmlNode4 = null;
@@ -119,7 +119,7 @@ namespace IDE
 					ProjectRecordItem.AddProjectRecordValue(this._projectFile.ProjectRecordMap, projectRecordItem);
 				}
 			}
-			XmlNode xmlNode5 = xmlDocument.SelectSingleNode(string.Format("/project/compile-config", new object[0]));
+			XmlNode xmlNode5 = xmlDocument.SelectSingleNode("/project/compile-config");
 			if (xmlNode5 != null)
 			{
 				this._projectFile.Configuration = xmlNode5.InnerText;
