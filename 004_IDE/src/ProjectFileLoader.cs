@@ -27,55 +27,54 @@ namespace IDE
 		/// </summary>
 		public void LoadHsprj2File(string path)
 		{
-			XmlNode xmlnode = null;
 			XmlDocument xmlDocument = new XmlDocument();
 			xmlDocument.Load(path);
 			this._projectFile.ChipName = xmlDocument.SelectSingleNode("/project/chip").InnerText;
 			this._projectFile.FileVersion = xmlDocument.SelectSingleNode("/project/ver").InnerText;
-			xmlnode = xmlDocument.SelectSingleNode("/project/ide-ver");
-			if (xmlnode != null)
+			XmlNode ideVerNode = xmlDocument.SelectSingleNode("/project/ide-ver");
+			if (ideVerNode != null)
 			{
-				this._projectFile.IDEVersion = xmlnode.InnerText;
+				this._projectFile.IDEVersion = ideVerNode.InnerText;
 			}
-			// A count that does not parse leaves num at 0, so every config value stays 0.
-			string innerText = xmlDocument.SelectSingleNode("/project/config-values/@count").InnerText;
-			int num = 0;
-			int.TryParse(innerText, out num);
-			string innerText2 = xmlDocument.SelectSingleNode("/project/config-values").InnerText;
+			// A count that does not parse leaves configCount at 0, so every config value stays 0.
+			string countText = xmlDocument.SelectSingleNode("/project/config-values/@count").InnerText;
+			int configCount = 0;
+			int.TryParse(countText, out configCount);
+			string configText = xmlDocument.SelectSingleNode("/project/config-values").InnerText;
 			// Always 20 slots: the count is clamped to 20 below, and unread slots stay 0. If count
-			// exceeds the number of space-separated tokens, array2[i] throws
+			// exceeds the number of space-separated tokens, configTokens[i] throws
 			// IndexOutOfRangeException.
-			uint[] array = new uint[20];
-			string[] array2 = innerText2.Split(new char[]
+			uint[] configValues = new uint[20];
+			string[] configTokens = configText.Split(new char[]
 			{
 				' '
 			});
-			num = Math.Min(20, num);
-			for (int i = 0; i < num; i++)
+			configCount = Math.Min(20, configCount);
+			for (int i = 0; i < configCount; i++)
 			{
-				uint num2 = 0u;
+				uint configValue = 0u;
 				// Tokens are hex without a prefix, matching the "{0:x4}" format UnLoad writes; a
 				// token that fails to parse becomes 0.
-				uint.TryParse(array2[i], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out num2);
-				array[i] = num2;
+				uint.TryParse(configTokens[i], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out configValue);
+				configValues[i] = configValue;
 			}
-			this._projectFile.ConfigValues = array;
+			this._projectFile.ConfigValues = configValues;
 			// Any type text other than exactly "lib" loads as CCS.
 			this._projectFile.PrjOutputType = ProjectOutputType.CCS;
 			if (xmlDocument.SelectSingleNode("/project/type").InnerText == "lib")
 			{
 				this._projectFile.PrjOutputType = ProjectOutputType.LIB;
 			}
-			XmlNode xmlNode = xmlDocument.SelectSingleNode("/project/clean-ram");
-			if (xmlNode != null && xmlNode.InnerText == "true")
+			XmlNode cleanRamNode = xmlDocument.SelectSingleNode("/project/clean-ram");
+			if (cleanRamNode != null && cleanRamNode.InnerText == "true")
 			{
 				this._projectFile.Properties.IsCleanRam = true;
 			}
 			this._projectFile.OptLevel = "debug";
-			XmlNode xmlNode2 = xmlDocument.SelectSingleNode("/project/OPT");
-			if (xmlNode2 != null)
+			XmlNode optNode = xmlDocument.SelectSingleNode("/project/OPT");
+			if (optNode != null)
 			{
-				this._projectFile.OptLevel = xmlNode2.InnerText;
+				this._projectFile.OptLevel = optNode.InnerText;
 			}
 			// Relies on ProjectPath already being set; the path argument is only used to load the
 			// XML.
@@ -87,30 +86,29 @@ namespace IDE
 			XmlNode folderNode = xmlDocument.SelectSingleNode("/project/folder");
 			this.LoadFiles(folderNode, this._projectFile.HsprjFileFolder, directoryName);
 			xmlDocument.SelectSingleNode("/project/properties");
-			XmlNode xmlNode3 = xmlDocument.SelectSingleNode("/project/record");
-			if (xmlNode3 != null)
+			XmlNode recordNode = xmlDocument.SelectSingleNode("/project/record");
+			if (recordNode != null)
 			{
-				XmlNode xmlNode4 = null;
-				for (int j = 0; j < xmlNode3.ChildNodes.Count; j++)
+				for (int j = 0; j < recordNode.ChildNodes.Count; j++)
 				{
-					xmlNode4 = xmlNode3.ChildNodes[j];
+					XmlNode recordItemNode = recordNode.ChildNodes[j];
 					ProjectRecordItem projectRecordItem = new ProjectRecordItem();
 					// A record item without a name attribute throws NullReferenceException here.
-					projectRecordItem.Name = xmlNode4.Attributes["name"].Value;
-					projectRecordItem.Value = xmlNode4.InnerText;
-					XmlAttribute xmlAttribute = xmlNode4.Attributes["addr"];
-					if (xmlAttribute != null)
+					projectRecordItem.Name = recordItemNode.Attributes["name"].Value;
+					projectRecordItem.Value = recordItemNode.InnerText;
+					XmlAttribute addrAttribute = recordItemNode.Attributes["addr"];
+					if (addrAttribute != null)
 					{
-						projectRecordItem.Address = xmlAttribute.Value;
+						projectRecordItem.Address = addrAttribute.Value;
 					}
 					else
 					{
 						projectRecordItem.Address = "";
 					}
-					XmlAttribute xmlAttribute2 = xmlNode4.Attributes["dest"];
-					if (xmlAttribute2 != null)
+					XmlAttribute destAttribute = recordItemNode.Attributes["dest"];
+					if (destAttribute != null)
 					{
-						projectRecordItem.Destination = xmlAttribute2.Value;
+						projectRecordItem.Destination = destAttribute.Value;
 					}
 					else
 					{
@@ -119,10 +117,10 @@ namespace IDE
 					ProjectRecordItem.AddProjectRecordValue(this._projectFile.ProjectRecordMap, projectRecordItem);
 				}
 			}
-			XmlNode xmlNode5 = xmlDocument.SelectSingleNode("/project/compile-config");
-			if (xmlNode5 != null)
+			XmlNode compileConfigNode = xmlDocument.SelectSingleNode("/project/compile-config");
+			if (compileConfigNode != null)
 			{
-				this._projectFile.Configuration = xmlNode5.InnerText;
+				this._projectFile.Configuration = compileConfigNode.InnerText;
 			}
 		}
 		/// <summary>
