@@ -85,7 +85,6 @@ namespace IDE
 			this._projectFile.OutputDir = directoryName + xmlDocument.SelectSingleNode("/project/output-dir").InnerText;
 			XmlNode folderNode = xmlDocument.SelectSingleNode("/project/folder");
 			this.LoadFiles(folderNode, this._projectFile.HsprjFileFolder, directoryName);
-			xmlDocument.SelectSingleNode("/project/properties");
 			XmlNode recordNode = xmlDocument.SelectSingleNode("/project/record");
 			if (recordNode != null)
 			{
