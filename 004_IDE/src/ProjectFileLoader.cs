@@ -128,24 +128,24 @@ namespace IDE
 		/// </summary>
 		public void LoadHsprjFile(string path)
 		{
-			string text = Path.GetDirectoryName(path);
-			ProjectFolder projectFolder = new ProjectFolder();
-			projectFolder.FolderPath = text + "\\src";
-			this._projectFile.HsprjFileFolder.SubFolderList.Add(projectFolder);
-			ProjectFolder projectFolder2 = new ProjectFolder();
-			projectFolder2.FolderPath = text + "\\inc";
-			this._projectFile.HsprjFileFolder.SubFolderList.Add(projectFolder2);
-			StringBuilder stringBuilder = new StringBuilder(256);
-			Win32API.GetPrivateProfileString("Name", "PrjName", "", stringBuilder, 256, path);
-			StringBuilder stringBuilder2 = new StringBuilder(256);
-			Win32API.GetPrivateProfileString("Name", "ChipType", "", stringBuilder2, 256, path);
-			this._projectFile.ChipName = stringBuilder2.ToString();
-			StringBuilder stringBuilder3 = new StringBuilder(256);
-			Win32API.GetPrivateProfileString("Name", "CompileType", "", stringBuilder3, 256, path);
-			StringBuilder stringBuilder4 = new StringBuilder(256);
-			Win32API.GetPrivateProfileString("Name", "KuFileType", "", stringBuilder4, 256, path);
+			string projectDir = Path.GetDirectoryName(path);
+			ProjectFolder srcFolder = new ProjectFolder();
+			srcFolder.FolderPath = projectDir + "\\src";
+			this._projectFile.HsprjFileFolder.SubFolderList.Add(srcFolder);
+			ProjectFolder incFolder = new ProjectFolder();
+			incFolder.FolderPath = projectDir + "\\inc";
+			this._projectFile.HsprjFileFolder.SubFolderList.Add(incFolder);
+			StringBuilder prjName = new StringBuilder(256);
+			Win32API.GetPrivateProfileString("Name", "PrjName", "", prjName, 256, path);
+			StringBuilder chipType = new StringBuilder(256);
+			Win32API.GetPrivateProfileString("Name", "ChipType", "", chipType, 256, path);
+			this._projectFile.ChipName = chipType.ToString();
+			StringBuilder compileType = new StringBuilder(256);
+			Win32API.GetPrivateProfileString("Name", "CompileType", "", compileType, 256, path);
+			StringBuilder libFileType = new StringBuilder(256);
+			Win32API.GetPrivateProfileString("Name", "KuFileType", "", libFileType, 256, path);
 			// Only the exact value "False" gives CCS; a missing key reads as "" and gives LIB.
-			if (stringBuilder4.ToString() == "False")
+			if (libFileType.ToString() == "False")
 			{
 				this._projectFile.PrjOutputType = ProjectOutputType.CCS;
 			}
@@ -153,27 +153,27 @@ namespace IDE
 			{
 				this._projectFile.PrjOutputType = ProjectOutputType.LIB;
 			}
-			StringBuilder stringBuilder5 = new StringBuilder(256);
-			string appName = null;
+			StringBuilder fileName = new StringBuilder(256);
+			string keyName = null;
 			// Only keys Key0 to Key99 are probed, and gaps are skipped, so the 101st file or later
 			// is never seen. Values longer than 255 characters are cut by the 256-character
 			// buffer.
 			for (int i = 0; i < 100; i++)
 			{
-				appName = string.Format("Key{0}", i);
-				Win32API.GetPrivateProfileString("Src", appName, "", stringBuilder5, 256, path);
-				if (stringBuilder5.ToString() != "")
+				keyName = string.Format("Key{0}", i);
+				Win32API.GetPrivateProfileString("Src", keyName, "", fileName, 256, path);
+				if (fileName.ToString() != "")
 				{
-					projectFolder.FileList.Add(text + "\\src\\" + stringBuilder5);
+					srcFolder.FileList.Add(projectDir + "\\src\\" + fileName);
 				}
 			}
 			for (int j = 0; j < 100; j++)
 			{
-				appName = string.Format("Key{0}", j);
-				Win32API.GetPrivateProfileString("Inc", appName, "", stringBuilder5, 256, path);
-				if (stringBuilder5.ToString() != "")
+				keyName = string.Format("Key{0}", j);
+				Win32API.GetPrivateProfileString("Inc", keyName, "", fileName, 256, path);
+				if (fileName.ToString() != "")
 				{
-					projectFolder2.FileList.Add(text + "\\inc\\" + stringBuilder5);
+					incFolder.FileList.Add(projectDir + "\\inc\\" + fileName);
 				}
 			}
 		}
