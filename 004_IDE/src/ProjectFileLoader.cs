@@ -185,75 +185,75 @@ namespace IDE
 		public void UnLoad(string path)
 		{
 			XmlDocument xmlDocument = new XmlDocument();
-			XmlDeclaration newChild = xmlDocument.CreateXmlDeclaration("1.0", "utf-8", null);
-			xmlDocument.AppendChild(newChild);
-			XmlNode xmlNode = xmlDocument.CreateElement("project");
-			xmlDocument.AppendChild(xmlNode);
-			XmlNode xmlNode2 = xmlDocument.CreateElement("chip");
-			xmlNode2.InnerText = string.Format("{0}", this._projectFile.ChipName);
-			xmlNode.AppendChild(xmlNode2);
-			XmlNode xmlNode3 = xmlDocument.CreateElement("ver");
-			xmlNode3.InnerText = this._projectFile.FileVersion;
-			xmlNode.AppendChild(xmlNode3);
-			XmlNode xmlNode4 = xmlDocument.CreateElement("ide-ver");
-			xmlNode4.InnerText = this._projectFile.IDEVersion;
-			xmlNode.AppendChild(xmlNode4);
-			string text = "";
+			XmlDeclaration declaration = xmlDocument.CreateXmlDeclaration("1.0", "utf-8", null);
+			xmlDocument.AppendChild(declaration);
+			XmlNode projectNode = xmlDocument.CreateElement("project");
+			xmlDocument.AppendChild(projectNode);
+			XmlNode chipNode = xmlDocument.CreateElement("chip");
+			chipNode.InnerText = string.Format("{0}", this._projectFile.ChipName);
+			projectNode.AppendChild(chipNode);
+			XmlNode verNode = xmlDocument.CreateElement("ver");
+			verNode.InnerText = this._projectFile.FileVersion;
+			projectNode.AppendChild(verNode);
+			XmlNode ideVerNode = xmlDocument.CreateElement("ide-ver");
+			ideVerNode.InnerText = this._projectFile.IDEVersion;
+			projectNode.AppendChild(ideVerNode);
+			string configText = "";
 			for (int i = 0; i < this._projectFile.ConfigValues.Length; i++)
 			{
-				text += string.Format("{0:x4} ", this._projectFile.ConfigValues[i]);
+				configText += string.Format("{0:x4} ", this._projectFile.ConfigValues[i]);
 			}
-			XmlNode xmlNode5 = xmlDocument.CreateElement("config-values");
-			XmlAttribute xmlAttribute = xmlDocument.CreateAttribute("count");
-			xmlAttribute.Value = string.Format("{0}", this._projectFile.ConfigValues.Length);
-			xmlNode5.Attributes.Append(xmlAttribute);
-			xmlNode5.InnerText = text;
-			xmlNode.AppendChild(xmlNode5);
-			string text2 = "ccs";
+			XmlNode configValuesNode = xmlDocument.CreateElement("config-values");
+			XmlAttribute countAttribute = xmlDocument.CreateAttribute("count");
+			countAttribute.Value = string.Format("{0}", this._projectFile.ConfigValues.Length);
+			configValuesNode.Attributes.Append(countAttribute);
+			configValuesNode.InnerText = configText;
+			projectNode.AppendChild(configValuesNode);
+			string typeText = "ccs";
 			if (this._projectFile.PrjOutputType == ProjectOutputType.LIB)
 			{
-				text2 = "lib";
+				typeText = "lib";
 			}
-			XmlNode xmlNode6 = xmlDocument.CreateElement("type");
-			xmlNode6.InnerText = text2;
-			xmlNode.AppendChild(xmlNode6);
-			XmlNode xmlNode7 = xmlDocument.CreateElement("clean-ram");
-			xmlNode7.InnerText = (this._projectFile.Properties.IsCleanRam ? "true" : "false");
-			xmlNode.AppendChild(xmlNode7);
-			XmlNode xmlNode8 = xmlDocument.CreateElement("OPT");
-			xmlNode8.InnerText = this._projectFile.OptLevel;
-			xmlNode.AppendChild(xmlNode8);
+			XmlNode typeNode = xmlDocument.CreateElement("type");
+			typeNode.InnerText = typeText;
+			projectNode.AppendChild(typeNode);
+			XmlNode cleanRamNode = xmlDocument.CreateElement("clean-ram");
+			cleanRamNode.InnerText = (this._projectFile.Properties.IsCleanRam ? "true" : "false");
+			projectNode.AppendChild(cleanRamNode);
+			XmlNode optNode = xmlDocument.CreateElement("OPT");
+			optNode.InnerText = this._projectFile.OptLevel;
+			projectNode.AppendChild(optNode);
 			// OutputDir must begin with the project directory, or this Substring cuts the wrong
 			// characters or throws when OutputDir is shorter.
-			int length = Path.GetDirectoryName(this._projectFile.ProjectPath).Length;
-			XmlNode xmlNode9 = xmlDocument.CreateElement("output-dir");
-			xmlNode9.InnerText = this._projectFile.OutputDir.Substring(length);
-			xmlNode.AppendChild(xmlNode9);
-			XmlNode xmlNode10 = xmlDocument.CreateElement("folder");
-			xmlNode.AppendChild(xmlNode10);
-			this.UnLoadFiles(xmlDocument, xmlNode10, this._projectFile.HsprjFileFolder);
-			XmlNode xmlNode11 = xmlDocument.CreateElement("properies");
-			xmlNode.AppendChild(xmlNode11);
-			XmlNode xmlNode12 = xmlDocument.CreateElement("record");
-			foreach (KeyValuePair<string, ProjectRecordItem> current in this._projectFile.ProjectRecordMap)
+			int projectDirLength = Path.GetDirectoryName(this._projectFile.ProjectPath).Length;
+			XmlNode outputDirNode = xmlDocument.CreateElement("output-dir");
+			outputDirNode.InnerText = this._projectFile.OutputDir.Substring(projectDirLength);
+			projectNode.AppendChild(outputDirNode);
+			XmlNode folderNode = xmlDocument.CreateElement("folder");
+			projectNode.AppendChild(folderNode);
+			this.UnLoadFiles(xmlDocument, folderNode, this._projectFile.HsprjFileFolder);
+			XmlNode propertiesNode = xmlDocument.CreateElement("properies");
+			projectNode.AppendChild(propertiesNode);
+			XmlNode recordNode = xmlDocument.CreateElement("record");
+			foreach (KeyValuePair<string, ProjectRecordItem> record in this._projectFile.ProjectRecordMap)
 			{
-				XmlNode xmlNode13 = xmlDocument.CreateElement("record-item");
-				XmlAttribute xmlAttribute2 = xmlDocument.CreateAttribute("name");
-				xmlAttribute2.Value = current.Key;
-				xmlNode13.Attributes.Append(xmlAttribute2);
-				XmlAttribute xmlAttribute3 = xmlDocument.CreateAttribute("addr");
-				xmlAttribute3.Value = current.Value.Address;
-				xmlNode13.Attributes.Append(xmlAttribute3);
-				XmlAttribute xmlAttribute4 = xmlDocument.CreateAttribute("dest");
-				xmlAttribute4.Value = current.Value.Destination;
-				xmlNode13.Attributes.Append(xmlAttribute4);
-				xmlNode13.InnerText = current.Value.Value;
-				xmlNode12.AppendChild(xmlNode13);
+				XmlNode recordItemNode = xmlDocument.CreateElement("record-item");
+				XmlAttribute nameAttribute = xmlDocument.CreateAttribute("name");
+				nameAttribute.Value = record.Key;
+				recordItemNode.Attributes.Append(nameAttribute);
+				XmlAttribute addrAttribute = xmlDocument.CreateAttribute("addr");
+				addrAttribute.Value = record.Value.Address;
+				recordItemNode.Attributes.Append(addrAttribute);
+				XmlAttribute destAttribute = xmlDocument.CreateAttribute("dest");
+				destAttribute.Value = record.Value.Destination;
+				recordItemNode.Attributes.Append(destAttribute);
+				recordItemNode.InnerText = record.Value.Value;
+				recordNode.AppendChild(recordItemNode);
 			}
-			xmlNode.AppendChild(xmlNode12);
-			XmlNode xmlNode14 = xmlDocument.CreateElement("compile-config");
-			xmlNode14.InnerText = this._projectFile.Configuration;
-			xmlNode.AppendChild(xmlNode14);
+			projectNode.AppendChild(recordNode);
+			XmlNode compileConfigNode = xmlDocument.CreateElement("compile-config");
+			compileConfigNode.InnerText = this._projectFile.Configuration;
+			projectNode.AppendChild(compileConfigNode);
 			xmlDocument.Save(path);
 		}
 		/// <summary>
