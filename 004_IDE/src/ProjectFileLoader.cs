@@ -267,10 +267,10 @@ namespace IDE
 			{
 				if (folderNode.ChildNodes[i].Name == "folder")
 				{
-					string value = folderNode.ChildNodes[i].Attributes["name"].Value;
+					string folderName = folderNode.ChildNodes[i].Attributes["name"].Value;
 					ProjectFolder projectFolder = new ProjectFolder();
 					folder.SubFolderList.Add(projectFolder);
-					this.LoadFiles(folderNode.ChildNodes[i], projectFolder, dir + "\\" + value);
+					this.LoadFiles(folderNode.ChildNodes[i], projectFolder, dir + "\\" + folderName);
 				}
 				else
 				{
@@ -288,21 +288,20 @@ namespace IDE
 			int length = folder.FolderPath.Length;
 			for (int i = 0; i < count; i++)
 			{
-				XmlNode xmlNode = dom.CreateElement("file");
-				string innerText = folder.FileList[i].Substring(length);
-				xmlNode.InnerText = innerText;
-				folderNode.AppendChild(xmlNode);
+				XmlNode fileNode = dom.CreateElement("file");
+				fileNode.InnerText = folder.FileList[i].Substring(length);
+				folderNode.AppendChild(fileNode);
 			}
 			for (int i = 0; i < folder.SubFolderList.Count; i++)
 			{
-				XmlNode xmlNode2 = dom.CreateElement("folder");
-				XmlAttribute xmlAttribute = dom.CreateAttribute("name");
+				XmlNode subFolderNode = dom.CreateElement("folder");
+				XmlAttribute nameAttribute = dom.CreateAttribute("name");
 				// Only the last path segment is stored as the folder name; LoadFiles rebuilds the
 				// full path from the parent.
-				xmlAttribute.Value = Path.GetFileName(folder.SubFolderList[i].FolderPath);
-				xmlNode2.Attributes.Append(xmlAttribute);
-				folderNode.AppendChild(xmlNode2);
-				this.UnLoadFiles(dom, xmlNode2, folder.SubFolderList[i]);
+				nameAttribute.Value = Path.GetFileName(folder.SubFolderList[i].FolderPath);
+				subFolderNode.Attributes.Append(nameAttribute);
+				folderNode.AppendChild(subFolderNode);
+				this.UnLoadFiles(dom, subFolderNode, folder.SubFolderList[i]);
 			}
 		}
 		/// <summary>
