@@ -310,9 +310,8 @@ namespace IDE
 		/// </summary>
 		public static string GetProperty(string path, string propertyName)
 		{
-			string text = path;
 			XmlDocument xmlDocument = new XmlDocument();
-			xmlDocument.Load(text);
+			xmlDocument.Load(path);
 			XmlNode xmlNode = xmlDocument.SelectSingleNode(string.Format("/project/{0}", propertyName));
 			if (xmlNode != null)
 			{
@@ -328,19 +327,18 @@ namespace IDE
 		/// </summary>
 		public static void SetProperty(string path, string propertyName, string propertyValue)
 		{
-			string text = path;
 			XmlDocument xmlDocument = new XmlDocument();
-			xmlDocument.Load(text);
+			xmlDocument.Load(path);
 			XmlNode xmlNode = xmlDocument.SelectSingleNode(string.Format("/project/{0}", propertyName));
 			if (xmlNode == null)
 			{
-				XmlNode newChild = xmlDocument.CreateElement(string.Format("{0}", propertyName));
-				XmlNode xmlNode2 = xmlDocument.SelectSingleNode("project");
-				xmlNode2.InsertAfter(newChild, xmlNode2.LastChild);
-				xmlNode = newChild;
+				XmlNode newNode = xmlDocument.CreateElement(string.Format("{0}", propertyName));
+				XmlNode projectNode = xmlDocument.SelectSingleNode("project");
+				projectNode.InsertAfter(newNode, projectNode.LastChild);
+				xmlNode = newNode;
 			}
 			xmlNode.InnerText = propertyValue;
-			xmlDocument.Save(text);
+			xmlDocument.Save(path);
 			IDEGlobal.DebugOutput(string.Format("{2} : Set Node [{0}] Value [{1}]", propertyName, propertyValue, path));
 		}
 	}
