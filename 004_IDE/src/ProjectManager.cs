@@ -38,15 +38,15 @@ namespace IDE
 			Project project = new Project();
 			project.Open(path);
 			project.OwnerManager = this;
-			IDEFileActionEventArgs iDEFileActionEventArgs = new IDEFileActionEventArgs();
-			iDEFileActionEventArgs.ActionType = IDEFileActionType.OPEN;
-			iDEFileActionEventArgs.Success = true;
-			iDEFileActionEventArgs.Project = project;
-			iDEFileActionEventArgs.ProjectPath = path;
-			iDEFileActionEventArgs.ActionCycle = IDEActionCycle.AFTER;
+			IDEFileActionEventArgs args = new IDEFileActionEventArgs();
+			args.ActionType = IDEFileActionType.OPEN;
+			args.Success = true;
+			args.Project = project;
+			args.ProjectPath = path;
+			args.ActionCycle = IDEActionCycle.AFTER;
 			if (this.OnProjectManagerEvent != null)
 			{
-				this.OnProjectManagerEvent(this, iDEFileActionEventArgs);
+				this.OnProjectManagerEvent(this, args);
 			}
 			this.AddProject(project);
 			return project;
@@ -77,15 +77,15 @@ namespace IDE
 			}
 			project.OwnerManager = this;
 			this.ProjectList.Add(project);
-			IDEFileActionEventArgs iDEFileActionEventArgs = new IDEFileActionEventArgs();
-			iDEFileActionEventArgs.ActionType = IDEFileActionType.ADD_PROJECT;
-			iDEFileActionEventArgs.Success = true;
-			iDEFileActionEventArgs.Project = project;
-			iDEFileActionEventArgs.ProjectPath = project.ProjectPath;
-			iDEFileActionEventArgs.ActionCycle = IDEActionCycle.AFTER;
+			IDEFileActionEventArgs args = new IDEFileActionEventArgs();
+			args.ActionType = IDEFileActionType.ADD_PROJECT;
+			args.Success = true;
+			args.Project = project;
+			args.ProjectPath = project.ProjectPath;
+			args.ActionCycle = IDEActionCycle.AFTER;
 			if (this.OnProjectManagerEvent != null)
 			{
-				this.OnProjectManagerEvent(this, iDEFileActionEventArgs);
+				this.OnProjectManagerEvent(this, args);
 			}
 			this.SetCurProject(project.ProjectPath);
 			return true;
@@ -95,15 +95,15 @@ namespace IDE
 			if (project.Close())
 			{
 				this.ProjectList.Remove(project);
-				IDEFileActionEventArgs iDEFileActionEventArgs = new IDEFileActionEventArgs();
-				iDEFileActionEventArgs.ActionType = IDEFileActionType.CLOSE_PROJECT;
-				iDEFileActionEventArgs.Success = true;
-				iDEFileActionEventArgs.Project = project;
-				iDEFileActionEventArgs.ProjectPath = project.ProjectPath;
-				iDEFileActionEventArgs.ActionCycle = IDEActionCycle.AFTER;
+				IDEFileActionEventArgs args = new IDEFileActionEventArgs();
+				args.ActionType = IDEFileActionType.CLOSE_PROJECT;
+				args.Success = true;
+				args.Project = project;
+				args.ProjectPath = project.ProjectPath;
+				args.ActionCycle = IDEActionCycle.AFTER;
 				if (this.OnProjectManagerEvent != null)
 				{
-					this.OnProjectManagerEvent(this, iDEFileActionEventArgs);
+					this.OnProjectManagerEvent(this, args);
 				}
 				// When the current project is no longer open, the last of the others becomes
 				// current, or none when no project is left.
@@ -128,17 +128,17 @@ namespace IDE
 				flag = prj.AddFile(filePath, fm);
 				if (flag)
 				{
-					IDEFileActionEventArgs iDEFileActionEventArgs = new IDEFileActionEventArgs();
-					iDEFileActionEventArgs.ActionType = IDEFileActionType.ADD_FILE;
-					iDEFileActionEventArgs.Success = true;
-					iDEFileActionEventArgs.Project = prj;
-					iDEFileActionEventArgs.ProjectPath = prj.ProjectPath;
-					iDEFileActionEventArgs.ActionCycle = IDEActionCycle.AFTER;
-					iDEFileActionEventArgs.Files = new List<string>();
-					iDEFileActionEventArgs.Files.Add(filePath);
+					IDEFileActionEventArgs args = new IDEFileActionEventArgs();
+					args.ActionType = IDEFileActionType.ADD_FILE;
+					args.Success = true;
+					args.Project = prj;
+					args.ProjectPath = prj.ProjectPath;
+					args.ActionCycle = IDEActionCycle.AFTER;
+					args.Files = new List<string>();
+					args.Files.Add(filePath);
 					if (this.OnProjectManagerEvent != null)
 					{
-						this.OnProjectManagerEvent(this, iDEFileActionEventArgs);
+						this.OnProjectManagerEvent(this, args);
 					}
 				}
 			}
@@ -152,15 +152,15 @@ namespace IDE
 				flag = prj.RemoveFile(filePath, fm);
 				if (flag)
 				{
-					IDEFileActionEventArgs iDEFileActionEventArgs = new IDEFileActionEventArgs();
-					iDEFileActionEventArgs.ActionType = IDEFileActionType.REMOVE_FILE;
-					iDEFileActionEventArgs.Success = true;
-					iDEFileActionEventArgs.Project = prj;
-					iDEFileActionEventArgs.ProjectPath = prj.ProjectPath;
-					iDEFileActionEventArgs.ActionCycle = IDEActionCycle.AFTER;
+					IDEFileActionEventArgs args = new IDEFileActionEventArgs();
+					args.ActionType = IDEFileActionType.REMOVE_FILE;
+					args.Success = true;
+					args.Project = prj;
+					args.ProjectPath = prj.ProjectPath;
+					args.ActionCycle = IDEActionCycle.AFTER;
 					if (this.OnProjectManagerEvent != null)
 					{
-						this.OnProjectManagerEvent(this, iDEFileActionEventArgs);
+						this.OnProjectManagerEvent(this, args);
 					}
 				}
 			}
@@ -179,20 +179,20 @@ namespace IDE
 				}
 				if (flag)
 				{
-					IDEFileActionEventArgs iDEFileActionEventArgs = new IDEFileActionEventArgs();
-					iDEFileActionEventArgs.ActionType = IDEFileActionType.REMOVE_ALL;
-					iDEFileActionEventArgs.Success = true;
-					iDEFileActionEventArgs.Project = prj;
-					iDEFileActionEventArgs.ProjectPath = prj.ProjectPath;
-					iDEFileActionEventArgs.ActionCycle = IDEActionCycle.AFTER;
-					iDEFileActionEventArgs.Files = new List<string>();
+					IDEFileActionEventArgs args = new IDEFileActionEventArgs();
+					args.ActionType = IDEFileActionType.REMOVE_ALL;
+					args.Success = true;
+					args.Project = prj;
+					args.ProjectPath = prj.ProjectPath;
+					args.ActionCycle = IDEActionCycle.AFTER;
+					args.Files = new List<string>();
 					for (int i = 0; i < list.Count; i++)
 					{
-						iDEFileActionEventArgs.Files.Add(list[i].Path);
+						args.Files.Add(list[i].Path);
 					}
 					if (this.OnProjectManagerEvent != null)
 					{
-						this.OnProjectManagerEvent(this, iDEFileActionEventArgs);
+						this.OnProjectManagerEvent(this, args);
 					}
 				}
 			}
@@ -208,20 +208,20 @@ namespace IDE
 			if (prj != null)
 			{
 				list = prj.RemoveAllFile(fm, null);
-				IDEFileActionEventArgs iDEFileActionEventArgs = new IDEFileActionEventArgs();
-				iDEFileActionEventArgs.ActionType = IDEFileActionType.REMOVE_FOLDER;
-				iDEFileActionEventArgs.Success = true;
-				iDEFileActionEventArgs.Project = prj;
-				iDEFileActionEventArgs.ProjectPath = prj.ProjectPath;
-				iDEFileActionEventArgs.ActionCycle = IDEActionCycle.AFTER;
-				iDEFileActionEventArgs.Files = new List<string>();
+				IDEFileActionEventArgs args = new IDEFileActionEventArgs();
+				args.ActionType = IDEFileActionType.REMOVE_FOLDER;
+				args.Success = true;
+				args.Project = prj;
+				args.ProjectPath = prj.ProjectPath;
+				args.ActionCycle = IDEActionCycle.AFTER;
+				args.Files = new List<string>();
 				for (int i = 0; i < list.Count; i++)
 				{
-					iDEFileActionEventArgs.Files.Add(list[i].Path);
+					args.Files.Add(list[i].Path);
 				}
 				if (this.OnProjectManagerEvent != null)
 				{
-					this.OnProjectManagerEvent(this, iDEFileActionEventArgs);
+					this.OnProjectManagerEvent(this, args);
 				}
 			}
 			return flag;
@@ -242,31 +242,31 @@ namespace IDE
 				return;
 			}
 			this.CurProject = prj;
-			IDEFileActionEventArgs iDEFileActionEventArgs = new IDEFileActionEventArgs();
-			iDEFileActionEventArgs.ActionType = IDEFileActionType.ACTIVE_PROJECT_CHANGED;
-			iDEFileActionEventArgs.Success = true;
-			iDEFileActionEventArgs.Project = prj;
-			iDEFileActionEventArgs.ProjectPath = prj != null ? prj.ProjectPath : null;
-			iDEFileActionEventArgs.ActionCycle = IDEActionCycle.AFTER;
+			IDEFileActionEventArgs args = new IDEFileActionEventArgs();
+			args.ActionType = IDEFileActionType.ACTIVE_PROJECT_CHANGED;
+			args.Success = true;
+			args.Project = prj;
+			args.ProjectPath = prj != null ? prj.ProjectPath : null;
+			args.ActionCycle = IDEActionCycle.AFTER;
 			if (this.OnProjectManagerEvent != null)
 			{
-				this.OnProjectManagerEvent(this, iDEFileActionEventArgs);
+				this.OnProjectManagerEvent(this, args);
 			}
 		}
 		public void ProjectChanged(Project prj, bool change)
 		{
 			if (prj != null)
 			{
-				IDEFileActionEventArgs iDEFileActionEventArgs = new IDEFileActionEventArgs();
-				iDEFileActionEventArgs.ActionType = IDEFileActionType.PROJECT_CHANGED;
-				iDEFileActionEventArgs.Success = true;
-				iDEFileActionEventArgs.Project = prj;
-				iDEFileActionEventArgs.ProjectPath = prj.ProjectPath;
-				iDEFileActionEventArgs.ActionCycle = IDEActionCycle.AFTER;
-				iDEFileActionEventArgs.Param = change;
+				IDEFileActionEventArgs args = new IDEFileActionEventArgs();
+				args.ActionType = IDEFileActionType.PROJECT_CHANGED;
+				args.Success = true;
+				args.Project = prj;
+				args.ProjectPath = prj.ProjectPath;
+				args.ActionCycle = IDEActionCycle.AFTER;
+				args.Param = change;
 				if (this.OnProjectManagerEvent != null)
 				{
-					this.OnProjectManagerEvent(this, iDEFileActionEventArgs);
+					this.OnProjectManagerEvent(this, args);
 				}
 			}
 		}
