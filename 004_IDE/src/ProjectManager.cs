@@ -122,11 +122,11 @@ namespace IDE
 		}
 		public bool AddFile(Project prj, string filePath, FileManager fm = null)
 		{
-			bool flag = false;
+			bool added = false;
 			if (prj != null && filePath != null)
 			{
-				flag = prj.AddFile(filePath, fm);
-				if (flag)
+				added = prj.AddFile(filePath, fm);
+				if (added)
 				{
 					IDEFileActionEventArgs args = new IDEFileActionEventArgs();
 					args.ActionType = IDEFileActionType.ADD_FILE;
@@ -142,15 +142,15 @@ namespace IDE
 					}
 				}
 			}
-			return flag;
+			return added;
 		}
 		public bool RemoveFile(Project prj, string filePath, FileManager fm = null)
 		{
-			bool flag = false;
+			bool removed = false;
 			if (prj != null && filePath != null)
 			{
-				flag = prj.RemoveFile(filePath, fm);
-				if (flag)
+				removed = prj.RemoveFile(filePath, fm);
+				if (removed)
 				{
 					IDEFileActionEventArgs args = new IDEFileActionEventArgs();
 					args.ActionType = IDEFileActionType.REMOVE_FILE;
@@ -164,20 +164,20 @@ namespace IDE
 					}
 				}
 			}
-			return flag;
+			return removed;
 		}
 		public bool RemoveAllFile(Project prj)
 		{
-			bool flag = false;
+			bool removed = false;
 			List<IDEDocument> list = null;
 			if (prj != null)
 			{
 				list = prj.RemoveAllFile(null, null);
 				if (list.Count > 0)
 				{
-					flag = true;
+					removed = true;
 				}
-				if (flag)
+				if (removed)
 				{
 					IDEFileActionEventArgs args = new IDEFileActionEventArgs();
 					args.ActionType = IDEFileActionType.REMOVE_ALL;
@@ -196,14 +196,14 @@ namespace IDE
 					}
 				}
 			}
-			return flag;
+			return removed;
 		}
 		/// <summary>
 		/// Always returns false, even after the REMOVE_FOLDER event is raised.
 		/// </summary>
 		public bool RemoveFolder(Project prj, FileManager fm)
 		{
-			bool flag = false;
+			bool result = false;
 			List<IDEDocument> list = null;
 			if (prj != null)
 			{
@@ -224,7 +224,7 @@ namespace IDE
 					this.OnProjectManagerEvent(this, args);
 				}
 			}
-			return flag;
+			return result;
 		}
 		public void SetCurProject(string prjPath)
 		{
