@@ -37,7 +37,7 @@ namespace IDE
             treeViewChip.Nodes.Clear();
 
             Dictionary<string, List<string>> dicTypePns = new Dictionary<string, List<string>>();
-            string[] chipFileList = Directory.GetFiles(Application.StartupPath + string.Format("\\configuration\\chips"));
+            string[] chipFileList = Directory.GetFiles(Application.StartupPath + "\\configuration\\chips");
             // One document is reused; each Load replaces its contents.
             XmlDocument xmlDocument = new XmlDocument();
             for(int i=0;i< chipFileList.Length;i++)
