@@ -65,12 +65,12 @@ namespace IDE
                 TreeNode node = new TreeNode();
                 node.Text = kv.Key;
                 List<string> pns = kv.Value;
-                TreeNode node2 = null;
+                TreeNode chipNode = null;
                 for (int i=0;i< pns.Count;i++)
                 {
-                    node2 = new TreeNode();
-                    node2.Text = pns[i];
-                    node.Nodes.Add(node2);
+                    chipNode = new TreeNode();
+                    chipNode.Text = pns[i];
+                    node.Nodes.Add(chipNode);
                 }
 
                 treeViewChip.Nodes.Add(node);
