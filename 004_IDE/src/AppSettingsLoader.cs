@@ -51,10 +51,10 @@ namespace IDE
             if (node == null)
             {
                 // A missing element is appended as the root's last child and saved with the file.
-                XmlNode nodeNewForEveryDemoNameText = xdoc.CreateElement(String.Format("{0}", propertyName));
+                XmlNode newNode = xdoc.CreateElement(String.Format("{0}", propertyName));
                 XmlNode rootNode = xdoc.SelectSingleNode("app-settings");
-                rootNode.InsertAfter(nodeNewForEveryDemoNameText, rootNode.LastChild);
-                node = nodeNewForEveryDemoNameText;
+                rootNode.InsertAfter(newNode, rootNode.LastChild);
+                node = newNode;
             }
             node.InnerText = propertyValue; ;
             //save xml
