@@ -114,7 +114,7 @@ namespace ZDockManager
             {
                 if (MainForm.Controls[i] is MdiClient)
                 {
-                    return MainForm.Controls[i] as MdiClient;
+                    return MainForm.Controls[i];
                 }
             }
             for (int i = 0; i < MainForm.Controls.Count; i++)
