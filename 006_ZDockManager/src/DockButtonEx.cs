@@ -21,8 +21,7 @@ namespace ZDockManager
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			Graphics g = e.Graphics;
-			DockDrawHelper.DrawButton(this, g, this.ClientRectangle, _bs, this.Enabled);
+			DockDrawHelper.DrawButton(this, e.Graphics, this.ClientRectangle, _bs, this.Enabled);
 		}
 
 		protected override void OnMouseDown(MouseEventArgs e)
